@@ -1,0 +1,28 @@
+using System;
+
+namespace Org.Mentalis.Security.Cryptography
+{
+	internal enum CryptoProvider{
+		RsaAes = 24,
+		RsaFull = 1
+	}
+	internal enum CryptoMethod
+	{
+		Alternate = 1,
+		Primary = 0
+	}
+	internal enum CryptoAlgorithm
+	{
+		First = 0x660E,
+		Third = 0x6610,
+		Second = 0x660F,
+		Fourth = 0x6801
+	}
+	internal struct PUBLICKEYSTRUC 
+	{
+		public byte BlobType;    
+		public byte BlobVersion;    
+		public short Reserved;           
+		public System.IntPtr AlgorithmId; 
+	}
+}

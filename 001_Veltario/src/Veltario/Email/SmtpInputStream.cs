@@ -1,0 +1,36 @@
+using System.Text;
+using System.Net.Sockets;
+
+namespace Veltario.Email
+{ 
+	public class SmtpInputStream : NetworkStream
+	{
+		Smtp Smtp = null;
+
+		public SmtpInputStream (Smtp smtp, Socket client) : base(client)
+		{
+			Smtp = smtp;
+		}
+
+		public virtual string ReadLine()
+		{
+			StringBuilder sb = new StringBuilder();
+
+			while (true) 
+			{
+				int b = this.ReadByte();
+
+				// receive '\r' or end of stream
+				if (b == 13 || b == -1) 
+				{
+					break;
+				}
+
+				// received character
+				sb.Append((char)b);
+			}
+
+			return sb.ToString();
+		}
+	}
+}

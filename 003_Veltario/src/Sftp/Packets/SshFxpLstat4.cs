@@ -1,0 +1,95 @@
+using System;
+
+using Veltario.Util;
+using Veltario.Ssh.Util;
+
+namespace Veltario.Sftp.Packets
+{
+	/// <summary>
+	/// Symbolic link file statistics (stat) packet object
+	/// </summary>
+	public class SshFxpLstat4 : SshFxpLstat
+	{
+		/// <summary>
+		/// Flags
+		/// </summary>
+		protected long flags = 0;
+
+		//
+		// constructors
+		//
+		/// <summary>
+		/// Creates a <code>SshFxpLstat4</code> object
+		/// </summary>
+		public SshFxpLstat4() : base()
+		{}
+
+		// -----------------------------------------------------------------
+		// public interface
+		//
+		/// <summary>
+		/// Gets/sets the flags
+		/// </summary>
+		public long Flags
+		{
+			get { return flags;	}
+			set { flags = value;}
+		}
+
+		// -----------------------------------------------------------------
+		// Packet interface
+		//
+		/// <see cref="Packet.Copy"/>
+		public override Packet Copy()
+		{
+			SshFxpLstat4 packet = new SshFxpLstat4();
+			packet.path = this.path;
+			packet.flags = this.flags;
+			return packet;
+		}
+
+		/// <see cref="Packet.Restore(byte[])"/>
+		/// <exception cref="SftpException">an SFTP protocol error</exception>
+		public override void Restore(byte[] data)
+		{
+			SshReader buffer = new SshMemoryReader(data);
+			try
+			{
+				byte type = buffer.ReadByte();
+				Assert.Equal(type,TYPE,("wrong packet type: " + type));
+				id = buffer.ReadUint32();
+				path = buffer.ReadString();
+				flags = buffer.ReadUint32();
+			}
+			catch (Exception e)
+			{
+				throw new SftpException(e.Message, e);
+			}
+		}
+
+		/// <see cref="Packet.ToArray()"/>
+		/// <exception cref="SftpException">an SFTP protocol error</exception>
+		public override byte[] ToArray()
+		{
+			SshMemoryWriter buffer = new SshMemoryWriter();
+			try
+			{
+				buffer.WriteByte(this.type);
+				buffer.WriteUint32(this.id);
+				buffer.WriteString(this.path);
+				buffer.WriteUint32(flags);
+				return buffer.ToArray();
+			}
+			catch (Exception e)
+			{
+				throw new SftpException(e.Message, e);
+			}
+		}
+
+		/// <see cref="Packet.ToString()"/>
+		public override string ToString()
+		{
+			return base.ToString() + ", flags: " + flags;
+		}
+	}
+}

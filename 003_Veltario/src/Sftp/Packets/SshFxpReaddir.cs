@@ -1,0 +1,157 @@
+using Veltario.Ssh.Util;
+using Veltario.Util;
+
+namespace Veltario.Sftp.Packets
+{
+	/**
+	 * Represents a "SSH_FXP_READDIR" packet.
+	 *
+	 * @version 2.1
+	 *
+	 * @see <pre>
+	 * SSH_FXP_READDIR
+	 * byte      SSH_FXP_READDIR
+	 * uint32    request-id
+	 * string    handle
+	 * </pre>
+	 *
+	 * @see PacketLayout
+	 */
+	public class SshFxpReaddir : Packet
+	{
+		/**
+		 * Packet type.
+		 */
+		public const byte TYPE = (byte) (100 - 88);
+
+		/**
+		 * Constructor.
+		 */
+		public SshFxpReaddir()
+			: base(SshFxpReaddir.TYPE)
+		{
+		}
+
+		//
+		// Patterns
+		//
+		protected byte[] handle = new byte[0];
+
+		//
+		// attribute accessors/modifiers.
+		//
+		public byte[] Handle
+		{
+			get
+			{
+				return handle;
+			}
+			set
+			{
+				Assert.NotNull(value);
+				handle = value;
+			}
+		}
+
+		//
+		// Public staff
+		//
+
+		/**
+		 * Makes a copy of this packet.
+		 *
+		 * @return copy of this packet.
+		 */
+		public override Packet Copy()
+		{
+			SshFxpReaddir p = new SshFxpReaddir();
+			p.handle = this.handle;
+			return p;
+		}
+
+		public override Packet ApplyTo(ClientSession session)
+		{
+			Packet response = base.ApplyTo(session);
+			if ((response is SshFxpName) == true)
+			{
+				return response;
+			}
+			else
+				if ((response is SshFxpStatus) == true)
+			{
+				long code = ((SshFxpStatus)response).Code;
+				switch (code)
+				{
+					case SshFxpStatus.SSH_FX_EOF:
+						{
+							return null;
+						}
+				}
+				throw SftpExceptionFactory.GetException((SshFxpStatus)response, null);
+			}
+			else
+			{
+				throw new SftpException("bad server response: " + response);
+			}
+		}
+
+		//
+		//
+		//
+
+		/**
+		 * Restores this packet from the specified blob.
+		 *
+		 * @param data packet in a byte array.
+		 * @exception SftpException if failed to restore this packet,
+		 * @exception NullPointerException if data == null.
+		 */
+		public override void Restore(byte[] data)
+		{
+			Ssh.Util.SshReader reader = new Ssh.Util.SshMemoryReader(data);
+			try
+			{
+				byte type = reader.ReadByte();
+				Assert.Equal(type, TYPE, "wrong packet type: " + type);
+				this.id = reader.ReadUint32();
+				this.handle = reader.ReadStringAsByteArray();
+			}
+			catch (System.Exception e)
+			{
+				throw new SftpException(e.Message, e);
+			}
+		}
+
+		/**
+		 * Converts this packet to a byte array.
+		 *
+		 * @return packet in a byte array.
+		 * @exception SftpException if failed to write the packet.
+		 */
+		public override byte[] ToArray()
+		{
+			Ssh.Util.SshMemoryWriter writer = new Ssh.Util.SshMemoryWriter();
+			try
+			{
+				writer.WriteByte(type);
+				writer.WriteUint32(this.id);
+				writer.WriteString(this.handle);
+				return writer.ToArray();
+			}
+			catch (System.Exception e)
+			{
+				throw new SftpException(e.Message, e);
+			}
+		}
+
+		/**
+		 * Best-effort string representation of this packet.
+		 *
+		 * @return string representation of this packet in a form suitable for debugging.
+		 */
+		public override string ToString()
+		{
+			return "SSH_FXP_READDIR, handle: " + this.handle;
+		}
+	}
+}

@@ -1,0 +1,82 @@
+using Veltario.Ssh.Util;
+using System.IO;
+using System.Collections;
+using System.Threading;
+using Encoding = System.Text.Encoding;
+using Veltario.Util;
+using Veltario.Ssh.Connection.Messages;
+
+namespace Veltario.Ssh.Connection.Channels
+{
+   public class RemotePort
+   {
+      private readonly string address;
+      private readonly int port;
+      public RemotePort(string address,byte[] data)
+         : this(address,(int)new SshMemoryReader(data).ReadUint32())
+      {
+      }
+      private readonly IList channels=new ArrayList();
+      private volatile bool closed=false;
+      public RemotePort(string address,int port) 
+      {
+         Assert.NotNull(address) ;
+         this.address=address;
+         this.port=port;
+      }
+      public  bool IsClosed
+      {
+         get
+         {
+            return closed;
+         }
+      }
+      public  int Port
+      {
+         get
+         {
+            return port;
+         }
+      }
+      public  string Address
+      {
+         get
+         {
+            return address;
+         }
+      }
+      public TcpChannel Accept()
+      {
+         TcpChannel channel;
+         lock (channels)
+         {
+            while (channels.Count == 0 && !IsClosed)
+               Monitor.Wait(channels);
+            if (IsClosed)
+               throw new IOException ("remote port forwarding is closed") ;
+            channel=channels[0] as TcpChannel;
+            channels. RemoveAt(0) ;
+            return channel;
+         }
+      }
+      public void PutChannel(TcpChannel channel) 
+      {
+         Assert.NotNull(channel) ;
+         lock (channels)
+         {
+            channels. Add(channel) ;
+            Monitor.PulseAll(channels) ;
+         }
+      }
+      public void  Dispose () 
+      {
+         if (IsClosed)
+            return ;
+         closed=true;
+         lock (channels)
+         {
+            Monitor.PulseAll(channels) ;
+         }
+      }
+   }
+}

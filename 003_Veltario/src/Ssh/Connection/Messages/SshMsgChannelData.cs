@@ -1,0 +1,71 @@
+using Veltario.Ssh.Util;
+using Veltario.Util;
+using System;
+using System.IO;
+using System.Text;
+
+namespace Veltario.Ssh.Connection.Messages
+{
+  public sealed class SshMsgChannelData : SshMsgChannel
+  {
+    public const byte TYPE = 94;
+    private readonly byte[] data;
+    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 94, new Message.Restorer(SshMsgChannelData.RestoreFrom));
+
+    public static Message RestoreFrom(byte[] data)
+    {
+      SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
+      try
+      {
+        byte num = sshMemoryReader.ReadByte();
+        Assert.Equal((long) num, 94L, "wrong message type: " + (object) num);
+        long uint32 = (long) sshMemoryReader.ReadUint32();
+        byte[] byteArray = sshMemoryReader.ReadStringAsByteArray();
+        return (Message) new SshMsgChannelData(uint32, byteArray);
+      }
+      catch (IOException ex)
+      {
+        throw new ArgumentException(ex.Message, (Exception) ex);
+      }
+    }
+
+    public SshMsgChannelData(long recipientChannel, byte[] data)
+      : base((byte) 94, recipientChannel)
+    {
+      Assert.NotNull((object) data);
+      this.data = data;
+    }
+
+    public byte[] Data => this.data;
+
+    public override void Accept(ChannelDispatcher dispatcher)
+    {
+      Assert.NotNull((object) dispatcher);
+      dispatcher.OnSshMsgChannelData(this);
+    }
+
+    public override byte[] ToArray()
+    {
+      SshMemoryWriter sshMemoryWriter = new SshMemoryWriter();
+      try
+      {
+        sshMemoryWriter.WriteByte(this.type);
+        sshMemoryWriter.WriteUint32(this.recipientChannel);
+        sshMemoryWriter.WriteString(this.data);
+        return sshMemoryWriter.ToArray();
+      }
+      catch (IOException)
+      {
+        return new byte[0];
+      }
+    }
+
+    public override string ToString()
+    {
+      StringBuilder stringBuilder = new StringBuilder();
+      stringBuilder.Append("SSH_MSG_CHANNEL_DATA");
+      stringBuilder.Append(", recipient channel: " + (object) this.recipientChannel);
+      return stringBuilder.ToString();
+    }
+  }
+}

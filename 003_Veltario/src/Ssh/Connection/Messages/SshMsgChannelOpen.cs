@@ -1,0 +1,104 @@
+using Veltario.Ssh.Util;
+using Veltario.Util;
+using System;
+using System.IO;
+using System.Text;
+
+namespace Veltario.Ssh.Connection.Messages
+{
+  public sealed class SshMsgChannelOpen : Message, ConnectionDispatchable
+  {
+    public const byte TYPE = 90;
+    private readonly string channelType;
+    private readonly long senderChannel;
+    private readonly long initialWindowSize;
+    private readonly long maxPacketSize;
+    private readonly byte[] data;
+    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 90, new Message.Restorer(SshMsgChannelOpen.RestoreFrom));
+
+    public static Message RestoreFrom(byte[] data)
+    {
+      SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
+      try
+      {
+        byte num = sshMemoryReader.ReadByte();
+        Assert.Equal((long) num, 90L, "wrong message type: " + (object) num);
+        string @string = sshMemoryReader.ReadString();
+        long uint32_1 = (long) sshMemoryReader.ReadUint32();
+        long uint32_2 = (long) sshMemoryReader.ReadUint32();
+        long uint32_3 = (long) sshMemoryReader.ReadUint32();
+        byte[] rest = sshMemoryReader.ReadRest();
+        return (Message) new SshMsgChannelOpen(@string, uint32_1, uint32_2, uint32_3, rest);
+      }
+      catch (IOException ex)
+      {
+        throw new ArgumentException(ex.Message, (Exception) ex);
+      }
+    }
+
+    public SshMsgChannelOpen(
+      string channelType,
+      long senderChanel,
+      long initialWindowSize,
+      long maxPacketSize,
+      byte[] data)
+      : base((byte) 90)
+    {
+      Assert.NotNull((object) channelType);
+      Assert.NotNull((object) data);
+      this.channelType = channelType;
+      this.senderChannel = senderChanel;
+      this.initialWindowSize = initialWindowSize;
+      this.maxPacketSize = maxPacketSize;
+      this.data = data;
+    }
+
+    public string ChannelType => this.channelType;
+
+    public long SenderChannel => this.senderChannel;
+
+    public long InitialWindowSize => this.initialWindowSize;
+
+    public long MaxPacketSize => this.maxPacketSize;
+
+    public byte[] Data => this.data;
+
+    public void Accept(ConnectionDispatcher dispatcher)
+    {
+      Assert.NotNull((object) dispatcher);
+      dispatcher.OnSshMsgChannelOpen(this);
+    }
+
+    public override byte[] ToArray()
+    {
+      SshMemoryWriter sshMemoryWriter = new SshMemoryWriter();
+      try
+      {
+        sshMemoryWriter.WriteByte(this.type);
+        sshMemoryWriter.WriteString(this.channelType);
+        SshWriter sshWriter = (SshWriter) sshMemoryWriter;
+        long senderChannel = this.senderChannel;
+        sshWriter.WriteUint32(senderChannel);
+        sshMemoryWriter.WriteUint32(this.initialWindowSize);
+        sshMemoryWriter.WriteUint32(this.maxPacketSize);
+        sshMemoryWriter.Write(this.data);
+        return sshMemoryWriter.ToArray();
+      }
+      catch (IOException)
+      {
+        return new byte[0];
+      }
+    }
+
+    public override string ToString()
+    {
+      StringBuilder stringBuilder = new StringBuilder();
+      stringBuilder.Append("SSH_MSG_CHANNEL_OPEN");
+      stringBuilder.Append(", channel type: " + this.channelType);
+      stringBuilder.Append(", sender channel: " + (object) this.senderChannel);
+      stringBuilder.Append(", initial window size: " + (object) this.initialWindowSize);
+      stringBuilder.Append(", max packet size: " + (object) this.maxPacketSize);
+      return stringBuilder.ToString();
+    }
+  }
+}

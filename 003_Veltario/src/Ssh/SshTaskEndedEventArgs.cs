@@ -1,0 +1,18 @@
+using System;
+using Veltario.Util;
+
+namespace Veltario.Ssh {
+public class SshTaskEndedEventArgs : EventArgs {
+  public SshTaskEndedEventArgs(SshTask task) {
+    Assert.NotNull(task);
+
+    _task = task;
+  }
+
+  public SshTask Task {
+    get { return _task; }
+  }
+
+  private readonly SshTask _task;
+}
+}

@@ -1,0 +1,6 @@
+namespace Veltario.Ssh.Util {
+        public interface IAlgorithm {
+                string Name { get;
+ }
+        }
+}

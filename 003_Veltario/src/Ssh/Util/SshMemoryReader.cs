@@ -1,0 +1,12 @@
+using System.IO;
+
+namespace Veltario.Ssh.Util
+{
+  public class SshMemoryReader : SshReader
+  {
+    public SshMemoryReader(byte[] data)
+      : base((Stream) new MemoryStream(data), true)
+    {
+    }
+  }
+}
