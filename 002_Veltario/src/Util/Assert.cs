@@ -96,6 +96,13 @@ namespace Veltario.Util {
 		}
 
 		/// <summary>
+		/// Thrown unless the variable is true; the same check as IsTrue.
+		/// </summary>
+		public static void Truth(bool condition, string msg) {
+			IsTrue(condition, msg);
+		}
+
+		/// <summary>
 		/// Thrown unless the variable is false.
 		/// </summary>
 		public static void IsFalse(bool condition, string msg) {

@@ -66,7 +66,7 @@ namespace Veltario.Email
 			char[] temp2;
 
 			char[] outputBuffer = null;
-			if (contents.Length == 1) outputBuffer = new char[4];
+			if (contents.Length <= 1) outputBuffer = new char[4];
 			else outputBuffer = new char[(int)(contents.Length * 4d)];
 
 			int spaceIdx = 0, count = 1, contentLength = contents.Length;
