@@ -36,7 +36,7 @@ namespace Veltario.Ssh.Authentication
 		/// </param>  
 		/// <returns> the response from the server.
 		/// </returns>
-		protected Message SendAuthenticationRequest(Veltario.Ssh.Authentication.Message request,Authentication client)
+		protected Message SendAuthenticationRequest(Message request,Authentication client)
 		{
 			Veltario.Util.Assert.NotNull(request);
 			client.SendMessage(request);

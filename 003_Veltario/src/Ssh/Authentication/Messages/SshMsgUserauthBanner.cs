@@ -3,7 +3,6 @@ namespace Veltario.Ssh.Authentication.Messages
 using System.Text;
 using Veltario.Ssh.Authentication;
 using Veltario.Ssh.Util;
-using Veltario.Ssh.Authentication.Authenticators;
 using Veltario.Util;
 
 /// <summary>
