@@ -1,3 +1,13 @@
+/*
+ * Converts bytes to printable text by packing every three input bytes into four output
+ * characters, each holding six bits, and turns such text back into bytes. Encode writes '`' for
+ * a zero value and a CRLF after each line of bytesPerLine bytes; a last group of one or two bytes
+ * gives two or three characters. Decode skips CR and LF and reads both the space and the '`'
+ * forms of zero.
+ */
+using System;
+using System.Text;
+
 namespace Veltario.Email
 {
 	/// <summary>
@@ -13,10 +23,16 @@ namespace Veltario.Email
 		private static char[] encTable = {'`', '!', '"', '#', '$', '%', '&', '\'', '(', ')', '*', '+', ',', '-', '.', '/', '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', ':', ';', '<', '=', '>', '?', '@', 'A', 'B', 'C', 'D', 'E', 'F', 'G', 'H', 'I', 'J', 'K', 'L', 'M', 'N', 'O', 'P', 'Q', 'R', 'S', 'T', 'U', 'V', 'W', 'X', 'Y', 'Z', '[', '\\', ']', '^', '_'};
 
 		/// <summary>
-		/// Table for decoding values
+		/// charTable maps each six-bit value 0..63 to the character value+32, and byteTable maps
+		/// those characters back ('`', outside the table, maps to 0 too). Both are static, so every
+		/// constructor call rebuilds the tables shared by all instances.
 		/// </summary>
-		///
-		private static byte[] decTable = {99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 99, 0, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 13, 14, 15, 16, 17, 18, 19, 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 31, 32, 33, 34, 35, 36, 37, 38, 39, 40, 41, 42, 43, 44, 45, 46, 47, 48, 49, 50, 51, 52, 53, 54, 55, 56, 57, 58, 59, 60, 61, 62, 63};
+		private static char[] charTable;
+		private static byte[] byteTable;
+
+		public Uuencode() {
+			initializeTables();
+		}
 
 		/// <summary>
 		/// Encodes the specifed data with the Uuencode algorithm
@@ -59,53 +75,19 @@ namespace Veltario.Email
 		{
 		   lock (this)
 		   {
-			int numChars = contents.Length/3;
-
-			int mod = contents.Length%3;
-			if (mod != 0) numChars++;
-
-			char[] uu = new char[numChars*4];
-
-			numChars = 0;
-			for (int i=0;i<3*(contents.Length/3);i+=3)
+			StringBuilder uu = new StringBuilder();
+			for (int i = 0; i < contents.Length; i += 3)
 			{
-				uu[numChars] = encTable[(contents[i] >> 2) & 63];
-				uu[numChars+1] = encTable[((contents[i] << 4) & 48) | ((contents[i+1] >> 4) & 15)];
-				uu[numChars+2] = encTable[(((contents[i+2] >> 6) & 3) | ((contents[i+1] << 2) & 60))];
-				uu[numChars+3] = encTable[contents[i+2] & 63];
-				numChars+=4;
-
-				if (bytesPerLine == numChars)
-				{
-					uu[numChars]= '\r';
-					uu[numChars+1]='\n';
-
-				}
-			}//for
-
-			switch (mod)
-			{
-				case 0 :
-				{
-					break;
-				}
-				case 1 :
-				{
-					uu[numChars] = encTable[(contents[contents.Length-1]>>2)&63];
-					uu[numChars+1] = encTable[((contents[contents.Length-1]<<4)&48)];
-					break;
-				}
-				case 2:
-				{
-					uu[numChars] = encTable[(contents[contents.Length-2]>>2)&63];
-					uu[numChars+1] = encTable[((contents[contents.Length-2]<<4)&48)+((contents[contents.Length-1] >> 4) & 15)];
-										uu[numChars+2] = encTable[((contents[contents.Length-1]<<2)&60)];
-										break;
-				}
-								
-			}//switch
-
-			return uu;
+				if (i > 0 && bytesPerLine >= 3 && i % (bytesPerLine / 3 * 3) == 0)
+					uu.Append("\r\n");
+				int n = Math.Min(3, contents.Length - i);
+				int b0 = contents[i], b1 = n > 1 ? contents[i+1] : 0, b2 = n > 2 ? contents[i+2] : 0;
+				uu.Append(encTable[(b0 >> 2) & 63]);
+				uu.Append(encTable[((b0 << 4) & 48) | ((b1 >> 4) & 15)]);
+				if (n > 1) uu.Append(encTable[((b1 << 2) & 60) | ((b2 >> 6) & 3)]);
+				if (n > 2) uu.Append(encTable[b2 & 63]);
+			}
+			return uu.ToString().ToCharArray();
 		   }
 		}
 		
@@ -125,39 +107,38 @@ namespace Veltario.Email
 		{
 		   lock (this)
 		   {
-			int a, b, c, d;
-			int aa, bb, cc;
-			int i, numDecoded;
-
-			numDecoded = uu.Length;
-
-			byte[] buf, temp;
-
-
-			temp = new byte[numDecoded];
-
-			buf = new byte[temp.Length];
-
-			for (i=0;i<3*(uu.Length/4);i+=3)
+			char[] s = new string(uu).Replace("\r", "").Replace("\n", "").ToCharArray();
+			int numDecoded = s.Length / 4 * 3 + Math.Max(0, s.Length % 4 - 1);
+			byte[] buf = new byte[numDecoded];
+			for (int i = 0, j = 0; j < numDecoded; i += 4)
 			{
-				a = decTable[uu[i]];
-				b = decTable[uu[i+1]];
-				c = decTable[uu[i+2]];
-				d = decTable[uu[i+3]];
-
-				aa = ((a << 2) & 255) | ((b >> 4) & 3);
-				bb = ((b << 4) & 255) | ((c >> 2) & 15);
-				cc = ((c << 6) & 255) | (d & 63);
-
-
-				buf[i] = (byte)aa;
-				buf[i+1] = (byte)bb;
-				buf[i+2] = (byte)cc;
+				int a = byteTable[s[i]], b = byteTable[s[i+1]];
+				int c = i + 2 < s.Length ? byteTable[s[i+2]] : 0, d = i + 3 < s.Length ? byteTable[s[i+3]] : 0;
+				buf[j++] = (byte)((a << 2) | (b >> 4));
+				if (j < numDecoded) buf[j++] = (byte)(((b << 4) & 255) | (c >> 2));
+				if (j < numDecoded) buf[j++] = (byte)(((c << 6) & 255) | d);
 			}
-			for (;i<numDecoded;i++) buf[i] = 0;
-
 			return buf;
 		   }
+		}
+
+		private void initializeTables() {
+			int i, j;
+
+			lock (this) {
+				charTable = new char[64];
+				for (i = 0; i < charTable.Length; ++i) {
+					charTable[i] = (char) (i + 32);
+				}
+
+				// Filled aside and then swapped in, so a decoder on another instance never sees
+				// a half-built table.
+				byte[] table = new byte[128];
+				for (j = 0; j < charTable.Length; ++j) {
+					table[charTable[j]] = (byte) (j);
+				}
+				byteTable = table;
+			}
 		}
 	}
 
