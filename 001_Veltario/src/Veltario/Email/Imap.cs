@@ -1952,7 +1952,7 @@ namespace Veltario.Email
 			ProxySocket ps = new ProxySocket(AddressFamily.InterNetwork, SocketType.Stream, 
 				ProtocolType.Tcp, this.proxyUser, this.proxyPassword);
 			ps.ProxyType = this.ProxyType;
-			ps.ProxyEndPoint = new IPEndPoint(IPAddress.Parse(this.proxyHost), proxyPort);
+			ps.ProxyEndPoint = new IPEndPoint(ProxySocket.Resolve(this.proxyHost), proxyPort);
 			ps.Connect(hostEndPoint);
 
 			return ps;

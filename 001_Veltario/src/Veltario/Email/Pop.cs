@@ -846,7 +846,7 @@ namespace Veltario.Email {
 				SocketType.Stream, ProtocolType.Tcp, proxyUser, proxyPassword);
 			socket.ProxyType = ProxyType;
 			// This should be the IP address of your proxy server
-			socket.ProxyEndPoint = new IPEndPoint(IPAddress.Parse(proxyHost),
+			socket.ProxyEndPoint = new IPEndPoint(ProxySocket.Resolve(proxyHost),
 				proxyPort);
 			
 			// Connect to the POP3 server via the proxy	

@@ -75,9 +75,43 @@ namespace Veltario.Util.Proxy
             // Socket.Receive may return fewer bytes than asked, so the loop keeps reading into the
             // rest of the buffer and blocks until count bytes have arrived.
             while (receivedCount != count)
-                receivedCount += Socket.Receive(bytes, receivedCount, count - receivedCount, SocketFlags.None);
+            {
+                int received = Socket.Receive(bytes, receivedCount, count - receivedCount, SocketFlags.None);
+                if (received <= 0)
+                    throw new SocketException((int)SocketError.ConnectionReset);
+                receivedCount += received;
+            }
 
             return bytes;
+        }
+
+        /// <summary>
+        /// Ends an asynchronous receive on Socket; a closed connection (0 bytes) throws
+        /// SocketException instead of letting the caller ask again forever.
+        /// </summary>
+        protected int EndReceive(IAsyncResult ar)
+        {
+            int received = Socket.EndReceive(ar);
+            if (received <= 0)
+                throw new SocketException((int)SocketError.ConnectionReset);
+            return received;
+        }
+
+        /// <summary>
+        /// Starts PendingResult for an asynchronous negotiation and sets Callback to hand the
+        /// outcome to the given callback, then complete the result.
+        /// </summary>
+        protected ProxyAsyncResult BeginResult(ErrorHandler callback)
+        {
+            ProxyAsyncResult result = new ProxyAsyncResult();
+            result.Begin(null);
+            PendingResult = result;
+            Callback = delegate(Exception error)
+            {
+                try { callback(error); }
+                finally { result.Complete(); }
+            };
+            return result;
         }
 
         /// <summary>

@@ -47,14 +47,14 @@ namespace Veltario.Util.Proxy
 
         private void Authenticate()
         {
-            Server.Send(new byte[] { 0x05, 0x02, 0x00, 0x02 });
-            byte[] line = ReadBytes(2);
+            Socket.Send(new byte[] { 0x05, 0x02, 0x00, 0x02 });
+            byte[] line = ReceiveExactly(2);
             while (line[1] == 0xFF) throw new ProxyException("No authentication method accepted.");
             IProxyAuthenticator method;
             switch (line[1])
             {
-                case 0: { method = new NoAuthenticator(Server); } break;
-                case 2: { method = new UsernamePasswordAuthenticator(Server, Username, Password); } break;
+                case 0: { method = new NullProxyAuthenticator(Socket); } break;
+                case 2: { method = new UsernamePasswordAuthenticator(Socket, User, Password); } break;
                 default: throw new ProtocolViolationException();
             }
             method.Authenticate();
@@ -74,7 +74,7 @@ namespace Veltario.Util.Proxy
             buffer[4] = (byte)host.Length;
             Array.Copy(Encoding.ASCII.GetBytes(host), 0,
                 buffer, 5, host.Length);
-            Array.Copy(PortToBytes(port), 0,
+            Array.Copy(EncodePort(port), 0,
                 buffer, host.Length + 5, 2);
             return buffer;
         }
@@ -82,13 +82,14 @@ namespace Veltario.Util.Proxy
         private byte[] GetEndPointRequestBytes(IPEndPoint remoteEP)
         {
             if (null == remoteEP) throw new ArgumentNullException();
-            byte[] buffer = new byte[10];
+            byte[] address = remoteEP.Address.GetAddressBytes();
+            byte[] buffer = new byte[6 + address.Length];
             buffer[0] = 0x05;
             buffer[1] = 0x01;
             buffer[2] = 0x00;
-            buffer[3] = 0x01;
-            Array.Copy(remoteEP.Address.GetAddressBytes(), 0, buffer, 4, 4);
-            Array.Copy(PortToBytes(remoteEP.Port), 0, buffer, 8, 2);
+            buffer[3] = (byte)(address.Length == 4 ? 0x01 : 0x04);
+            Array.Copy(address, 0, buffer, 4, address.Length);
+            Array.Copy(EncodePort(remoteEP.Port), 0, buffer, 4 + address.Length, 2);
             return buffer;
         }
 
@@ -100,59 +101,57 @@ namespace Veltario.Util.Proxy
         private void NegotiateRequest(byte[] request)
         {
             Authenticate();
-            Server.Send(request);
-            byte[] line = ReadBytes(4);
+            Socket.Send(request);
+            byte[] line = ReceiveExactly(4);
             while (line[1] != 0x00)
             {
-                Server.Close();
+                Socket.Close();
                 throw new ProxyException(line[1]);
             }
             switch (line[3])
             {
-                case 0x01: line = ReadBytes(6); break;
-                case 0x03: line = ReadBytes(1); line = ReadBytes(line[0] + 2); break;
-                case 0x04: line = ReadBytes(18); break;
-                default: Server.Close(); throw new ProtocolViolationException();
+                case 0x01: line = ReceiveExactly(6); break;
+                case 0x03: line = ReceiveExactly(1); line = ReceiveExactly(line[0] + 2); break;
+                case 0x04: line = ReceiveExactly(18); break;
+                default: Socket.Close(); throw new ProtocolViolationException();
             }
         }
 
         /// <summary>Asynchronously negotiates socks connection.</summary>
-        public override ProxyAsyncResult BeginNegotiate(string host, int port, NegotiateCallback callback, IPEndPoint proxyEndPoint)
+        public override ProxyAsyncResult BeginNegotiate(string host, int port, ErrorHandler callback, IPEndPoint proxyEndPoint)
         {
-            Callback = callback;
             Request = GetHostRequestBytes(host, port);
-            Server.BeginConnect(proxyEndPoint, new AsyncCallback(OnConnect), Server);
-            AsyncResult = new ProxyAsyncResult();
-            return AsyncResult;
+            ProxyAsyncResult result = BeginResult(callback);
+            Socket.BeginConnect(proxyEndPoint, new AsyncCallback(OnConnect), Socket);
+            return result;
         }
 
         /// <summary>Asynchronously negotiates socks connection.</summary>
-        public override ProxyAsyncResult BeginNegotiate(IPEndPoint remoteEP, NegotiateCallback callback, IPEndPoint proxyEndPoint)
+        public override ProxyAsyncResult BeginNegotiate(IPEndPoint remoteEP, ErrorHandler callback, IPEndPoint proxyEndPoint)
         {
-            Callback = callback;
             Request = GetEndPointRequestBytes(remoteEP);
-            Server.BeginConnect(proxyEndPoint, new AsyncCallback(OnConnect), Server);
-            AsyncResult = new ProxyAsyncResult();
-            return AsyncResult;
+            ProxyAsyncResult result = BeginResult(callback);
+            Socket.BeginConnect(proxyEndPoint, new AsyncCallback(OnConnect), Socket);
+            return result;
         }
 
         private void OnConnect(IAsyncResult ar)
         {
-            try { Server.EndConnect(ar); }
+            try { Socket.EndConnect(ar); }
             catch (Exception e) { Callback(e); return; }
-            try { Server.BeginSend(new byte[] { 0x05, 0x02, 0x00, 0x02 }, 0, 4, 0, new AsyncCallback(OnAuthMethodSent), Server); }
+            try { Socket.BeginSend(new byte[] { 0x05, 0x02, 0x00, 0x02 }, 0, 4, 0, new AsyncCallback(OnAuthMethodSent), Socket); }
             catch (Exception e) { Callback(e); }
         }
 
         private void OnAuthMethodSent(IAsyncResult ar)
         {
-            try { Server.EndSend(ar); }
+            try { Socket.EndSend(ar); }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                ReceiveBuffer = new byte[1024];
-                Received = 0;
-                Server.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length, 0, new AsyncCallback(OnAuthMethodReceived), Server);
+                ResponseBuffer = new byte[1024];
+                Step = 0;
+                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnAuthMethodReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
@@ -161,22 +160,21 @@ namespace Veltario.Util.Proxy
         {
             try 
             {
-                Received += Server.EndReceive(ar);
-                if (Received <= 0) throw new SocketException();
+                Step += EndReceive(ar);
             }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                if (Received < 2)
+                if (Step < 2)
                 {
-                    Server.BeginReceive(ReceiveBuffer, Received,
-                        ReceiveBuffer.Length - Received, 0, new AsyncCallback(OnAuthMethodReceived), Server);
+                    Socket.BeginReceive(ResponseBuffer, Step,
+                        ResponseBuffer.Length - Step, 0, new AsyncCallback(OnAuthMethodReceived), Socket);
                     return;
                 }
-                switch (ReceiveBuffer[1])
+                switch (ResponseBuffer[1])
                 {
-                    case 0x00: { new NoAuthenticator(Server).BeginAuthenticate(new NegotiateCallback(OnAuthenticated)); } return;
-                    case 0x02: { new UsernamePasswordAuthenticator(Server, Username, Password).BeginAuthenticate(new NegotiateCallback(OnAuthenticated)); } return;
+                    case 0x00: { new NullProxyAuthenticator(Socket).BeginAuthenticate(new ErrorHandler(OnAuthenticated)); } return;
+                    case 0x02: { new UsernamePasswordAuthenticator(Socket, User, Password).BeginAuthenticate(new ErrorHandler(OnAuthenticated)); } return;
                     default: Callback(new SocketException()); return;
                 }
             }
@@ -186,32 +184,33 @@ namespace Veltario.Util.Proxy
         private void OnAuthenticated(Exception error)
         {
             if (null != error) Callback(error);
-            else try { Server.BeginSend(Request, 0, Request.Length, 0, new AsyncCallback(OnRequestSent), Server); }
+            else try { Socket.BeginSend(Request, 0, Request.Length, 0, new AsyncCallback(OnRequestSent), Socket); }
                 catch (Exception e) { Callback(e); }
         }
 
         private void OnRequestSent(IAsyncResult ar)
         {
-            try { Server.EndSend(ar); }
+            try { Socket.EndSend(ar); }
             catch (Exception e) { Callback(e); return; }
             try 
             { 
-                ReceiveBuffer = new byte[5];
-                Received = 0;
-                Server.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length, 0, new AsyncCallback(OnReplyReceived), Server);
+                ResponseBuffer = new byte[5];
+                Step = 0;
+                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnReplyReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
 
         private void OnReplyReceived(IAsyncResult ar)
         {
-            try { Received += Server.EndReceive(ar); }
+            try { Step += EndReceive(ar); }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                if (Received == ReceiveBuffer.Length) ReadAddress(ReceiveBuffer);
-                else Server.BeginReceive(ReceiveBuffer, Received,
-                    ReceiveBuffer.Length - Received, 0, new AsyncCallback(OnReplyReceived), Server);
+                if (Step == ResponseBuffer.Length && ResponseBuffer[1] != 0x00) Callback(new ProxyException(ResponseBuffer[1]));
+                else if (Step == ResponseBuffer.Length) ReadAddress(ResponseBuffer);
+                else Socket.BeginReceive(ResponseBuffer, Step,
+                    ResponseBuffer.Length - Step, 0, new AsyncCallback(OnReplyReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
@@ -220,24 +219,24 @@ namespace Veltario.Util.Proxy
         {
             switch (reply[3])
             {
-                case 0x01: ReceiveBuffer = new byte[5]; break;
-                case 0x03: ReceiveBuffer = new byte[reply[4] + 2]; break;
-                case 0x04: ReceiveBuffer = new byte[17]; break;
+                case 0x01: ResponseBuffer = new byte[5]; break;
+                case 0x03: ResponseBuffer = new byte[reply[4] + 2]; break;
+                case 0x04: ResponseBuffer = new byte[17]; break;
                 default: throw new ProtocolViolationException();
             }
-            Received = 0;
-            Server.BeginReceive(ReceiveBuffer, 0, ReceiveBuffer.Length, 0, new AsyncCallback(OnAddressReceived), Server);
+            Step = 0;
+            Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnAddressReceived), Socket);
         }
 
         private void OnAddressReceived(IAsyncResult ar)
         {
-            try { Received += Server.EndReceive(ar); }
+            try { Step += EndReceive(ar); }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                if (Received == ReceiveBuffer.Length) Callback(null);
-                else Server.BeginReceive(ReceiveBuffer, Received,
-                       ReceiveBuffer.Length - Received, 0, new AsyncCallback(OnAddressReceived), Server);
+                if (Step == ResponseBuffer.Length) Callback(null);
+                else Socket.BeginReceive(ResponseBuffer, Step,
+                       ResponseBuffer.Length - Step, 0, new AsyncCallback(OnAddressReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }

@@ -8,7 +8,7 @@ using System;
 using System.Net.Sockets;
 
 namespace Veltario.Util.Proxy {
-	internal abstract class ProxyAuthenticator {
+	internal abstract class ProxyAuthenticator : IProxyAuthenticator {
 		private byte[] buffer;
 		private Socket server;
 		protected ErrorHandler callback;

@@ -24,7 +24,7 @@ namespace Veltario.Util.Proxy
 													proxyPassword);
 
 			p.ProxyType = type;
-			p.ProxyEndPoint = new IPEndPoint(IPAddress.Parse(proxyHost), proxyPort);
+			p.ProxyEndPoint = new IPEndPoint(ProxySocket.Resolve(proxyHost), proxyPort);
 			p.Connect(hostname, port);
 
 			this.Client = p;
