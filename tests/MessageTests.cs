@@ -30,6 +30,168 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void PlainMessageRoundTripsWithoutBcc()
+		{
+			string subject = "Gr\u00fc\u00dfe aus K\u00f6ln: \u00e4\u00f6\u00fc \u20ac and a subject long enough to take more than one encoded word";
+			string body = "Hallo Welt,\r\nzweite Zeile mit \u00fc und \u20ac.\r\n";
+			EmailMessage msg = new EmailMessage("Ann <ann@example.org>", "bob@example.org");
+			msg.Cc = "carl@example.org";
+			msg.Bcc = "dora@example.org";
+			msg.SetSubject(subject, "utf-8");
+			msg.SetBody(body, "utf-8");
+
+			// Handled as a MimeMessage, as a sender holds it, the message still drops its Bcc.
+			byte[] bytes = ((MimeMessage) msg).GetMessage();
+			AssertSevenBitShortLines(bytes);
+			Assert.DoesNotContain("dora", Encoding.ASCII.GetString(bytes));
+
+			EmailMessage back = new EmailMessage(bytes);
+			Assert.Equal("Ann <ann@example.org>", back.To);
+			Assert.Equal("bob@example.org", back.From);
+			Assert.Equal("carl@example.org", back.Cc);
+			Assert.Null(back.Bcc);
+			Assert.Equal(subject, RFC2047Encoder.Decode(back.Subject));
+			Assert.Equal(body, back.GetBody());
+			Assert.Equal("text/plain", back.GetContentType());
+
+			// The content type of an e-mail message is its header, also when handled as a MimeMessage.
+			MimeMessage mime = new EmailMessage();
+			mime.SetContentType("text/html");
+			Assert.Equal("us-ascii", mime.GetHeader("Content-Type").GetAttribute("charset").Value);
+			mime.AddReplaceHeader("Content-Type", "text/enriched");
+			Assert.Equal("text/enriched", mime.GetContentType());
+		}
+
+		[Fact]
+		public void AttachmentsRoundTripByteForByte()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "veltario-msg-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				string png = Path.Combine(dir, "picture.png");
+				File.WriteAllBytes(png, AllBytes(256));
+				byte[] data = Encoding.ASCII.GetBytes("--not a boundary\r\n\r\nsecond\r\n");
+
+				EmailMessage msg = new EmailMessage("ann@example.org", "bob@example.org", "files", "see the files");
+				msg.Bcc = "dora@example.org";
+				msg.AddAttachment(new Attachment(png));
+				msg.AddAttachment(new Attachment("data.bin", data));
+
+				// A Bcc makes GetMessage parse and regenerate the multipart message.
+				byte[] bytes = msg.GetMessage();
+				AssertSevenBitShortLines(bytes);
+				EmailMessage back = new EmailMessage(bytes);
+				Assert.Null(back.Bcc);
+				Assert.Equal("see the files", back.GetBody());
+
+				ArrayList list = new ArrayList();
+				IEnumerator e = back.GetAttachments();
+				while (e.MoveNext())
+					list.Add(e.Current);
+				Assert.Equal(2, list.Count);
+				Attachment a = (Attachment) list[0], b = (Attachment) list[1];
+				Assert.Equal("picture.png", a.GetFilename());
+				Assert.Equal("image/png", a.GetContentType());
+				Assert.Equal(AllBytes(256), a.GetFileData());
+				Assert.Equal("data.bin", b.GetFilename());
+				Assert.Equal("application/octet-stream", b.GetContentType());
+				Assert.Equal(data, b.GetFileData());
+
+				// A part without a name has no file name.
+				Assert.Null(new Attachment(new byte[] { 1, 2 }).GetFilename());
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void HtmlMessageKeepsItsBodyAsMimeMessage()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "veltario-html-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				string png = Path.Combine(dir, "logo.png");
+				File.WriteAllBytes(png, AllBytes(100));
+				HtmlEmailMessage html = new HtmlEmailMessage();
+				html.To = "ann@example.org";
+				html.From = "bob@example.org";
+				html.Subject = "news";
+				html.SetTextBody("plain text version");
+				html.SetHtmlBody("<p>html <img src=\"cid:logo\"></p>");
+				html.Embed(new FileInfo(png), "logo");
+
+				MimeMessage mime = html;
+				byte[] bytes = mime.GetMessage();
+				AssertSevenBitShortLines(bytes);
+				MimeMessage back = new EmailMessage(bytes);
+				Assert.Equal("plain text version", back.GetBody());
+
+				MimeMessage alternative = back.GetPart(0);
+				Assert.Equal("multipart/alternative", alternative.GetContentType());
+				Assert.Equal("text/plain", alternative.GetPart(0).GetContentType());
+				Assert.Equal("<p>html <img src=\"cid:logo\"></p>", alternative.GetPart(1).GetBody());
+				MimeMessage image = back.GetPart(1);
+				Assert.Equal("<logo>", image.GetHeaderValue("Content-ID"));
+				Assert.Equal("image/png", image.GetContentType());
+				Assert.Equal(AllBytes(100), image.GetBodyData());
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
+		[Fact]
+		public void ReceivedMessageWithFoldedAndEncodedHeaders()
+		{
+			string raw = "Date: Fri, 18 Dec 2026 10:30:00 +0000\r\n" +
+				"From: =?iso-8859-1?Q?Andr=E9?= <andre@example.org>\r\n" +
+				"Bcc: dora@example.org\r\n" +
+				"Subject: =?utf-8?B?R3LDvMOfZQ==?=\r\n =?utf-8?Q?_aus_K=C3=B6ln?= and\r\n\tmore\r\n" +
+				"Content-Type: multipart/alternative;\r\n\tboundary=\"b1\"\r\n" +
+				"\r\n" +
+				"preamble\r\n--b1\r\n" +
+				"Content-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: 8bit\r\n\r\nK\u00f6ln\r\n--b1\r\n" +
+				"Content-Type: text/html\r\n\r\n<b>K</b>\r\n--b1--\r\n";
+			EmailMessage msg = new EmailMessage(Encoding.UTF8.GetBytes(raw));
+			Assert.Equal("Gr\u00fc\u00dfe aus K\u00f6ln and\tmore", RFC2047Encoder.Decode(msg.Subject));
+			Assert.Equal("Andr\u00e9 <andre@example.org>", RFC2047Encoder.Decode(msg.From));
+			Assert.Equal(new DateTime(2026, 12, 18, 10, 30, 0, DateTimeKind.Utc), msg.GetDate(CultureInfo.InvariantCulture).ToUniversalTime());
+			Assert.Equal("multipart/alternative", msg.GetContentType());
+			Assert.Equal("K\u00f6ln", msg.GetBody());
+
+			// Without its Bcc the message is written anew, its preamble kept apart from the first part.
+			msg = new EmailMessage(msg.GetMessage());
+			Assert.Null(msg.Bcc);
+			Assert.Equal("K\u00f6ln", msg.GetBody());
+			Assert.Equal("<b>K</b>", msg.GetPart(1).GetBody());
+
+			// A multipart message without parts gives its preamble as its body.
+			msg = new EmailMessage(Encoding.ASCII.GetBytes("Content-Type: multipart/mixed; boundary=b\r\n\r\npreamble only"));
+			Assert.Equal("preamble only", msg.GetBody());
+		}
+
+		[Fact]
+		public void LongHeadersAreFoldedAndUnfoldedWithTheirSpace()
+		{
+			string words = "one two three four five six seven eight nine ten eleven twelve thirteen fourteen fifteen";
+			MimeMessage msg = new MimeMessage();
+			msg.AddHeader("Subject", words);
+			msg.AddHeader("Content-Type", "text/plain; charset=us-ascii; name=\"a; b.txt\"");
+			msg.SetBody(new byte[] { 65 });
+			byte[] bytes = msg.GetMessage();
+			AssertSevenBitShortLines(bytes);
+			MimeMessage back = new MimeMessage(bytes);
+			Assert.Equal(words, back.GetHeaderValue("Subject"));
+			Assert.Equal("text/plain", back.GetContentType());
+			Assert.Equal("\"a; b.txt\"", back.GetHeader("content-type").GetAttribute("NAME").Value);
+		}
+
+		[Fact]
 		public void Rfc2047DecodesBAndQWordsAndLeavesAsciiAlone()
 		{
 			Assert.Equal("caf\u00e9 au lait", RFC2047Encoder.Decode("=?ISO-8859-1?Q?caf=E9_au_lait?="));
@@ -67,7 +229,17 @@ namespace Veltario.Tests
 			MimeMessage msg = new MimeMessage();
 			msg.AddHeader("Content-Transfer-Encoding", "uuencode");
 			msg.SetBody(AllBytes(256));
+			AssertSevenBitShortLines(msg.GetMessage());
 			Assert.Equal(AllBytes(256), new MimeMessage(msg.GetMessage()).GetBodyData());
+		}
+
+		[Fact]
+		public void QuotedPrintableWritesAndReadsCrlfLineBreaks()
+		{
+			QuotedPrintable qp = new QuotedPrintable();
+			Assert.Equal("one=20\r\ntwo", new string(qp.Encode(Encoding.ASCII.GetBytes("one \r\ntwo"))));
+			Assert.Equal(Encoding.ASCII.GetBytes("one\r\ntwo\r\n"), qp.Decode("one\r\ntwo   \r\n".ToCharArray()));
+			Assert.Equal(Encoding.ASCII.GetBytes("one\r\ntwo"), qp.Decode("one\ntw=\r\no".ToCharArray()));
 		}
 
 		[Fact]

@@ -85,7 +85,7 @@ namespace Veltario.Email
 			return base.GetContentType();
 		}
 
-		public void SetContentType(String contentType) {
+		public override void SetContentType(String contentType) {
 			MimeHeader encoding = null;
 			try {
 				// Any type containing "text" gets 7BIT, for example "text/html"; "image/png" gets
@@ -137,7 +137,7 @@ namespace Veltario.Email
 			}catch(Exception e){
 				throw (new Exception(e.ToString()));
 			}
-			return RemoveChar(filename, '\"');
+			return filename == null ? null : RemoveChar(filename, '\"');
 		}
 
 		public byte[] GetFileData() {
@@ -154,6 +154,8 @@ namespace Veltario.Email
 				// last matching key wins. A missing base key makes the loop throw, and the error
 				// is rethrown as a plain Exception.
 				RegistryKey baseKey = Registry.ClassesRoot.OpenSubKey(@"MIME\Database\Content Type");
+				if (baseKey == null)
+					return System.Web.MimeMapping.GetMimeMapping(file);
 				String[] keys = baseKey.GetSubKeyNames();
 				for (int i = 0; i < keys.Length; i++) {
 					RegistryKey key = baseKey.OpenSubKey(keys[i]);

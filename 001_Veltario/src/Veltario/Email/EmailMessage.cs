@@ -65,7 +65,7 @@ namespace Veltario.Email
 		/// Get the complete message.  The message will have attachments if they exist.
 		/// </summary>
 		/// <returns>A byte stream</returns>
-		public byte[] GetMessage()
+		public override byte[] GetMessage()
 		{
 			MimeHeader bcc = GetHeader("Bcc");
 			if(bcc != null)
@@ -98,7 +98,7 @@ namespace Veltario.Email
 		/// Set the content type of the email message.
 		/// </summary>
 		/// <param name="contentType">The new content type of this email.</param>
-		public void SetContentType(string contentType)
+		public override void SetContentType(string contentType)
 		{
 			SetContentType(contentType, null);
 		}
@@ -107,7 +107,7 @@ namespace Veltario.Email
 		/// Get the content type of this message.
 		/// </summary>
 		/// <returns>The content type.</returns>
-		public string GetContentType()
+		public override string GetContentType()
 		{
 			MimeHeader header = GetHeader("Content-Type");
 			if(header == null)
@@ -517,7 +517,7 @@ namespace Veltario.Email
 		/// Return the body of the email message.  This is overloaded to support multipart messages.
 		/// </summary>
 		/// <returns>The string that represents the body; null if there is no body.</returns>
-		public string GetBody()
+		public override string GetBody()
 		{
 			string retVal = null;
 
@@ -541,7 +541,7 @@ namespace Veltario.Email
 			if(enumerator.MoveNext())
 			{
 				MimeMessage part          = (MimeMessage) enumerator.Current;
-				string      contentType   = part.GetContentType();
+				string      contentType   = "" + part.GetContentType();
 				
 				if((contentType.ToLower() == "multipart/mixed") || (contentType.ToLower() == "multipart/alternative"))
 					retVal = GetBody(part);
@@ -549,7 +549,7 @@ namespace Veltario.Email
 					retVal = part.GetBody();
 			}			
 			else
-				retVal = GetBody();
+				retVal = message == this ? base.GetBody() : message.GetBody();
 			
 			return retVal;
 		}

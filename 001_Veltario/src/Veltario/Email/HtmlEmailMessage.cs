@@ -90,7 +90,7 @@ namespace Veltario.Email
 		/// The HTML message with text and embedded images; this data can be stored as text and
 		/// displayed in any client that supports HTML.
 		///</returns>
-		public byte[] GetMessage()
+		public override byte[] GetMessage()
 		{
 			if(first_attempt)
 			{
@@ -133,6 +133,9 @@ namespace Veltario.Email
 				catch(Exception e)
 				{ Console.Write(e.Message); }
 
+				//Add the mainMessage as an attachment
+				AddPart(mainMessage);
+				
 				//Add the embedded images
 				try
 				{
@@ -185,9 +188,6 @@ namespace Veltario.Email
 				}
 				catch(Exception e)
 				{ Console.Write(e.Message); }
-				
-				//Add the mainMessage as an attachment
-				AddPart(mainMessage);
 				
 				//The parts are only built once
 				first_attempt = false;

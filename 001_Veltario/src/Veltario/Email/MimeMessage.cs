@@ -79,7 +79,7 @@ public class MimeMessage {
      *
      * @return message in byte array
      */
-    public byte[] GetMessage() {
+    public virtual byte[] GetMessage() {
 		if (Message != null && !changed) {
 			return Message;	//there's original message and not changed
 		}
@@ -97,9 +97,7 @@ public class MimeMessage {
 				buff.Append(messageBody);
 			}
 			for (int i = 0; i < parts.Count; ++i) {
-				if (i != 0) {
-					buff.Append(CRLF, "US-ASCII");
-				}
+				buff.Append(CRLF, "US-ASCII");
 				buff.Append("--", "US-ASCII");
 				buff.Append(GetBoundaryWithoutQuotes(), "US-ASCII");
 				buff.Append(CRLF, "US-ASCII");
@@ -116,7 +114,7 @@ public class MimeMessage {
 					for (int i = 0; i < encodedContentChars.Length; ++i) {
 						if ((i % 64 == 0) && (i > 0)) {
 							// put return char after 64 columns
-							buff.Append('\n');
+							buff.Append(CRLF, "US-ASCII");
 						}
 						buff.Append(encodedContentChars[i]);
 					}
@@ -214,7 +212,7 @@ public class MimeMessage {
 			subbuffer.Append(line);
 			line = tokenizer.NextToken();
 			while (line.StartsWith(" ", "US-ASCII") || line.StartsWith("\t", "US-ASCII")) {
-				subbuffer.Append(line.GetBuffer(1));
+				subbuffer.Append(line);
 				if (!tokenizer.HasMoreElements()) {
 					lastLine = true;
 					break;
@@ -246,7 +244,7 @@ public class MimeMessage {
 		return sb.ToString();
 	}
 
-    public void SetContentType(string contentType) {
+    public virtual void SetContentType(string contentType) {
 		lock (this) {
 			ContentType = contentType;
 		}
@@ -254,7 +252,7 @@ public class MimeMessage {
 		AddReplaceHeader(header);
     }
 
-    public string GetContentType() {
+    public virtual string GetContentType() {
 		return contentType;
     }
 
@@ -347,7 +345,7 @@ public class MimeMessage {
 		return retHeader;
     }
 
-    public string GetBody() {
+    public virtual string GetBody() {
 		string body = null;
 		byte[] messageBody = null;
 

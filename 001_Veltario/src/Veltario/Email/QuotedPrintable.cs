@@ -61,7 +61,7 @@ namespace Veltario.Email
 		   lock (this)
 		   {
 			char[] hexDigits = new char[]{'0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F'};
-			char[] lineseparator = Environment.NewLine.ToCharArray();
+			char[] lineseparator = "\r\n".ToCharArray();
 			
 			char[] temp2;
 
@@ -152,7 +152,7 @@ namespace Veltario.Email
 		   lock (this)
 		   {
 			byte[] outputBuffer = new byte[(int) (contents.Length*1.1)];
-			char[] lineSep = Environment.NewLine.ToCharArray();
+			char[] lineSep = "\r\n".ToCharArray();
 			
 			byte[] temp;
 
