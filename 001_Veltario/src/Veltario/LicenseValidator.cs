@@ -6,7 +6,7 @@ namespace Veltario
 	internal sealed class LicenseValidator : LicenseBase
 	{
 		private LicenseValidator() : 
-			base("Email Factory for .NET", new Veltario.Licensing.LicenseValidator(new RsaSha1Signer(new LicenseKeyReader().Read("")), new Base64Encoder()))
+			base("Email Factory for .NET", new Veltario.Licensing.LicenseValidator(new RsaSha1Signer(new LicenseKeyReader().Read(PublicKey)), new Base64Encoder()))
 		{
 		}
 
@@ -27,6 +27,38 @@ namespace Veltario
 				}
 				return instance;
 			}
+		}
+
+		/// <summary>
+		/// The check as the POP3 components reach it.
+		/// </summary>
+		internal static LicenseValidator EngineUU
+		{
+			get { return Instance; }
+		}
+
+		/// <summary>
+		/// The check as the IMAP components reach it.
+		/// </summary>
+		internal static LicenseValidator Verifier
+		{
+			get { return Instance; }
+		}
+
+		/// <summary>
+		/// Verifies the licence key; throws when it is refused.
+		/// </summary>
+		internal void CheckUU(string licenseKey)
+		{
+			Verify(licenseKey);
+		}
+
+		/// <summary>
+		/// Verifies the licence key; throws when it is refused.
+		/// </summary>
+		internal void CheckLicensed(string licenseKey)
+		{
+			Verify(licenseKey);
 		}
 
 		private const string ProductName = "Email Factory for .NET";

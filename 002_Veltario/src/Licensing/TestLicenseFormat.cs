@@ -33,7 +33,7 @@ namespace Veltario.Licensing
 			// Exporting with true includes the private RSA values that FormatPrivateKey and
 			// signing need.
 			RSAParameters rsaParameters = rsa.ExportParameters( true );
-			DSAParameters dsaParameters = dsa.ExportParameters( false );
+			DSAParameters dsaParameters = dsa.ExportParameters( true );
 
 			// Each key is written and read as one line, so the round trip holds only if the
 			// formatted key text has no line breaks.

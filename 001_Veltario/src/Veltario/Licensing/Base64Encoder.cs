@@ -5,16 +5,26 @@ namespace Veltario.Licensing
 {
     public class Base64Encoder : TextCodecBase
     {
-        public string EncodeBase64(byte[] data)
+        public string Serialize(byte[] data)
         {
             Preconditions.ThrowIfNullDefault(data);
             return Convert.ToBase64String(data);
         }
 
-        public byte[] DecodeBase64(string data)
+        public byte[] Deserialize(string data)
         {
             Preconditions.ThrowIfNullDefault(data);
             return Convert.FromBase64String(data);
+        }
+
+        public string Format(byte[] data)
+        {
+            return Serialize(data);
+        }
+
+        public byte[] Parse(string data)
+        {
+            return Deserialize(data);
         }
     }
 }

@@ -18,7 +18,7 @@ namespace Veltario.Licensing
 		/// </summary>
 		/// <param name="buffer">The buffer to encode.</param>
 		/// <returns>String that represents the license</returns>
-		public string ToDashedHex(byte[] buffer)
+		public string Serialize(byte[] buffer)
 		{
 			Veltario.Util.Preconditions.ThrowIfNullDefault(buffer);
 			
@@ -37,7 +37,7 @@ namespace Veltario.Licensing
 		/// </summary>
 		/// <param name="data">The string to decode.</param>
 		/// <returns>byte[] that represents the decoded license</returns>
-		public byte[] FromDashedHex(string data)
+		public byte[] Deserialize(string data)
 		{
 			Veltario.Util.Preconditions.ThrowIfNullDefault(data);
 			
@@ -48,6 +48,16 @@ namespace Veltario.Licensing
 				byteArray[i] = byte.Parse(elements[i], System.Globalization.NumberStyles.HexNumber);
 			
 			return byteArray;
+		}
+
+		public string Format(byte[] buffer)
+		{
+			return Serialize(buffer);
+		}
+
+		public byte[] Parse(string data)
+		{
+			return Deserialize(data);
 		}
 	}
 }

@@ -12,7 +12,7 @@ namespace Veltario.Licensing {
   /// public and private keys to generate and verify the license
   /// key.
   /// </summary>
-  public class DsaSigner : ISignatureVerifier {
+  public class DsaSigner : ISigner {
     private readonly DSACryptoServiceProvider provider;
 
     /// <summary>
