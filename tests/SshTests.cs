@@ -1,6 +1,13 @@
 using System;
+using System.ComponentModel;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Veltario.Ssh;
 using Veltario.Ssh.Authentication;
+using Veltario.Ssh.Connection.Channels;
 using Veltario.Ssh.Transport;
 using Veltario.Ssh.Util;
 using Veltario.Util;
@@ -23,6 +30,170 @@ namespace Veltario.Tests
 		private static ConnectionParameters Server
 		{
 			get { return new ConnectionParameters(S.Host, S.SshPort, S.ConnectionTimeout); }
+		}
+
+		private static Ssh.Ssh NewSsh(string password, SshConfiguration config)
+		{
+			SshParameters parameters = new SshParameters(S.Host, S.SshPort, S.Username, password);
+			parameters.Timeout = S.ConnectionTimeout;
+			config.ConnectionConfig.AuthenticationConfig.AttemptsPause = 0;
+			return new Ssh.Ssh(parameters, config);
+		}
+
+		private static string ReadAll(Stream stream)
+		{
+			MemoryStream all = new MemoryStream();
+			stream.CopyTo(all);
+			return Encoding.ASCII.GetString(all.ToArray());
+		}
+
+		[Fact]
+		public void SshLogsInWithPasswordOrKeyboardInteractiveAndRefusesAWrongPassword()
+		{
+			using (Ssh.Ssh ssh = NewSsh(S.Password, new SshConfiguration()))
+			{
+				ssh.Connect();
+				Assert.True(ssh.Connected);
+				ssh.Disconnect();
+				Assert.False(ssh.Connected);
+			}
+			SshConfiguration kbi = new SshConfiguration();
+			kbi.ConnectionConfig.AuthenticationConfig.RemoveClient(AuthenticationMethods.PASSWORD);
+			using (Ssh.Ssh ssh = NewSsh(S.Password, kbi))
+			{
+				ssh.Connect();
+				Assert.True(ssh.Connected);
+				ssh.Disconnect();
+			}
+			using (Ssh.Ssh ssh = NewSsh("wrong-" + S.Password, new SshConfiguration()))
+			{
+				SshAuthenticationException e = Assert.Throws<SshAuthenticationException>(() => ssh.Connect());
+				Assert.Equal(S.Username, e.Username);
+				Assert.False(ssh.Connected);
+			}
+		}
+
+		[Fact]
+		public void ExecRunsACommandAndRekeysWhenTheServerAsks()
+		{
+			// 3des-cbc so that the server's RekeyLimit (1M) makes it re-key during the output.
+			SshConfiguration config = new SshConfiguration();
+			config.ConnectionConfig.TransportConfig.EncryptionAlgorithms = new string[] { "3des-cbc" };
+			using (Ssh.Ssh ssh = NewSsh(S.Password, config))
+			{
+				ssh.InitReader = false;
+				ssh.Connect();
+				ssh.RequestExec("echo $USER; head -c 3000000 /dev/zero | tr '\\0' x; echo; echo done");
+				string output = ReadAll(ssh.GetStream());
+				Assert.StartsWith(S.Username + "\n" + new string('x', 3000000) + "\ndone", output);
+				ssh.Disconnect();
+			}
+		}
+
+		[Fact]
+		public void ShellSessionSendsCommandsAndWaitsForPrompts()
+		{
+			SshSession session = new SshSession(S.Host, S.SshPort, S.Username, S.Password);
+			session.Connect(S.ConnectionTimeout);
+			try
+			{
+				// The echo holds the default prompt "$", which must not end the reply early.
+				Assert.Contains("/home/" + S.Username, session.Send("echo $HOME"));
+				Assert.Contains("42", session.SendWait("expr 40 + 2", "[0-9]+\\s*\\r?\\n.*\\$", true));
+				Assert.Throws<SshTaskTimeoutException>(() => session.SendWait("sleep 10", "never shown", 1500));
+			}
+			finally
+			{
+				session.Disconnect();
+			}
+			SshSession wrongPrompt = new SshSession(S.Host, S.SshPort, S.Username, S.Password);
+			wrongPrompt.SetShellPrompt("no such prompt>", false);
+			Assert.Throws<SshTaskTimeoutException>(() => wrongPrompt.Connect(1500));
+			wrongPrompt.Disconnect();
+		}
+
+		[Fact]
+		public void ScriptRunsItsTasksInOrderWithEvents()
+		{
+			using (Ssh.Ssh ssh = NewSsh(S.Password, new SshConfiguration()))
+			{
+				SshScript script = new SshScript(ssh);
+				StringBuilder events = new StringBuilder();
+				script.SshTaskStartedEvent += (o, a) => events.Append("start " + a.Task.Name + ";");
+				script.SshTaskEndedEvent += (o, a) => events.Append("end " + a.Task.Name + ";");
+				script.AddTask(new SshTask("one", "$", "echo first", "$"));
+				script.AddTask(new SshTask("two", "$", "echo second", "$"));
+				ssh.Connect();
+				for (int i = 0; i < 100 && !script.IsComplete; i++)
+					Thread.Sleep(100);
+				Assert.True(script.IsComplete);
+				Assert.Contains("first", script["one"].Response);
+				Assert.Contains("second", script["two"].Response);
+				Assert.Equal("start one;end one;start two;end two;", events.ToString());
+				ssh.Disconnect();
+			}
+		}
+
+		[Fact]
+		public void ServerClosingRaisesTheDisconnectedEvent()
+		{
+			using (Ssh.Ssh ssh = NewSsh(S.Password, new SshConfiguration()))
+			{
+				ManualResetEvent disconnected = new ManualResetEvent(false);
+				ssh.SshDisconnectedEvent += (o, a) => disconnected.Set();
+				ssh.Connect();
+				byte[] kill = Encoding.ASCII.GetBytes("kill -9 $PPID\n");
+				ssh.GetStream().Write(kill, 0, kill.Length);
+				Assert.True(disconnected.WaitOne(10000));
+				Assert.False(ssh.Connected);
+			}
+		}
+
+		[Fact]
+		public void TunnelReachesALocalListener()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			try
+			{
+				int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+				SshParameters parameters = new SshParameters(S.Host, S.SshPort, S.Username, S.Password);
+				IpClientSsh tunnel = new IpClientSsh(parameters, S.Host, port);
+				tunnel.Connect();
+				using (TcpClient accepted = listener.AcceptTcpClient())
+				{
+					byte[] hello = Encoding.ASCII.GetBytes("through the tunnel");
+					tunnel.Stream.Write(hello, 0, hello.Length);
+					tunnel.Stream.Close();
+					Assert.Equal("through the tunnel", ReadAll(accepted.GetStream()));
+				}
+				tunnel.Disconnect();
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void RemoteForwardDeliversConnectionsMadeToTheServerPort()
+		{
+			using (Ssh.Ssh ssh = NewSsh(S.Password, new SshConfiguration()))
+			{
+				ssh.Connect();
+				RemotePort forward = ssh.ForwardRemotePort(S.Host, 0);
+				Assert.True(forward.Port > 0);
+				using (TcpClient client = new TcpClient(S.Host, forward.Port))
+				{
+					TcpChannel channel = forward.Accept();
+					byte[] hello = Encoding.ASCII.GetBytes("forwarded back");
+					client.GetStream().Write(hello, 0, hello.Length);
+					client.Client.Shutdown(SocketShutdown.Send);
+					Assert.Equal("forwarded back", ReadAll(channel.GetStream()));
+					Assert.Equal(forward.Port, channel.Port);
+				}
+				ssh.Disconnect();
+			}
 		}
 
 		[Theory]

@@ -43,7 +43,7 @@ namespace Veltario.Ssh
 			lock (this) 
 			{
 				try {
-					connectionClient = Ssh.Connection.ConnectionClient.Create(
+					connectionClient = Veltario.Ssh.Connection.ConnectionClient.Create(
 						sshParameters.ConnectionParameters, sshParameters.User, config.ConnectionConfig);
 					conn = connectionClient.OpenRemoteConnection(hostname, port);
 					stream = conn.GetStream();
@@ -83,7 +83,7 @@ namespace Veltario.Ssh
 
 		private readonly SshParameters sshParameters;
 		private readonly SshConfiguration config;
-		private Ssh.Connection.ConnectionClient connectionClient=null;
-		private Ssh.Connection.Channel conn=null;
+		private Veltario.Ssh.Connection.ConnectionClient connectionClient=null;
+		private Veltario.Ssh.Connection.Channel conn=null;
 	}
 }

@@ -419,6 +419,12 @@ namespace Veltario.Ssh {
                 _session.Dispose();
 
                 _conn.Dispose();
+                _conn = null;
+
+                foreach (RemotePort forward in _forwards) {
+                    forward.Dispose();
+                }
+                _forwards.Clear();
 
                 SshDisconnectedEvent(this, new SshDisconnectedEventArgs(Hostname, Port));
             }
@@ -473,7 +479,12 @@ namespace Veltario.Ssh {
                 AssertConnected();
 
                 try {
+                    // A session runs one shell or command, and Connect started a shell: the
+                    // command gets a session of its own, which the reader and GetStream follow.
+                    _session.Dispose();
+                    _session = _conn.OpenSession();
                     _session.Exec(command, false);
+                    StartReader();
                 } catch (Exception e) {
                     throw new SshException(e.Message, e);
                 }
@@ -486,7 +497,24 @@ namespace Veltario.Ssh {
             }
         }
 
+        public RemotePort ForwardRemotePort(String address, int port) {
+            Assert.NotNull(address);
+
+            lock (this) {
+                AssertConnected();
+
+                try {
+                    RemotePort forward = _conn.ForwardRemotePort(address, port);
+                    _forwards.Add(forward);
+                    return forward;
+                } catch (Exception e) {
+                    throw new SshException(e.Message, e);
+                }
+            }
+        }
+
         private void run() {
+            Veltario.Ssh.Connection.ConnectionClient conn = _conn;
             try {
                 global::System.IO.Stream stream = GetStream();
 
@@ -496,6 +524,13 @@ namespace Veltario.Ssh {
                 }
             } catch (Exception) {
                 //Swallow any exceptions.
+            }
+
+            // The server closed the connection (Disconnect clears _conn before it reports).
+            lock (this) {
+                if (conn == _conn && conn.IsClosed) {
+                    SshDisconnectedEvent(this, new SshDisconnectedEventArgs(Hostname, Port));
+                }
             }
         }
     }

@@ -90,7 +90,7 @@ namespace Veltario.Ssh
 
 		/// <summary>Sets processing timeout.</summary>
 		///
-		/// <value>processing timeout to set in seconds.</value>
+		/// <value>processing timeout to set in milliseconds.</value>
 		///
 		/// <exception cref="ArgumentException"> if processing timeout is set to
 		/// a value less than 0.</exception>

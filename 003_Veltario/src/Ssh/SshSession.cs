@@ -107,18 +107,18 @@ namespace Veltario.Ssh
 			stream.Flush();
 		}
 
-		private string SendWait(string name, string cmd, string prompt,
+		private string SendWait(string startPrompt, string cmd, string prompt,
 			bool regex, long timeout)
 		{
-			SshTask task = AddTask(name, cmd, prompt, regex, timeout);
+			SshTask task = AddTask(startPrompt, cmd, prompt, regex, timeout);
 			Wait(task);
 			return task.Response;
 		}
 
-		private SshTask AddTask(string name, string cmd, string prompt,
+		private SshTask AddTask(string startPrompt, string cmd, string prompt,
       bool regex, long timeout)
 		{
-			SshTask task = new SshTask(name, cmd, prompt);
+			SshTask task = new SshTask(startPrompt, cmd, prompt);
 			task.Terminator = commandTerminator;
 			task.IsStartPromptRegex = regex;
 			task.IsEndPromptRegex = regex;
@@ -130,7 +130,16 @@ namespace Veltario.Ssh
 
 		private void Wait(SshTask task)
 		{
-			while (!task.IsComplete) Thread.Sleep(500);
+			// SshTask times only a running task; one waiting for its start prompt is timed here.
+			for (long waited = 0; !task.IsComplete; waited += 500)
+			{
+				if (task.IsActive && waited >= task.Timeout)
+				{
+					task.Cancel();
+					throw new SshTaskTimeoutException(task);
+				}
+				Thread.Sleep(500);
+			}
 			if (task.IsTimedOut) throw new SshTaskTimeoutException(task);
 		}
 

@@ -139,7 +139,11 @@ public class SshTask {
     else if (IsRunning) {
       _response.Append(e.Data);
 
-      if (_endPrompt.Match(_response.ToString()))
+      // The first line is the echo of the command, which may hold the prompt's text.
+      String response = _response.ToString();
+      int echo = response.IndexOf('\n');
+
+      if (echo >= 0 && _endPrompt.Match(response.Substring(echo + 1)))
         Status = COMPLETE;
     }
   }

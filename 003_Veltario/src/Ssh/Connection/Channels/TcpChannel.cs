@@ -128,9 +128,7 @@ public class TcpChannel : Channel {
 
         Parameters parameters = Parameters.CreateClientParameters(_open, response);
 
-        TcpRequestData data = TcpRequestData.RestoreFrom(response.Data);
-
-        _channel = new TcpChannel(parameters, _connection, data);
+        _channel = new TcpChannel(parameters, _connection, _data);
 
         _waitForChannel.Value = true;
 
@@ -211,7 +209,7 @@ public class TcpChannel : Channel {
     }
 
     public Channel OpenChannel(SshMsgChannelOpen request, long localNo, Connection connection) {
-      SshMsgChannelOpenConfirmation confirm = new SshMsgChannelOpenConfirmation(request.SenderChannel, localNo, _windowSize, _packetSize, request.Data);
+      SshMsgChannelOpenConfirmation confirm = new SshMsgChannelOpenConfirmation(request.SenderChannel, localNo, _windowSize, _packetSize, new byte[0]);
       Parameters parameters = Parameters.CreateServerParameters(request, confirm);
       TcpChannel.TcpRequestData data = TcpChannel.TcpRequestData.RestoreFrom(request.Data);
 

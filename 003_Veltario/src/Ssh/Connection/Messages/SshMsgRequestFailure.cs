@@ -53,7 +53,7 @@ public sealed class SshMsgRequestFailure : Message, ConnectionDispatchable
     public void Accept(ConnectionDispatcher dispatcher)
     {
         Assert.NotNull(dispatcher);
-        dispatcher.OnSsgMsgRequestFailure(this);
+        dispatcher.OnSshMsgRequestFailure(this);
     }
 
     /// <summary>
