@@ -20,14 +20,15 @@ namespace Veltario.Email
 			{
 				int b = this.ReadByte();
 
-				// receive '\r' or end of stream
-				if (b == 13 || b == -1) 
+				// receive '\n' or end of stream
+				if (b == 10 || b == -1) 
 				{
 					break;
 				}
 
-				// received character
-				sb.Append((char)b);
+				// received character, less the '\r' of the CRLF
+				if (b != 13)
+					sb.Append((char)b);
 			}
 
 			return sb.ToString();

@@ -1,0 +1,75 @@
+using System;
+using System.Net.Sockets;
+
+namespace Veltario.Email
+{
+	public class SmtpConnectedEventArgs : System.EventArgs 
+	{	
+		public readonly string Host = null;
+
+		public readonly int Port = 25;
+
+		public SmtpConnectedEventArgs(string host, int port)
+		{
+			Host = host;
+			Port = port;
+		}
+	}
+
+	public class SmtpDisconnectedEventArgs : System.EventArgs
+	{
+		public readonly string Host;
+
+		public SmtpDisconnectedEventArgs(string host) 
+		{
+			Host = host;
+		}
+	}
+
+	public class SmtpDataReceivedEventArgs : System.EventArgs
+	{
+		public readonly string Response;
+
+		public SmtpDataReceivedEventArgs(string response) 
+		{
+			Response = response;
+		}
+	}
+
+	public class SmtpCommandSentEventArgs : System.EventArgs
+	{
+		public readonly string Command = null;
+
+		public SmtpCommandSentEventArgs(string command) 
+		{
+			Command = command;
+		}
+	}
+
+	public class SmtpOutputStream : NetworkStream
+	{
+		private Smtp smtp = null;
+
+		public SmtpOutputStream(Smtp smtp, Socket client) : base(client)
+		{
+			this.Smtp = smtp;
+		}
+
+		private Smtp Smtp
+		{
+			get { lock (this) { return this.smtp; } }
+			set { lock (this) { this.smtp = value; } }
+		}
+	}
+
+	public class SmtpException : Exception
+	{
+		public SmtpException(string msg) : base(msg)
+		{
+		}
+
+		public SmtpException(string msg, Exception cause) : base(msg, cause)
+		{
+		}
+	}
+}
