@@ -33,6 +33,7 @@ namespace Veltario.Email
 				options.AllowedAlgorithms = SslAlgorithms.SECURE_CIPHERS;
 				options.Entity = ConnectionEnd.Client;
 				options.VerificationType = CredentialVerification.Auto;
+				options.Verifier = new CertVerifyEventHandler(this.OnVerify);
 
 				while (true) 
 				{
@@ -57,6 +58,7 @@ namespace Veltario.Email
 					this.client.Connect(remoteEP);   
 					this.input = new SecureSmtpInputStream(this.client, this, this.client.GetSocket());
 					this.output = new SecureSmtpOutputStream(this.client, this, this.client.GetSocket());
+					this.OnConnected(this, new SmtpConnectedEventArgs(this.Hostname, this.Port));
 						
 					this.ReadResponse();
 
@@ -74,13 +76,13 @@ namespace Veltario.Email
 					try
 					{
 						SendCommand(this.output, "EHLO " + hAddress);
+						this.ReadResponse();
 					}
 					catch (Exception oops)
 					{
 						SendCommand(this.output, "HELO " + hAddress);
+						this.ReadResponse();
 					}
-					
-					this.ReadResponse();
 
 					if (this.mode == ConnectionType.STARTTLS)
 					{
