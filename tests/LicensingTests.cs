@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Security.Cryptography;
 using Veltario.Licensing;
+using Veltario.Util.CLI;
 using Xunit;
 
 namespace Veltario.Tests
@@ -104,6 +106,67 @@ namespace Veltario.Tests
 			{
 				Console.SetIn(input);
 				Environment.CurrentDirectory = cwd;
+				Directory.Delete(dir, true);
+			}
+		}
+	
+		[Fact]
+		public void CommandLineParsesOptionsAndGivesUsage()
+		{
+			MutualyExclusiveOption type = new MutualyExclusiveOption(new string[] { "-rsa", "-dsa" }, true, int.MaxValue);
+			PairOption file = new PairOption("-file", "output file", true, int.MaxValue);
+			SingleOption verbose = new SingleOption("-v", false, 0);
+			CommandLine cmd = new CommandLine(new IOption[] { type, file, verbose });
+			Assert.Equal("-rsa|-dsa -file <output file> [-v]", cmd.ToString());
+
+			cmd.Arguments = new string[] { "-file", "out", "-dsa" };
+			Assert.Equal(new string[] { "-dsa", "out", null }, new string[] { cmd[type], cmd[file], cmd[verbose] });
+			cmd.Arguments = new string[] { "-v", "-rsa", "-file", "-v" };
+			Assert.Equal(new string[] { "-rsa", "-v", "-v" }, new string[] { cmd[type], cmd[file], cmd[verbose] });
+
+			Assert.Throws<ArgumentException>(() => cmd.Arguments = new string[] { "-rsa" });
+			Assert.Throws<ArgumentException>(() => cmd.Arguments = new string[] { "-file", "out" });
+			Assert.Throws<ArgumentException>(() => cmd.Arguments = new string[] { "-rsa", "-file" });
+			Assert.Throws<ArgumentException>(() => cmd.Arguments = new string[] { "-rsa", "-dsa", "-file", "out" });
+		}
+
+		private static string KeyGeneration(string dir, string args)
+		{
+			string root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(LicensingTests).Assembly.Location), "../../../.."));
+			ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(root, "tools/KeyGenerationApp/bin/Debug/net48/KeyGenerationApp.exe") + " " + args);
+			start.UseShellExecute = false;
+			start.RedirectStandardOutput = true;
+			start.WorkingDirectory = dir;
+			using (Process p = Process.Start(start))
+			{
+				string output = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				return output;
+			}
+		}
+
+		[Fact]
+		public void KeyGenerationAppWritesKeyFilesThatParseBack()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "veltario-kg-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				Assert.Equal("", KeyGeneration(dir, "-rsa -file lic"));
+				Assert.Equal("", KeyGeneration(dir, "-file lic -dsa"));
+				RSAParametersFormat rsaFormat = new RSAParametersFormat();
+				ICrypter signer = new RSACrypter(rsaFormat.ParsePrivateKey(File.ReadAllText(Path.Combine(dir, "lic.rsa.prv"))));
+				ICrypter checker = new RSACrypter(rsaFormat.ParsePublicKey(File.ReadAllText(Path.Combine(dir, "lic.rsa.pub"))));
+				Assert.True(checker.Verify(new byte[] { 1, 2, 3 }, signer.Sign(new byte[] { 1, 2, 3 })));
+				DSAParametersFormat dsaFormat = new DSAParametersFormat();
+				signer = new DSACrypter(dsaFormat.ParsePrivateKey(File.ReadAllText(Path.Combine(dir, "lic.dsa.prv"))));
+				checker = new DSACrypter(dsaFormat.ParsePublicKey(File.ReadAllText(Path.Combine(dir, "lic.dsa.pub"))));
+				Assert.True(checker.Verify(new byte[] { 1, 2, 3 }, signer.Sign(new byte[] { 1, 2, 3 })));
+
+				Assert.Equal("Usage: -rsa|-dsa -file <output file>", KeyGeneration(dir, "-rsa").Trim());
+			}
+			finally
+			{
 				Directory.Delete(dir, true);
 			}
 		}
