@@ -48,10 +48,12 @@ for s in tests/servers/*.sh; do
 done
 
 set +e
+LOG=$(mktemp)
 xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
-	tests/bin/Debug/net48/Veltario.Tests.dll -noshadow "$@" | tee "$BASE/xunit.log"
+	tests/bin/Debug/net48/Veltario.Tests.dll -noshadow "$@" | tee "$LOG"
 rc=${PIPESTATUS[0]}
 set -e
-sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$BASE/xunit.log" |
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$LOG" |
 	awk '{ t += $1; e += $2; f += $3; s += $4 } END { printf "%d passed, %d failed, %d skipped\n", t - e - f - s, e + f, s }'
+rm -f "$LOG"
 exit $rc
