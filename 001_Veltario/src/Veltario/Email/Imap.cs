@@ -309,7 +309,8 @@ namespace Veltario.Email
 					this.OnDataReceived(this, ev);
 
 					// Authenticate.
-					this.LoginPASS();
+					if (this.AuthMode == AUTH_CRAM_MD5) this.loginCRAMMD5();
+					else this.LoginPASS();
 
 					// Open the inbox.
 					this.IssueCommand("SELECT INBOX");
@@ -441,8 +442,9 @@ namespace Veltario.Email
 					Base64 encoder = new Base64();
 					byte[] decodedChallenge = encoder.Decode(challenge.ToCharArray());
 
-					// Encode the username.
-					string user = this.username;
+					// Encode the username and the HMAC-MD5 digest of the challenge keyed with the password.
+					byte[] digest = new System.Security.Cryptography.HMACMD5(ENC.GetBytes(this.password)).ComputeHash(decodedChallenge);
+					string user = this.username + " " + BitConverter.ToString(digest).Replace("-", "").ToLower();
 					char[] encodedChallenge = encoder.Encode(ENC.GetBytes(user));
 
 					// Create the response
@@ -643,6 +645,8 @@ namespace Veltario.Email
 					{
 						throw new ImapException("IO error occured while communicating with server.\n" + e.ToString());
 					}
+					if( response.StartsWith(tag + " BAD ") || response.StartsWith(tag + " NO ") )
+						throw new ImapException(response);
 				}
 
 				// Notify the user of the results.
@@ -1340,12 +1344,16 @@ namespace Veltario.Email
 					throw new ImapException(line);
 
 				// Send the message literal.
-				output.Write(System.Text.Encoding.ASCII.GetString(test));
+				output.Write(test, 0, test.Length);
 				output.Write(CRLF);
 				output.Flush();
 
-				line = input.ReadLine();
-				response.Append(line + CRLF);
+				// Read up to the tagged reply.
+				do
+				{
+					line = input.ReadLine();
+					response.Append(line + CRLF);
+				} while (!line.StartsWith(tag + " "));
 				if (line.StartsWith(tag + " BAD "))
 				   throw new ImapException(line);
 				else if (line.StartsWith(tag + " NO "))

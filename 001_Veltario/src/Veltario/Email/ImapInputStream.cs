@@ -63,6 +63,7 @@ namespace Veltario.Email
         {
             // Stored through the property, so the assignment takes the same lock as later reads.
             Imap = imap;
+            client.ReceiveTimeout = client.SendTimeout = imap.Timeout;
         }
 			
         /// <summary>
@@ -76,13 +77,12 @@ namespace Veltario.Email
 		    // character comes back as several separate chars.
 		    while((b = base.ReadByte()) != '\n') 
             {
-			    // A CR, like end of stream (-1), ends the line and is dropped; any byte after the
-			    // CR is left for the next call. Example: bytes "A1 OK\r\n" return "A1 OK" and
-			    // leave the LF unread.
-			    if(b == '\r' || b == -1) break;
+			    // The LF ends the line and the CR before it is dropped: bytes "A1 OK\r\n"
+			    // return "A1 OK". The end of the stream ends the read with an error.
+			    if(b == -1) throw new System.IO.IOException("Connection closed by the server.");
 			    sb.Append((Char)b);
 		    }
-		    return sb.ToString();
+		    return sb.ToString().TrimEnd('\r');
 	    }
     }
 }

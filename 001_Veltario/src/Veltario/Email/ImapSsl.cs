@@ -76,11 +76,13 @@ namespace Veltario.Email
         /// <summary>Creates a new Imap object.</summary>
         public ImapSsl(System.ComponentModel.IContainer container) : base(container)
         {
+            Port = DEFAULT_PORT;
         }
 
         /// <summary>Creates a new Imap object.</summary>
         public ImapSsl()
         {
+            Port = DEFAULT_PORT;
         }
 
         /// <summary>

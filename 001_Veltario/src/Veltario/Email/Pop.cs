@@ -337,6 +337,8 @@ namespace Veltario.Email {
 							response = input.ReadLine();
 							// if a '.' is encountered we have reached the end of the message
 							if (response == ".") break;
+							// undo the dot-stuffing of a line that begins with a '.'
+							if (response.StartsWith(".")) response = response.Substring(1);
 							message.Append(response);
 							message.Append("\r\n");
 						}
@@ -440,9 +442,9 @@ namespace Veltario.Email {
 					}
 				
 					// read bytes until we encounter the end of message sequence
-					// or the transfer is interrupted
+					// or the transfer is interrupted; the status line's CRLF has just been read
 					int c = 0;
-					int index = 0;
+					int index = 2;
 					while( !(interrupted) && (index != end_of_message.Length) ) {
 						c = input.ReadByte();
 						if (c == -1) break;
@@ -500,9 +502,9 @@ namespace Veltario.Email {
 		/// </summary>
 		private static byte[] stripRFC822(byte[] message) {
 			MemoryStream byte_array = new MemoryStream();
-			// our finite state machine's current state
-			byte prev_byte = (byte) 0;
-			byte curr_byte = (byte) 0;
+			// our finite state machine's current state: at the start of a line
+			byte prev_byte = CR;
+			byte curr_byte = LF;
 			byte input_byte;
 			bool found_dot = false;
 			

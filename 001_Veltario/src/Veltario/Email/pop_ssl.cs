@@ -30,11 +30,12 @@ namespace Veltario.Email
 
 		public PopSsl(IContainer container) : base(container)
 		{
+			Port = DEFAULT_PORT;
 		}
 
 		public PopSsl() : base()
 		{
-			
+			Port = DEFAULT_PORT;
 		}
 
 		public PopSsl(string hostname, string username, string password) : this (hostname, DEFAULT_PORT, username, password)
@@ -146,31 +147,6 @@ namespace Veltario.Email
 		public SecurePopInputStream(SecureSocket connection, Pop pop, Socket client) : base(pop, client)
 		{
 			this.connection = connection;
-		}
-
-		public override string ReadLine() 
-		{
-			if (this.Pop.Authenticated) 
-			{
-				return base.ReadLine();
-			}
-			
-			StringBuilder sb = new StringBuilder();
-			byte[] buffer = new byte[1024];
-			int bytes = this.Connection.Receive(buffer);
-			while (bytes > 0) 
-			{
-				string response = (sb.Append(Encoding.ASCII.GetString(buffer, 0, bytes))).ToString();
-
-				if (EndsWithTerminator(response)) 
-				{
-					break;
-				}
-
-				bytes = this.Connection.Receive(buffer);
-			}
-
-			return sb.ToString();
 		}
 
 		public override int Read(byte[]buffer, int offset, int size)

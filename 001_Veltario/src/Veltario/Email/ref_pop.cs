@@ -67,6 +67,7 @@ namespace Veltario.Email
 		public PopInputStream(Pop pop, Socket client) : base(client)
 		{
 			this.Pop = pop;
+			client.ReceiveTimeout = client.SendTimeout = pop.Timeout;
 		}
 
 		public virtual string ReadLine() 
@@ -78,19 +79,14 @@ namespace Veltario.Email
 			{
 				b = this.ReadByte();
 
-				// receive '\n'
+				// receive '\n': the line ends, and the '\r' before it is dropped
 				if (b == '\n') 
-				{
-					continue;
-				}
-				// receive '\r'
-				else if (b == '\r') 
 				{
 					break;
 				}
 				else if (b == -1) 
 				{
-					break;
+					throw new System.IO.IOException("Connection closed by the server.");
 				}
 					// received character
 				else 
@@ -98,7 +94,7 @@ namespace Veltario.Email
 					sb.Append((char)b);
 				}
 			}
-			return sb.ToString();
+			return sb.ToString().TrimEnd('\r');
 		}
 
 		protected Pop Pop
