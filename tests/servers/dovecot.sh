@@ -20,6 +20,7 @@ ssl = yes
 ssl_cert = <$(setting BaseDir)/tls/server.crt
 ssl_key = <$(setting BaseDir)/tls/server.key
 disable_plaintext_auth = no
+auth_failure_delay = 0
 auth_mechanisms = plain login cram-md5 apop
 passdb {
   driver = passwd-file

@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using Org.Mentalis.Security.Ssl;
+using Veltario.Email;
+using Xunit;
+
+namespace Veltario.Tests
+{
+	/// <summary>Pop and PopSsl against dovecot, behind the licence check as ImapTests.</summary>
+	public class PopTests
+	{
+		private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+		private readonly TestSettings settings = TestSettings.Current;
+
+		[Fact]
+		public void ConnectIsRefusedForTheLicence()
+		{
+			Assert.Throws<PopException>(() => new Pop(settings.Host, settings.Username, settings.Password) { Port = settings.PopPort }.Connect());
+			Assert.Throws<PopException>(() => new PopSsl(settings.Host, settings.PopsPort, settings.Username, settings.Password).Connect());
+		}
+
+		/// <summary>The connected socket and streams of a refused Connect; returns the greeting.</summary>
+		private string Open(Pop pop, Socket socket, PopInputStream input, PopOutputStream output)
+		{
+			typeof(Pop).GetField("sock", Private).SetValue(pop, socket);
+			typeof(Pop).GetField("input", Private).SetValue(pop, input);
+			typeof(Pop).GetField("output", Private).SetValue(pop, output);
+			string greeting = input.ReadLine();
+			Assert.StartsWith("+OK", greeting);
+			return greeting;
+		}
+
+		private Pop Open(string method, string password)
+		{
+			Pop pop = new Pop(settings.Host, settings.Username, password) { Timeout = settings.ReadingTimeout };
+			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			socket.Connect(settings.Host, settings.PopPort);
+			Login(pop, method, Open(pop, socket, new PopInputStream(pop, socket), new PopOutputStream(pop, socket)));
+			return pop;
+		}
+
+		private static void Login(Pop pop, string method, string greeting)
+		{
+			try
+			{
+				typeof(Pop).GetMethod(method, Private).Invoke(pop, new object[] { greeting });
+			}
+			catch (TargetInvocationException e)
+			{
+				throw e.InnerException;
+			}
+		}
+
+		[Fact]
+		public void StatListUidlTopRetrDele()
+		{
+			// A message delivered into the account's maildir, with lines that POP3 dot-stuffs.
+			string subject = Guid.NewGuid().ToString("N");
+			string body = "first\r\n.one dot\r\n..two dots\r\n.\r\nlast\r\n";
+			string dir = Path.Combine(settings.BaseDir, "dovecot/mail/" + settings.Username + "/new");
+			File.WriteAllText(Path.Combine(dir, subject + ".test"), "Subject: " + subject + "\r\n\r\n" + body);
+
+			Pop pop = Open("LoginPASS", settings.Password);
+			int n = pop.GetMessageCount();
+			Assert.True(n >= 1);
+			Assert.Equal(("Subject: " + subject + "\r\n\r\n" + body).Length, pop.GetMessageSize(n));
+			Assert.Matches("^[0-9a-f]{16}$", pop.GetUid(n));
+			Assert.Equal("Subject: " + subject + "\r\n\r\nfirst\r\n.one dot\r\n", pop.GetTop(n, 2));
+			EmailMessage message = pop.GetMessage(n);
+			Assert.Equal(subject, message.Subject);
+			Assert.Equal(body, message.GetBody());
+			pop.DeleteMessage(n);
+			pop.Disconnect();
+
+			pop = Open("LoginPASS", settings.Password);
+			Assert.Equal(n - 1, pop.GetMessageCount());
+			Assert.Throws<PopException>(() => pop.GetMessage(n));
+			pop.Disconnect();
+		}
+
+		[Fact]
+		public void ApopAndWrongPasswords()
+		{
+			Pop pop = Open("LoginAPOP", settings.Password);
+			Assert.True(pop.Authenticated);
+			Assert.True(pop.GetMessageCount() >= 0);
+			pop.Disconnect();
+			Assert.Throws<PopException>(() => Open("LoginAPOP", "wrong"));
+			Assert.Throws<PopException>(() => Open("LoginPASS", "wrong"));
+		}
+
+		[Theory]
+		[InlineData(PopSsl.ConnectionType.IMPLICIT_SSL)]
+		[InlineData(PopSsl.ConnectionType.STARTTLS)]
+		public void PopSslOverTls(PopSsl.ConnectionType mode)
+		{
+			// What PopSsl.Connect sets up, the certificate checked against the name it carries.
+			PopSsl pop = new PopSsl("localhost", settings.Username, settings.Password) { CurrentConnectionType = mode, Timeout = settings.ReadingTimeout };
+			SecurityOptions options = new SecurityOptions(mode == PopSsl.ConnectionType.IMPLICIT_SSL ? SecureProtocol.Tls1 : SecureProtocol.None);
+			options.VerificationType = CredentialVerification.Auto;
+			options.CommonName = pop.Hostname;
+			SocketSsl client = new SocketSsl(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, options);
+			client.Connect(new IPEndPoint(IPAddress.Parse(settings.Host), mode == PopSsl.ConnectionType.IMPLICIT_SSL ? settings.PopsPort : settings.PopPort));
+			typeof(PopSsl).GetField("client", Private).SetValue(pop, client);
+			string greeting = Open(pop, client.GetSocket(), new SecurePopInputStream(client, pop, client.GetSocket()),
+				new SecurePopOutputStream(client, pop, client.GetSocket()));
+			if (mode == PopSsl.ConnectionType.STARTTLS)
+			{
+				pop.IssueCommand("STLS");
+				options.Protocol = SecureProtocol.Tls1;
+				client.ChangeSecurityProtocol(options);
+			}
+
+			Login(pop, "LoginAPOP", greeting);
+			Assert.True(pop.GetMessageCount() >= 0);
+			pop.Disconnect();
+		}
+	}
+}
