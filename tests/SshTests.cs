@@ -18,8 +18,11 @@ using BigInteger = Veltario.Util.BigInteger;
 namespace Veltario.Tests
 {
 	/// <summary>
-	/// The SSH core against the test sshd (tests/servers/sshd.sh) on 127.0.0.1.
+	/// The SSH core against the test sshd (tests/servers/sshd.sh) on 127.0.0.1. The collection
+	/// keeps other users of the evaluation clock (SSH and SFTP share one) from running while a
+	/// test sets it back.
 	/// </summary>
+	[Collection("Infralution evaluation clock")]
 	public class SshTests
 	{
 		private static TestSettings S
@@ -45,6 +48,24 @@ namespace Veltario.Tests
 			MemoryStream all = new MemoryStream();
 			stream.CopyTo(all);
 			return Encoding.ASCII.GetString(all.ToArray());
+		}
+
+		[Fact]
+		public void SshRefusesToStartWhenTheEvaluationHasExpired()
+		{
+			string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+				"Infralution", "C85A63EE-E286-406d-ABCD-C8F221AFE2CE.eval");
+			new Ssh.Ssh();
+			string record = File.ReadAllText(file);
+			try
+			{
+				File.WriteAllText(file, DateTime.UtcNow.AddDays(-31).ToString("o"));
+				Assert.Throws<LicenseException>(() => new Ssh.Ssh());
+			}
+			finally
+			{
+				File.WriteAllText(file, record);
+			}
 		}
 
 		[Fact]
@@ -227,6 +248,44 @@ namespace Veltario.Tests
 			config.EncryptionAlgorithms = new string[] { "blowfish-cbc" };
 			TransportException e = Assert.Throws<TransportException>(() => new TransportClient(Server, config));
 			Assert.Contains("no matching encryption algorithm", e.Message);
+		}
+
+		[Fact]
+		public void TransportRefusesAPacketWithACorruptedMac()
+		{
+			// A relay to the server that flips the last byte (the MAC) of the next server chunk.
+			TcpListener relay = new TcpListener(IPAddress.Loopback, 0);
+			relay.Start();
+			bool corrupt = false;
+			new Thread(() =>
+			{
+				TcpClient client = relay.AcceptTcpClient();
+				TcpClient server = new TcpClient(S.Host, S.SshPort);
+				new Thread(() => { try { client.GetStream().CopyTo(server.GetStream()); } catch (Exception) { } }) { IsBackground = true }.Start();
+				byte[] buffer = new byte[65536];
+				try
+				{
+					for (int n; (n = server.GetStream().Read(buffer, 0, buffer.Length)) > 0; )
+					{
+						if (corrupt)
+							buffer[n - 1] ^= 1;
+						corrupt = false;
+						client.GetStream().Write(buffer, 0, n);
+					}
+				}
+				catch (Exception)
+				{
+				}
+			}) { IsBackground = true }.Start();
+			int port = ((IPEndPoint)relay.LocalEndpoint).Port;
+			using (TransportClient transport = new TransportClient(new ConnectionParameters(S.Host, port, S.ConnectionTimeout), new TransportConfiguration()))
+			{
+				corrupt = true;
+				TransportException e = Assert.Throws<TransportException>(() => transport.RequestService("ssh-userauth"));
+				Assert.Equal("MAC error", e.Message);
+				Assert.True(transport.IsClosed);
+			}
+			relay.Stop();
 		}
 
 		[Fact]
