@@ -18,8 +18,6 @@ namespace Veltario.Util
 			FINE,
 			/// <summary>Informational messages.</summary>
 			INFO,
-			/// <summary>Problems the component recovers from.</summary>
-			WARNING,
 			/// <summary>Logging is off.</summary>
 			OFF
 		}
@@ -59,12 +57,6 @@ namespace Veltario.Util
 		public void Info(string message)
 		{
 			Log(Level.INFO, message);
-		}
-
-		/// <summary>Writes a line at level WARNING.</summary>
-		public void Warning(string message)
-		{
-			Log(Level.WARNING, message);
 		}
 
 		/// <summary>

@@ -74,7 +74,7 @@ namespace Veltario.Ssh.Connection
 		}
 
 		/// <summary>The connection's logger.</summary>
-		public Logger Logger
+		internal Logger Logger
 		{
 			get { return logger; }
 		}
@@ -119,7 +119,7 @@ namespace Veltario.Ssh.Connection
 		/// </summary>
 		/// <returns>the data of the server's success reply.</returns>
 		/// <exception cref="ConnectionException">if the server refuses or the connection closes.</exception>
-		public byte[] SendGlobalRequest(string name, byte[] data)
+		protected byte[] SendGlobalRequest(string name, byte[] data)
 		{
 			lock (globalLock)
 			{
@@ -137,14 +137,14 @@ namespace Veltario.Ssh.Connection
 		/// <summary>
 		/// Registers the handler of the channels of a type that the other side opens.
 		/// </summary>
-		public void AddHandler(ChannelOpenRequestHandler handler)
+		protected void AddHandler(ChannelOpenRequestHandler handler)
 		{
 			Assert.NotNull(handler);
 			handlers[handler.ChannelType] = handler;
 		}
 
 		/// <summary>The handler registered for a channel type, or null.</summary>
-		public ChannelOpenRequestHandler GetHandler(string channelType)
+		protected ChannelOpenRequestHandler GetHandler(string channelType)
 		{
 			return (ChannelOpenRequestHandler)handlers[channelType];
 		}

@@ -15,12 +15,11 @@ namespace Veltario.Ssh.Util
 		/// Creates a reader over a stream.
 		/// </summary>
 		/// <param name="inStream">the stream read.</param>
-		/// <param name="ownsStream">whether <see cref="Close"/> closes the stream.</param>
+		/// <param name="ownsStream">whether the stream belongs to the reader alone.</param>
 		public SshReader(Stream inStream, bool ownsStream)
 		{
 			Veltario.Util.Assert.NotNull(inStream);
 			this.inStream = inStream;
-			this.ownsStream = ownsStream;
 		}
 
 		/// <summary>Reads a byte.</summary>
@@ -108,14 +107,6 @@ namespace Veltario.Ssh.Util
 			}
 		}
 
-		/// <summary>Closes the stream if the reader owns it.</summary>
-		public void Close()
-		{
-			if (ownsStream)
-				inStream.Close();
-		}
-
 		private readonly Stream inStream;
-		private readonly bool ownsStream;
 	}
 }

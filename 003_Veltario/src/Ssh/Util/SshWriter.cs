@@ -14,12 +14,11 @@ namespace Veltario.Ssh.Util
 		/// Creates a writer over a stream.
 		/// </summary>
 		/// <param name="outStream">the stream written.</param>
-		/// <param name="ownsStream">whether <see cref="Close"/> closes the stream.</param>
+		/// <param name="ownsStream">whether the stream belongs to the writer alone.</param>
 		public SshWriter(Stream outStream, bool ownsStream)
 		{
 			Veltario.Util.Assert.NotNull(outStream);
 			this.outStream = outStream;
-			this.ownsStream = ownsStream;
 		}
 
 		/// <summary>Writes a byte.</summary>
@@ -80,15 +79,7 @@ namespace Veltario.Ssh.Util
 			outStream.Write(data, 0, data.Length);
 		}
 
-		/// <summary>Closes the stream if the writer owns it.</summary>
-		public void Close()
-		{
-			if (ownsStream)
-				outStream.Close();
-		}
-
 		/// <summary>The stream written.</summary>
 		protected Stream outStream;
-		private readonly bool ownsStream;
 	}
 }
