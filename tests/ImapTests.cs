@@ -31,12 +31,17 @@ namespace Veltario.Tests
 		/// <summary>The connected socket and streams of a refused Connect, and the greeting read.</summary>
 		private Imap Open(Imap imap, Socket socket)
 		{
-			imap.Timeout = settings.ReadingTimeout;
+			Attach(imap, socket, settings.ReadingTimeout);
+			Assert.StartsWith("* OK", ((ImapInputStream) typeof(Imap).GetField("input", Private).GetValue(imap)).ReadLine());
+			return imap;
+		}
+
+		private static void Attach(Imap imap, Socket socket, int timeout)
+		{
+			imap.Timeout = timeout;
 			typeof(Imap).GetField("socket", Private).SetValue(imap, socket);
 			typeof(Imap).GetField("input", Private).SetValue(imap, new ImapInputStream(imap, socket));
 			typeof(Imap).GetField("output", Private).SetValue(imap, new ImapOutputStream(imap, socket));
-			Assert.StartsWith("* OK", ((ImapInputStream) typeof(Imap).GetField("input", Private).GetValue(imap)).ReadLine());
-			return imap;
 		}
 
 		private Imap Open(string method, string password)
@@ -65,7 +70,8 @@ namespace Veltario.Tests
 		{
 			Imap imap = Open("LoginPASS", settings.Password);
 			string box = "Tests" + Guid.NewGuid().ToString("N");
-			imap.CreateMailbox(box);
+			imap.CreateMailbox(box + "Old");
+			imap.RenameMailbox(box + "Old", box);
 			byte[] raw = Encoding.UTF8.GetBytes("From: a@localhost\r\nSubject: Grüße\r\nContent-Type: text/plain; charset=utf-8\r\n"
 				+ "Content-Transfer-Encoding: 8bit\r\n\r\nGrüße aus Köln\r\n");
 			imap.Append(box, new EmailMessage(raw));
@@ -74,7 +80,7 @@ namespace Veltario.Tests
 			ArrayList boxes = new ArrayList();
 			for (IEnumerator e = imap.ListMailboxes(); e.MoveNext(); )
 				boxes.Add(e.Current);
-			Assert.True(boxes.Contains(box));
+			Assert.True(boxes.Contains(box) && !boxes.Contains(box + "Old"));
 			imap.SelectMailbox(box);
 			Assert.Equal(new[] { 2 }, imap.GetMessageID("SUBJECT second"));
 
@@ -82,7 +88,8 @@ namespace Veltario.Tests
 			Assert.Equal("Grüße aus Köln\r\n", got.GetBody());
 			Assert.Equal("second", imap.GetMessageHeader(2, "subject").Value);
 			Assert.True(imap.GetMessageWithFlags(1).IsSeen());
-			Assert.False(imap.GetMessageWithFlags(2).IsDeleted() || imap.GetMessageWithFlags(2).IsAnswered());
+			imap.Store(2, Imap.FLAG_MODE_ADD, Imap.FLAG_ANSWERED);
+			Assert.True(imap.GetMessageWithFlags(2).IsAnswered());
 
 			imap.DeleteMessage(1);
 			imap.Expunge();
@@ -107,6 +114,23 @@ namespace Veltario.Tests
 			Assert.Throws<ImapException>(() => imap.Append("NoSuchMailbox", new EmailMessage(Encoding.ASCII.GetBytes("Subject: x\r\n\r\nx\r\n"))));
 			imap.SelectMailbox("INBOX");
 			imap.Disconnect();
+		}
+
+		[Fact]
+		public void SilentOrClosingServerEndsTheCommand()
+		{
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			socket.Connect((IPEndPoint) server.LocalEndpoint);
+			Socket peer = server.AcceptSocket();
+			Imap imap = new Imap();
+			Attach(imap, socket, 300);
+			Assert.Throws<ImapException>(() => imap.IssueCommand("NOOP"));
+			peer.Shutdown(SocketShutdown.Send);
+			Assert.Throws<ImapException>(() => imap.IssueCommand("NOOP"));
+			peer.Close();
+			server.Stop();
 		}
 
 		[Theory]

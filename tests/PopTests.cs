@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -58,15 +59,21 @@ namespace Veltario.Tests
 		[Fact]
 		public void StatListUidlTopRetrDele()
 		{
-			// A message delivered into the account's maildir, with lines that POP3 dot-stuffs.
-			string subject = Guid.NewGuid().ToString("N");
+			// Two messages delivered into the account's maildir, one with lines that POP3 dot-stuffs.
+			string subject = Guid.NewGuid().ToString("N"), other = Guid.NewGuid().ToString("N");
 			string body = "first\r\n.one dot\r\n..two dots\r\n.\r\nlast\r\n";
 			string dir = Path.Combine(settings.BaseDir, "dovecot/mail/" + settings.Username + "/new");
 			File.WriteAllText(Path.Combine(dir, subject + ".test"), "Subject: " + subject + "\r\n\r\n" + body);
+			File.WriteAllText(Path.Combine(dir, other + ".test"), "Subject: " + other + "\r\n\r\nother\r\n");
 
 			Pop pop = Open("LoginPASS", settings.Password);
-			int n = pop.GetMessageCount();
-			Assert.True(n >= 1);
+			int count = pop.GetMessageCount();
+			ArrayList subjects = new ArrayList();
+			for (IEnumerator e = pop.GetMessages(); e.MoveNext(); )
+				subjects.Add(((EmailMessage) e.Current).Subject);
+			Assert.Equal(count, subjects.Count);
+			Assert.True(subjects.Contains(other));
+			int n = subjects.IndexOf(subject) + 1;
 			Assert.Equal(("Subject: " + subject + "\r\n\r\n" + body).Length, pop.GetMessageSize(n));
 			Assert.Matches("^[0-9a-f]{16}$", pop.GetUid(n));
 			Assert.Equal("Subject: " + subject + "\r\n\r\nfirst\r\n.one dot\r\n", pop.GetTop(n, 2));
@@ -77,8 +84,8 @@ namespace Veltario.Tests
 			pop.Disconnect();
 
 			pop = Open("LoginPASS", settings.Password);
-			Assert.Equal(n - 1, pop.GetMessageCount());
-			Assert.Throws<PopException>(() => pop.GetMessage(n));
+			Assert.Equal(count - 1, pop.GetMessageCount());
+			Assert.Throws<PopException>(() => pop.GetMessage(count));
 			pop.Disconnect();
 		}
 
@@ -91,6 +98,25 @@ namespace Veltario.Tests
 			pop.Disconnect();
 			Assert.Throws<PopException>(() => Open("LoginAPOP", "wrong"));
 			Assert.Throws<PopException>(() => Open("LoginPASS", "wrong"));
+		}
+
+		[Fact]
+		public void SilentOrClosingServerEndsTheCommand()
+		{
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			socket.Connect((IPEndPoint) server.LocalEndpoint);
+			Socket peer = server.AcceptSocket();
+			peer.Send(Encoding.ASCII.GetBytes("+OK ready\r\n"));
+			Pop pop = new Pop() { Timeout = 300 };
+			Open(pop, socket, new PopInputStream(pop, socket), new PopOutputStream(pop, socket));
+			Assert.Throws<PopException>(() => pop.IssueCommand("NOOP"));
+			peer.Send(Encoding.ASCII.GetBytes("+OK top follows\r\nSubject: cut short\r\n"));
+			peer.Shutdown(SocketShutdown.Send);
+			Assert.Throws<PopException>(() => pop.GetTop(1, 0));
+			peer.Close();
+			server.Stop();
 		}
 
 		[Theory]
