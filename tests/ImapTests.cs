@@ -116,21 +116,28 @@ namespace Veltario.Tests
 			imap.Disconnect();
 		}
 
-		[Fact]
-		public void SilentOrClosingServerEndsTheCommand()
+		/// <summary>A socket connected to a server the test plays (peer).</summary>
+		internal static Socket Loopback(out Socket peer)
 		{
 			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
 			server.Start();
 			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			socket.Connect((IPEndPoint) server.LocalEndpoint);
-			Socket peer = server.AcceptSocket();
+			peer = server.AcceptSocket();
+			server.Stop();
+			return socket;
+		}
+
+		[Fact]
+		public void SilentOrClosingServerEndsTheCommand()
+		{
+			Socket peer, socket = Loopback(out peer);
 			Imap imap = new Imap();
 			Attach(imap, socket, 300);
 			Assert.Throws<ImapException>(() => imap.IssueCommand("NOOP"));
 			peer.Shutdown(SocketShutdown.Send);
 			Assert.Throws<ImapException>(() => imap.IssueCommand("NOOP"));
 			peer.Close();
-			server.Stop();
 		}
 
 		[Theory]

@@ -103,11 +103,7 @@ namespace Veltario.Tests
 		[Fact]
 		public void SilentOrClosingServerEndsTheCommand()
 		{
-			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-			server.Start();
-			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-			socket.Connect((IPEndPoint) server.LocalEndpoint);
-			Socket peer = server.AcceptSocket();
+			Socket peer, socket = ImapTests.Loopback(out peer);
 			peer.Send(Encoding.ASCII.GetBytes("+OK ready\r\n"));
 			Pop pop = new Pop() { Timeout = 300 };
 			Open(pop, socket, new PopInputStream(pop, socket), new PopOutputStream(pop, socket));
@@ -116,7 +112,6 @@ namespace Veltario.Tests
 			peer.Shutdown(SocketShutdown.Send);
 			Assert.Throws<PopException>(() => pop.GetTop(1, 0));
 			peer.Close();
-			server.Stop();
 		}
 
 		[Theory]
