@@ -250,42 +250,85 @@ namespace Veltario.Tests
 			Assert.Contains("no matching encryption algorithm", e.Message);
 		}
 
-		[Fact]
-		public void TransportRefusesAPacketWithACorruptedMac()
+		/// <summary>
+		/// Starts a relay to the test server whose server-to-client bytes go through a pump, and
+		/// returns parameters that connect to the relay.
+		/// </summary>
+		private static ConnectionParameters Relay(Action<Stream, Stream> pump)
 		{
-			// A relay to the server that flips the last byte (the MAC) of the next server chunk.
 			TcpListener relay = new TcpListener(IPAddress.Loopback, 0);
 			relay.Start();
-			bool corrupt = false;
 			new Thread(() =>
 			{
 				TcpClient client = relay.AcceptTcpClient();
+				relay.Stop();
 				TcpClient server = new TcpClient(S.Host, S.SshPort);
 				new Thread(() => { try { client.GetStream().CopyTo(server.GetStream()); } catch (Exception) { } }) { IsBackground = true }.Start();
-				byte[] buffer = new byte[65536];
 				try
 				{
-					for (int n; (n = server.GetStream().Read(buffer, 0, buffer.Length)) > 0; )
-					{
-						if (corrupt)
-							buffer[n - 1] ^= 1;
-						corrupt = false;
-						client.GetStream().Write(buffer, 0, n);
-					}
+					pump(server.GetStream(), client.GetStream());
 				}
 				catch (Exception)
 				{
 				}
 			}) { IsBackground = true }.Start();
-			int port = ((IPEndPoint)relay.LocalEndpoint).Port;
-			using (TransportClient transport = new TransportClient(new ConnectionParameters(S.Host, port, S.ConnectionTimeout), new TransportConfiguration()))
+			return new ConnectionParameters(S.Host, ((IPEndPoint)relay.LocalEndpoint).Port, S.ConnectionTimeout);
+		}
+
+		[Fact]
+		public void TransportRefusesAPacketWithACorruptedMac()
+		{
+			// The relay flips the last byte (the MAC) of the next server chunk once asked to.
+			bool corrupt = false;
+			ConnectionParameters relay = Relay((server, client) =>
+			{
+				byte[] buffer = new byte[65536];
+				for (int n; (n = server.Read(buffer, 0, buffer.Length)) > 0; )
+				{
+					if (corrupt)
+						buffer[n - 1] ^= 1;
+					corrupt = false;
+					client.Write(buffer, 0, n);
+				}
+			});
+			using (TransportClient transport = new TransportClient(relay, new TransportConfiguration()))
 			{
 				corrupt = true;
 				TransportException e = Assert.Throws<TransportException>(() => transport.RequestService("ssh-userauth"));
 				Assert.Equal("MAC error", e.Message);
 				Assert.True(transport.IsClosed);
 			}
-			relay.Stop();
+		}
+
+		[Theory]
+		[InlineData("ssh-rsa")]
+		[InlineData("ssh-dss")]
+		public void TransportRefusesABadHostKeySignature(string hostKey)
+		{
+			// The relay flips the last byte of the signature in the server's KEXDH_REPLY.
+			ConnectionParameters relay = Relay((server, client) =>
+			{
+				int b;
+				do
+					client.WriteByte((byte)(b = server.ReadByte()));
+				while (b != '\n');
+				for (bool reply = false; !reply; )
+				{
+					SshReader reader = new SshReader(server, false);
+					byte[] packet = new byte[reader.ReadUint32()];
+					reader.ReadFully(packet);
+					reply = packet[1] == 31;
+					if (reply)
+						packet[packet.Length - packet[0] - 1] ^= 1;
+					client.Write(new byte[] { 0, 0, (byte)(packet.Length >> 8), (byte)packet.Length }, 0, 4);
+					client.Write(packet, 0, packet.Length);
+				}
+				server.CopyTo(client);
+			});
+			TransportConfiguration config = new TransportConfiguration();
+			config.HostKeyAlgorithms = new string[] { hostKey };
+			TransportException e = Assert.Throws<TransportException>(() => new TransportClient(relay, config));
+			Assert.Equal("the server's " + hostKey + " signature does not verify", e.Message);
 		}
 
 		[Fact]
