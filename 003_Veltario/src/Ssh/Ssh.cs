@@ -432,7 +432,10 @@ namespace Veltario.Ssh {
 
         private void StartReader() {
             if (_read) {
-                Thread read = new Thread(new ThreadStart(this.run));
+                // The reader keeps to this session and connection, which RequestExec may replace.
+                global::System.IO.Stream stream = _session.GetStream();
+                Veltario.Ssh.Connection.ConnectionClient conn = _conn;
+                Thread read = new Thread(delegate() { run(stream, conn); });
                 read.Name = "SSH session reader";
                 read.IsBackground = true;
                 read.Start();
@@ -513,11 +516,8 @@ namespace Veltario.Ssh {
             }
         }
 
-        private void run() {
-            Veltario.Ssh.Connection.ConnectionClient conn = _conn;
+        private void run(global::System.IO.Stream stream, Veltario.Ssh.Connection.ConnectionClient conn) {
             try {
-                global::System.IO.Stream stream = GetStream();
-
                 int readByte;
                 for (readByte = stream.ReadByte(); readByte != -1; readByte = stream.ReadByte()) {
                     SshDataEvent(this, new SshDataEventArgs(new String((char)readByte, 1)));
