@@ -522,8 +522,8 @@ const string PUBLIC_KEY =
     /// <value></value>
     /// <remarks>
     /// During negotiation, the client will try to use targer version first.
-    /// If the server answers with another version, the client reconnects
-    /// and negotiates that version instead.
+    /// If the server answers with another version, the client switches to
+    /// that version.
     /// </remarks>
     public int TargetVersion {
       get { return this.targetVersion; }
@@ -663,18 +663,11 @@ const string PUBLIC_KEY =
         StartSession();
 
         /* start negotiation */
-        int iter = this.targetVersion;
         int version = NegotiateVersion(this.targetVersion);
-        
-        /* catch the negotiation here to make sure we're
-         * still connected */
-        while (iter != version) {
-          iter = version;
-          transport.Stop();
 
-          /* initialize SSH, to make sure we catch exceptions. */
-          StartSession();
-          version = NegotiateVersion(iter);
+        /* the server's answer fixes the version: switch to its packets, no second login */
+        if (version != this.targetVersion) {
+          UseProtocol(version);
         }
 
         /* set to connected status */
@@ -717,15 +710,10 @@ const string PUBLIC_KEY =
     /// <exception cref="SftpException">if protocol version requested not supported.</exception>
     private int NegotiateVersion(int version) {
       lock (this.protocols) {
-        /* throw exception if version is not supported */
-        if (!this.protocols.Contains(version)) {
-          throw new SftpException("unsupported protocol version: " + version);
-        }
-        
         /* hook up protocol */
+        UseProtocol(version);
+
         try {
-          session.Protocol = this.protocols[version] as Protocol;
-          
           /* get the final protocol version */
           SshFxpVersion b = session.InitProtocol();
 
@@ -739,6 +727,22 @@ const string PUBLIC_KEY =
       }
     }
     
+    /// <summary>
+    /// Sets the session's protocol to the given version.
+    /// </summary>
+    /// <param name="version">SFTP version number.</param>
+    /// <exception cref="SftpException">if the version is not supported.</exception>
+    private void UseProtocol(int version) {
+      lock (this.protocols) {
+        /* throw exception if version is not supported */
+        if (!this.protocols.Contains(version)) {
+          throw new SftpException("unsupported protocol version: " + version);
+        }
+
+        session.Protocol = this.protocols[version] as Protocol;
+      }
+    }
+
     /// <summary>
     /// Disconnects from SFTP server.
     /// </summary>
@@ -1155,7 +1159,8 @@ const string PUBLIC_KEY =
     /// <param name="pos">Start offset.</param>
     /// <exception cref="SftpException">if an I/O exception occured.</exception">
     public void ResumeDownload(string localName, string remoteName, long pos) {
-      FileStream localFile = new FileStream(GetLocalPath(localName), FileMode.Create);
+      FileStream localFile = new FileStream(GetLocalPath(localName), FileMode.OpenOrCreate);
+      localFile.Seek(pos, SeekOrigin.Begin);
 
       try {
         this.mode.Download(localFile, GetRemotePath(remoteName), pos);
@@ -1287,7 +1292,7 @@ const string PUBLIC_KEY =
     /// <param name="append">Append flag.</param>
     /// <exception cref="SftpException">if an I/O exception has occurred.</exception">
     public void Upload(FileInfo file, string remoteName, bool append) {
-      FileStream localFile = new FileStream(file.FullName, FileMode.Open);
+      FileStream localFile = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
       string remotePath = GetRemotePath(remoteName);
 
       try {
@@ -1340,8 +1345,9 @@ const string PUBLIC_KEY =
     /// <param name="pos">Target remote file starting offset.</param>
     /// <exception cref="SftpException">if an I/O exception has occurred.</exception">
     public void ResumeUpload(FileInfo file, long pos) {
-      FileStream localFile = new FileStream(file.FullName, FileMode.Open);
+      FileStream localFile = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read);
       string remotePath = GetRemotePath(file.Name);
+      localFile.Seek(pos, SeekOrigin.Begin);
 
       try {
         /* setup streams and files */
@@ -1654,10 +1660,10 @@ const string PUBLIC_KEY =
           long modes = pos == 0L ? 1L : 3L;
           long flags1 = append ? 4L : 0L;
           long flags2 = 32L;
-          (request as SshFxpOpen5).Flags  = modes | flags1 | flags2;
+          (request as SshFxpOpen5).Flags  = modes | (append ? SshFxpOpen5.SSH_FXF_ACCESS_APPEND_DATA : 0L) | flags2;
           (request as SshFxpOpen5).Access = 258L | flags1;
         } else {
-          long flags = append ? 68L : 74L;
+          long flags = append ? 78L : pos == 0L ? 90L : 74L;
 
           request.Flags = flags;
         }
@@ -1760,7 +1766,7 @@ const string PUBLIC_KEY =
 
           /* append? */
           if (append) {
-            flags1 |= 4L;
+            flags1 |= SshFxpOpen5.SSH_FXF_ACCESS_APPEND_DATA;
           }
           
           /* default access */

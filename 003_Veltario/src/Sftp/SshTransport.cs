@@ -6,6 +6,10 @@ using Veltario.Util;
 
 namespace Veltario.Sftp {
 public class SshTransport : Transport {
+  public SshTransport() {
+    port = DEFAULT_PORT;
+  }
+
   #region Transport
 
   public override void Start() {
@@ -23,9 +27,12 @@ public class SshTransport : Transport {
     _session = _connection.OpenSession();
 
     _session.StartSubsystem("sftp", false);
+    started = true;
   }
 
   public override void Stop() {
+    started = false;
+
     if (_session != null)
       _session.Dispose();
 
