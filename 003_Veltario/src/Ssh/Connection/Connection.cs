@@ -88,7 +88,7 @@ namespace Veltario.Ssh.Connection
 		{
 			Assert.NotNull(request);
 			long localNo;
-			lock (channels)
+			lock (channels.SyncRoot)
 			{
 				if (IsClosed)
 					throw new ConnectionException("connection is closed");
@@ -101,7 +101,7 @@ namespace Veltario.Ssh.Connection
 			}
 			finally
 			{
-				lock (channels)
+				lock (channels.SyncRoot)
 				{
 					opens.Remove(localNo);
 				}
@@ -176,7 +176,7 @@ namespace Veltario.Ssh.Connection
 			if (handler != null)
 			{
 				long localNo;
-				lock (channels)
+				lock (channels.SyncRoot)
 				{
 					localNo = NextLocalNo();
 				}
@@ -276,7 +276,7 @@ namespace Veltario.Ssh.Connection
 			foreach (Channel channel in Channels())
 				channel.Closed();
 			ChannelOpenRequest[] pending;
-			lock (channels)
+			lock (channels.SyncRoot)
 			{
 				pending = new ChannelOpenRequest[opens.Count];
 				opens.Values.CopyTo(pending, 0);
@@ -298,7 +298,7 @@ namespace Veltario.Ssh.Connection
 
 		private Channel[] Channels()
 		{
-			lock (channels)
+			lock (channels.SyncRoot)
 			{
 				Channel[] all = new Channel[channels.Count];
 				channels.Values.CopyTo(all, 0);
