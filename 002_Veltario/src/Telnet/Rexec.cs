@@ -389,6 +389,19 @@ namespace Veltario.Telnet
 			lock(this)
 			{
 				Connect();
+				return Run();
+			}
+		}
+
+		/// <summary>
+		/// Sends the four fields on the connected stream and reads the host's reply until it
+		/// closes the connection. The reply starts with a status byte: 0, then the command's
+		/// output; 1, then an error message. A host that refuses the login may close with no reply.
+		/// </summary>
+		private byte[] Run()
+		{
+			lock(this)
+			{
 				// The first field is left empty and goes out as a lone NUL, in the slot where
 				// rexec can name a port for a separate error stream; an empty value asks for none.
 				WriteData("");
@@ -403,15 +416,36 @@ namespace Veltario.Telnet
 				// Reads until ReadByte returns -1, which happens only once the host closes the
 				// connection; with a nonzero ReadTimeout, a stalled read raises an exception
 				// instead.
-				while((inChar = stream.ReadByte()) != -1)
+				try
 				{
-					mem.WriteByte((byte) inChar);
-				}	
+					while((inChar = stream.ReadByte()) != -1)
+					{
+						mem.WriteByte((byte) inChar);
+					}	
+				}
+				catch (IOException)
+				{
+					// A host that refuses the login may reset the connection, after its error
+					// message or with no reply at all.
+					if (mem.Length > 0 && mem.GetBuffer()[0] == 0)
+					{
+						throw;
+					}
+				}
 			
 				Disconnect();
-				// Returns every byte received with nothing stripped, so any leading status byte
-				// from the server stays in the array.
-				return mem.ToArray();
+				byte[] reply = mem.ToArray();
+				if (reply.Length == 0)
+				{
+					throw new Exception("The remote host closed the connection: login refused.");
+				}
+				if (reply[0] != 0)
+				{
+					throw new Exception(Encoding.GetString(reply, 1, reply.Length - 1).Trim());
+				}
+				byte[] output = new byte[reply.Length - 1];
+				Array.Copy(reply, 1, output, 0, output.Length);
+				return output;
 			}
 		}
 

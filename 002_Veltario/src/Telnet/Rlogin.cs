@@ -336,11 +336,23 @@ namespace Veltario.Telnet
 				this.hostname = hostname;
 				this.port = port;
 				Connect();
+				Login(username, localUsername, terminalType, terminalSpeed);
+			}
+		}
+
+		/// <summary>
+		/// Writes the rlogin handshake on the connected stream (RFC 1282): the local (client) user
+		/// name comes before the remote (server) user name.
+		/// </summary>
+		private void Login(string username, string localUsername, string terminalType, int terminalSpeed)
+		{
+			lock(this)
+			{
 				// The handshake starts with a lone NUL byte, then sends each string with its own
 				// NUL terminator.
 				WriteData("");
-				WriteData(username);
 				WriteData(localUsername);
+				WriteData(username);
 				// With a speed, the terminal type and speed go out as one field: type "vt100" and
 				// speed 9600 produce the bytes vt100/9600 followed by one NUL. With a speed of 0
 				// or less, only the type is sent.
@@ -364,11 +376,18 @@ namespace Veltario.Telnet
 		{
 			lock(this)
 			{
+				// The reader's own Disconnect at the end of the stream finds the socket gone, so
+				// Disconnected is raised once.
+				if (socket == null)
+				{
+					return;
+				}
 				// The finally block makes the Disconnected event fire even if Close throws; the
 				// exception still reaches the caller.
 				try
 				{
 					socket.Close();
+					socket = null;
 				}
 				finally
 				{
@@ -451,6 +470,9 @@ namespace Veltario.Telnet
 					{
 						// we had a socket error. try another port.
 						// could have been permission denied, in use, whatever.
+						// A socket whose bind or connect failed cannot be bound again: take a new one.
+						socket.Close();
+						socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 					}
 				}
 				// Assigning through the property pushes the stored timeout onto the new socket,
@@ -501,18 +523,18 @@ namespace Veltario.Telnet
 
 		public void FireConnectedEvent(object sender, RloginConnectedEventArgs e)
 		{
+			this.connected = true;
 			if (this.connectedHandler != null)
 			{
-				this.connected = true;
 				this.connectedHandler(sender, e);
 			}
 		}
 
 		public void FireDisconnectedEvent(object sender, RloginDisconnectedEventArgs e)
 		{
+			this.connected = false;
 			if (disconnected != null)
 			{
-				this.connected = false;
 				this.disconnected(sender, e);
 			}
 		}

@@ -27,6 +27,7 @@ namespace Veltario.Telnet
 		private bool debug = false;
 		private Stream debugStream = Console.OpenStandardOutput();
 		internal Thread reader = null;
+		private TelnetReader telnetReader = null;
 		#endregion
 
 		#region Delegates
@@ -334,17 +335,31 @@ namespace Veltario.Telnet
 		{
 			private NetworkStream In = null;
 			private Veltario.Telnet.Telnet telnet = null;
+			private MemoryStream stream = new MemoryStream();
 			public TelnetReader(Veltario.Telnet.Telnet telnet, NetworkStream inStream)
 			{
 				this.telnet = telnet;
 				In = inStream;
+				telnet.telnetReader = this;
+			}
+
+			/// <summary>
+			/// Hands on the data read so far. CommandRead calls it first, so data that a command
+			/// follows (a login prompt, then IAC WILL ECHO) is not held back until more data comes.
+			/// </summary>
+			public void Flush()
+			{
+				if (stream.Length > 0)
+				{
+					telnet.FireDataReceivedEvent(this, new TelnetDataReceivedEventArgs(stream.ToArray()));
+					stream.SetLength(0);
+				}
 			}
 			
 			public void Run()
 			{
 				lock(this)
 				{
-					MemoryStream stream = new MemoryStream();
 					int b = 0;
 
 					try
@@ -355,8 +370,7 @@ namespace Veltario.Telnet
 
 							if (In.DataAvailable == false)
 							{
-								telnet.FireDataReceivedEvent(this, new TelnetDataReceivedEventArgs(stream.ToArray()));
-								stream.SetLength(0);
+								Flush();
 							}
 						}
 					}
@@ -438,6 +452,12 @@ namespace Veltario.Telnet
 		{
 			lock(this)
 			{
+				// The reader's own Disconnect at the end of the stream finds the socket gone, so
+				// Disconnected is raised once.
+				if (socket == null)
+				{
+					return;
+				}
 				TelnetDisconnectedEventArgs ea = new TelnetDisconnectedEventArgs(Hostname, Port);
 				try 
 				{
@@ -459,6 +479,7 @@ namespace Veltario.Telnet
 				} 
 				catch (Exception) 
 				{} 
+				socket = null;
 				
 				FireDisconnectedEvent(this,ea);
 			}
@@ -468,6 +489,16 @@ namespace Veltario.Telnet
 		{
 			lock(this)
 			{
+				if (telnetReader != null)
+				{
+					telnetReader.Flush();
+				}
+				// Only WILL, WONT, DO, DONT and SB carry an option byte; NOP, GA and the other
+				// two-byte commands are followed by data.
+				if (code < SB)
+				{
+					return;
+				}
 				// read the option
 				int intOption = input.ReadByte();
 				TelnetOption opt = new TelnetOption(intOption);

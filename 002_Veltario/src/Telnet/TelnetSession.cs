@@ -50,6 +50,10 @@ namespace Veltario.Telnet
 				this.telnet.DebugStream = this.DebugStream;
 				this.telnet.Encoding = this.Encoding;
 
+				// A telnet server waits for answers to its option offers before it sends a login prompt.
+				this.telnet.DoOptionEvent += new Telnet.DoOptionEventHandler(OnDoOption);
+				this.telnet.WillOptionEvent += new Telnet.WillOptionEventHandler(OnWillOption);
+
 				this.script = new TelnetScript(this.telnet);
 
 				if (this.username != null && this.password != null)

@@ -1,0 +1,222 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Veltario.Telnet;
+using TelnetClient = Veltario.Telnet.Telnet;
+using Xunit;
+
+namespace Veltario.Tests
+{
+	/// <summary>
+	/// TelnetClient, TelnetSession, Rlogin and Rexec against telnetd, in.rlogind and in.rexecd (tests/servers/inetd.sh).
+	/// Connect and Execute are refused for the licence; the other tests set up what the refused
+	/// start would have set up (socket, streams, reader thread) and run the components' own code.
+	/// </summary>
+	public class TelnetTests
+	{
+		private static readonly TestSettings S = TestSettings.Current;
+		private const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+
+		private static object Field(object o, string name) { return o.GetType().GetField(name, Hidden).GetValue(o); }
+		private static void Field(object o, string name, object value) { o.GetType().GetField(name, Hidden).SetValue(o, value); }
+
+		private static object Call(object o, string name, params object[] args)
+		{
+			try { return o.GetType().GetMethod(name, Hidden).Invoke(o, args); }
+			catch (TargetInvocationException e) { throw e.InnerException; }
+		}
+
+		private static void Wait(Func<bool> done, string what)
+		{
+			for (int i = 0; i < 300 && !done(); i++) Thread.Sleep(100);
+			Assert.True(done(), "waiting for " + what);
+		}
+
+		private static void Start(ThreadStart run)
+		{
+			Thread thread = new Thread(run);
+			thread.IsBackground = true;
+			thread.Start();
+		}
+
+		/// <summary>The connected socket and streams that Telnet.Connect sets up.</summary>
+		private static TelnetClient OpenTelnet(Socket socket)
+		{
+			TelnetClient telnet = new TelnetClient(S.Host, S.TelnetPort);
+			socket = socket ?? Dial(S.TelnetPort, 0);
+			Field(telnet, "socket", socket);
+			Field(telnet, "input", new TelnetInputStream(telnet, socket));
+			Field(telnet, "output", new TelnetOutputStream(telnet, socket));
+			return telnet;
+		}
+
+		/// <summary>The reader thread Telnet.Connect starts.</summary>
+		private static void StartReader(TelnetClient telnet)
+		{
+			Type type = typeof(TelnetClient).GetNestedType("TelnetReader", BindingFlags.NonPublic);
+			object reader = Activator.CreateInstance(type, telnet, Field(telnet, "input"));
+			Start((ThreadStart) Delegate.CreateDelegate(typeof(ThreadStart), reader, "Run"));
+		}
+
+		private static Socket Dial(int port, int localPort)
+		{
+			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+			if (localPort > 0) socket.Bind(new IPEndPoint(IPAddress.Any, localPort));
+			socket.Connect(S.Host, port);
+			return socket;
+		}
+
+		[Fact]
+		public void ConnectAndExecuteAreRefusedWithoutLicence()
+		{
+			Assert.Throws<Exception>(() => new TelnetClient(S.Host, S.TelnetPort).Connect());
+			Assert.Throws<Exception>(() => new TelnetSession(S.Host, S.TelnetPort).Connect(S.Username, S.Password));
+			Rlogin rlogin = new Rlogin();
+			rlogin.Port = S.RloginPort;
+			Assert.Throws<Exception>(() => rlogin.Connect(S.Host, S.Username));
+			Assert.False(rlogin.Connected);
+			Assert.Throws<Exception>(() => new Rexec(S.Host, S.RexecPort, S.Username, S.Password, "id").Execute());
+		}
+
+		[Fact]
+		public void TelnetAnswersOptionsReceivesLoginPromptAndDisconnectsOnce()
+		{
+			TelnetClient telnet = OpenTelnet(null);
+			StringBuilder text = new StringBuilder();
+			int offers = 0, disconnected = 0;
+			telnet.DoOptionEvent += (s, e) => { offers++; telnet.SendWontOption(e.Option); };
+			telnet.WillOptionEvent += (s, e) => { offers++; telnet.SendDontOption(e.Option); };
+			telnet.DataReceivedEvent += (s, e) => { lock (text) text.Append(Encoding.ASCII.GetString(e.Data)); };
+			telnet.DisconnectedEvent += (s, e) => disconnected++;
+			StartReader(telnet);
+			Wait(() => { lock (text) return text.ToString().TrimEnd().EndsWith("login:"); }, "login prompt");
+			Assert.True(offers > 0);
+			telnet.Disconnect();
+			Thread.Sleep(500);
+			Assert.Equal(1, disconnected);
+		}
+
+		[Fact]
+		public void TelnetKeepsDataAfterTwoByteCommand()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Parse(S.Host), 0);
+			listener.Start();
+			try
+			{
+				Socket client = Dial(((IPEndPoint) listener.LocalEndpoint).Port, 0);
+				using (Socket server = listener.AcceptSocket())
+				{
+					TelnetClient telnet = OpenTelnet(client);
+					StringBuilder text = new StringBuilder();
+					telnet.DataReceivedEvent += (s, e) => { lock (text) text.Append(Encoding.ASCII.GetString(e.Data)); };
+					StartReader(telnet);
+					// IAC NOP is a two-byte command: both data bytes after it are data.
+					server.Send(new byte[] { 255, 241, (byte) 'o', (byte) 'k' });
+					Wait(() => { lock (text) return text.Length > 0; }, "data");
+					Thread.Sleep(200);
+					Assert.Equal("ok", text.ToString());
+					telnet.Disconnect();
+				}
+			}
+			finally
+			{
+				listener.Stop();
+			}
+		}
+
+		[Fact]
+		public void TelnetSessionLogsInRunsCommandsAndTimesOut()
+		{
+			TelnetClient telnet = OpenTelnet(null);
+			TelnetSession session = new TelnetSession(S.Host, S.Username, S.Password, S.TelnetPort);
+			// Connect builds the login script and answers option offers, then Telnet.Connect is refused.
+			Assert.Throws<Exception>(() => session.Connect(telnet));
+			TelnetScript script = (TelnetScript) Field(session, "script");
+			int started = 0, ended = 0;
+			script.TaskStartedEvent += (s, e) => started++;
+			script.TaskEndedEvent += (s, e) => ended++;
+			StartReader(telnet);
+			Wait(() => script.IsComplete(), "login");
+			Assert.False(script.Tail.IsTimedOut());
+			Assert.Equal(2, started);
+			Assert.Equal(2, ended);
+
+			Assert.Contains("tn-6", session.Send("printf 'tn-%d\\n' 6"));
+			Assert.Contains("42", session.SendWait("expr 6 \\* 7", "\\n42\\r", true));
+			Assert.Throws<TelnetTaskTimeoutException>(() => session.SendWait("sleep 2", "never-seen", 500));
+			session.Disconnect();
+		}
+
+		[Fact]
+		public void RloginLogsInAndRunsCommand()
+		{
+			Rlogin rlogin = new Rlogin();
+			Socket socket = null;
+			// rlogind takes only privileged client ports, as Rlogin's Connect tries them.
+			for (int port = 1023; socket == null; port--)
+			{
+				try { socket = Dial(S.RloginPort, port); }
+				catch (SocketException) { if (port == 512) throw; }
+			}
+			NetworkStream stream = new NetworkStream(socket);
+			Field(rlogin, "socket", socket);
+			Field(rlogin, "stream", stream);
+			StringBuilder text = new StringBuilder();
+			int disconnected = 0;
+			rlogin.DataReceivedEvent += (s, e) => { lock (text) text.Append(Encoding.UTF8.GetString(e.Data)); };
+			rlogin.DisconnectedEvent += (s, e) => disconnected++;
+			rlogin.FireConnectedEvent(rlogin, new RloginConnectedEventArgs(S.Host));
+			Assert.True(rlogin.Connected);
+			Start(new RloginReader(rlogin, stream).Run);
+
+			// The client user name is not the account: logging in as the server user name needs its password.
+			Call(rlogin, "Login", S.Username, "nobody", "vt100", 9600);
+			Wait(() => { lock (text) return text.ToString().Contains("Password:"); }, "password prompt");
+			rlogin.Send(S.Password + "\r");
+			Wait(() => { lock (text) return text.ToString().TrimEnd().EndsWith("$"); }, "shell prompt");
+			rlogin.Send("echo rl-$(id -un)\r");
+			Wait(() => { lock (text) return text.ToString().Contains("rl-" + S.Username); }, "command output");
+			rlogin.Disconnect();
+			Thread.Sleep(500);
+			Assert.False(rlogin.Connected);
+			Assert.Equal(1, disconnected);
+		}
+
+		private static Rexec OpenRexec(string password)
+		{
+			Rexec rexec = new Rexec(S.Host, S.RexecPort, S.Username, password, "echo rx-$((2+2)); id -un");
+			Socket socket = Dial(S.RexecPort, 0);
+			Field(rexec, "socket", socket);
+			Field(rexec, "stream", new NetworkStream(socket));
+			return rexec;
+		}
+
+		[Fact]
+		public void RexecReturnsOutputAndReportsRefusedLogin()
+		{
+			byte[] output = (byte[]) Call(OpenRexec(S.Password), "Run");
+			Assert.Equal("rx-4\n" + S.Username + "\n", Encoding.UTF8.GetString(output));
+			Exception error = Assert.Throws<Exception>(() => Call(OpenRexec("wrong"), "Run"));
+			Assert.Contains("refused", error.Message);
+			// A status byte 1 is followed by the host's message.
+			error = Assert.Throws<Exception>(() => Call(OpenRexec(new string('x', 200)), "Run"));
+			Assert.Contains("too long", error.Message);
+		}
+
+		[Fact]
+		public void FormEvaluateCancelClosesWithCancel()
+		{
+			using (FormEvaluate form = new FormEvaluate("Evaluation", "http://localhost/"))
+			{
+				form.Show();
+				Assert.Equal("Evaluation", form.Text);
+				((Button) form.Controls["cancelBtn"]).PerformClick();
+				Assert.Equal(DialogResult.Cancel, form.DialogResult);
+			}
+		}
+	}
+}
