@@ -15,6 +15,7 @@ namespace Veltario.Tests
 	/// The Sftp component against the SFTP subsystem of the test sshd (tests/servers/sshd.sh) on
 	/// 127.0.0.1, each test in a fresh remote directory; one test over a custom transport.
 	/// </summary>
+	[Collection("Infralution evaluation clock")]
 	public class SftpTests : IDisposable
 	{
 		private readonly TestSettings settings = TestSettings.Current;
