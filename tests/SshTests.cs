@@ -20,7 +20,7 @@ namespace Veltario.Tests
 	/// <summary>
 	/// The SSH core against the test sshd (tests/servers/sshd.sh) on 127.0.0.1. The collection
 	/// keeps other users of the evaluation clock (SSH and SFTP share one) from running while a
-	/// test sets it back.
+	/// test points it at an expired record.
 	/// </summary>
 	[Collection("Infralution evaluation clock")]
 	public class SshTests
@@ -53,18 +53,23 @@ namespace Veltario.Tests
 		[Fact]
 		public void SshRefusesToStartWhenTheEvaluationHasExpired()
 		{
-			string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-				"Infralution", "C85A63EE-E286-406d-ABCD-C8F221AFE2CE.eval");
-			new Ssh.Ssh();
-			string record = File.ReadAllText(file);
+			// The clock's record lives in the application-data folder, which Mono takes from
+			// XDG_CONFIG_HOME: a scratch folder holds an expired record, the machine's is never touched.
+			string scratch = Path.Combine(Path.GetTempPath(), "eval-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(scratch, "Infralution"));
+			File.WriteAllText(Path.Combine(scratch, "Infralution", "C85A63EE-E286-406d-ABCD-C8F221AFE2CE.eval"),
+				DateTime.UtcNow.AddDays(-31).ToString("o"));
+			string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", scratch);
 			try
 			{
-				File.WriteAllText(file, DateTime.UtcNow.AddDays(-31).ToString("o"));
+				Assert.Equal(scratch, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
 				Assert.Throws<LicenseException>(() => new Ssh.Ssh());
 			}
 			finally
 			{
-				File.WriteAllText(file, record);
+				Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+				Directory.Delete(scratch, true);
 			}
 		}
 
@@ -141,12 +146,17 @@ namespace Veltario.Tests
 				SshScript script = new SshScript(ssh);
 				StringBuilder events = new StringBuilder();
 				script.SshTaskStartedEvent += (o, a) => events.Append("start " + a.Task.Name + ";");
-				script.SshTaskEndedEvent += (o, a) => events.Append("end " + a.Task.Name + ";");
+				ManualResetEvent ended = new ManualResetEvent(false);
+				script.SshTaskEndedEvent += (o, a) =>
+				{
+					events.Append("end " + a.Task.Name + ";");
+					if (a.Task.Name == "two")
+						ended.Set();
+				};
 				script.AddTask(new SshTask("one", "$", "echo first", "$"));
 				script.AddTask(new SshTask("two", "$", "echo second", "$"));
 				ssh.Connect();
-				for (int i = 0; i < 100 && !script.IsComplete; i++)
-					Thread.Sleep(100);
+				Assert.True(ended.WaitOne(10000));
 				Assert.True(script.IsComplete);
 				Assert.Contains("first", script["one"].Response);
 				Assert.Contains("second", script["two"].Response);

@@ -17,7 +17,7 @@ namespace Infralution.Licensing
 		/// </summary>
 		public static void SetParameters(string licenseParameters)
 		{
-			parameters = licenseParameters;
+			// Nothing is checked against them: every licence is refused.
 		}
 
 		/// <summary>
@@ -29,7 +29,5 @@ namespace Infralution.Licensing
 				throw new LicenseException(type, instance, "no valid licence for " + type);
 			return null;
 		}
-
-		private static string parameters;
 	}
 }

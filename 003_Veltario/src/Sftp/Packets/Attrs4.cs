@@ -26,14 +26,8 @@ namespace Veltario.Sftp.Packets
 		/// <summary>Flag: nanoseconds follow each time</summary>
 		public const Int64 SSH_FILEXFER_ATTR_SUBSECOND_TIMES = 0x00000100;
 
-		/// <summary>File type: regular file</summary>
-		public const byte SSH_FILEXFER_TYPE_REGULAR = 1;
 		/// <summary>File type: directory</summary>
 		public const byte SSH_FILEXFER_TYPE_DIRECTORY = 2;
-		/// <summary>File type: symbolic link</summary>
-		public const byte SSH_FILEXFER_TYPE_SYMLINK = 3;
-		/// <summary>File type: special file</summary>
-		public const byte SSH_FILEXFER_TYPE_SPECIAL = 4;
 		/// <summary>File type: unknown</summary>
 		public const byte SSH_FILEXFER_TYPE_UNKNOWN = 5;
 

@@ -264,6 +264,8 @@ namespace Veltario.Ssh.Connection
 			}
 			finally
 			{
+				// Whatever ended the reading, the transport is closed before the channels see it.
+				transport.Dispose();
 				Closed();
 			}
 		}

@@ -63,7 +63,7 @@ namespace Veltario.Ssh.Connection
 		/// forward the connections made to it, which the returned port accepts.
 		/// </summary>
 		/// <exception cref="ConnectionException">if the server refuses.</exception>
-		public RemotePort ForwardRemotePort(string address, int port)
+		internal RemotePort ForwardRemotePort(string address, int port)
 		{
 			Assert.NotNull(address);
 			lock (this)
