@@ -193,10 +193,15 @@ namespace Veltario.Tests
 				tunnel.Connect();
 				using (TcpClient accepted = listener.AcceptTcpClient())
 				{
+					// The listener echoes what comes through the tunnel, then ends its side.
+					accepted.ReceiveTimeout = S.ConnectionTimeout;
 					byte[] hello = Encoding.ASCII.GetBytes("through the tunnel");
 					tunnel.Stream.Write(hello, 0, hello.Length);
-					tunnel.Stream.Close();
-					Assert.Equal("through the tunnel", ReadAll(accepted.GetStream()));
+					byte[] echo = new byte[hello.Length];
+					new SshReader(accepted.GetStream(), false).ReadFully(echo);
+					accepted.GetStream().Write(echo, 0, echo.Length);
+					accepted.Client.Shutdown(SocketShutdown.Send);
+					Assert.Equal("through the tunnel", ReadAll(tunnel.Stream));
 				}
 				tunnel.Disconnect();
 			}
