@@ -103,28 +103,19 @@ namespace Veltario.Tests
 		[Fact]
 		public void TelnetKeepsDataAfterTwoByteCommand()
 		{
-			TcpListener listener = new TcpListener(IPAddress.Parse(S.Host), 0);
-			listener.Start();
-			try
+			Socket server, client = ImapTests.Loopback(out server);
+			using (server)
 			{
-				Socket client = Dial(((IPEndPoint) listener.LocalEndpoint).Port, 0);
-				using (Socket server = listener.AcceptSocket())
-				{
-					TelnetClient telnet = OpenTelnet(client);
-					StringBuilder text = new StringBuilder();
-					telnet.DataReceivedEvent += (s, e) => { lock (text) text.Append(Encoding.ASCII.GetString(e.Data)); };
-					StartReader(telnet);
-					// IAC NOP is a two-byte command: both data bytes after it are data.
-					server.Send(new byte[] { 255, 241, (byte) 'o', (byte) 'k' });
-					Wait(() => { lock (text) return text.Length > 0; }, "data");
-					Thread.Sleep(200);
-					Assert.Equal("ok", text.ToString());
-					telnet.Disconnect();
-				}
-			}
-			finally
-			{
-				listener.Stop();
+				TelnetClient telnet = OpenTelnet(client);
+				StringBuilder text = new StringBuilder();
+				telnet.DataReceivedEvent += (s, e) => { lock (text) text.Append(Encoding.ASCII.GetString(e.Data)); };
+				StartReader(telnet);
+				// IAC NOP is a two-byte command: both data bytes after it are data.
+				server.Send(new byte[] { 255, 241, (byte) 'o', (byte) 'k' });
+				Wait(() => { lock (text) return text.Length > 0; }, "data");
+				Thread.Sleep(200);
+				lock (text) Assert.Equal("ok", text.ToString());
+				telnet.Disconnect();
 			}
 		}
 
@@ -186,10 +177,10 @@ namespace Veltario.Tests
 			Assert.Equal(1, disconnected);
 		}
 
-		private static Rexec OpenRexec(string password)
+		private static Rexec OpenRexec(string password, Socket socket)
 		{
 			Rexec rexec = new Rexec(S.Host, S.RexecPort, S.Username, password, "echo rx-$((2+2)); id -un");
-			Socket socket = Dial(S.RexecPort, 0);
+			socket = socket ?? Dial(S.RexecPort, 0);
 			Field(rexec, "socket", socket);
 			Field(rexec, "stream", new NetworkStream(socket));
 			return rexec;
@@ -198,13 +189,17 @@ namespace Veltario.Tests
 		[Fact]
 		public void RexecReturnsOutputAndReportsRefusedLogin()
 		{
-			byte[] output = (byte[]) Call(OpenRexec(S.Password), "Run");
+			byte[] output = (byte[]) Call(OpenRexec(S.Password, null), "Run");
 			Assert.Equal("rx-4\n" + S.Username + "\n", Encoding.UTF8.GetString(output));
-			Exception error = Assert.Throws<Exception>(() => Call(OpenRexec("wrong"), "Run"));
+			Exception error = Assert.Throws<Exception>(() => Call(OpenRexec("wrong", null), "Run"));
 			Assert.Contains("refused", error.Message);
-			// A status byte 1 is followed by the host's message.
-			error = Assert.Throws<Exception>(() => Call(OpenRexec(new string('x', 200)), "Run"));
-			Assert.Contains("too long", error.Message);
+			// A status byte 1 is followed by the host's message (the peer plays the host).
+			Socket peer, socket = ImapTests.Loopback(out peer);
+			peer.Send(Encoding.ASCII.GetBytes("\x01No remote directory.\n"));
+			peer.Shutdown(SocketShutdown.Send);
+			error = Assert.Throws<Exception>(() => Call(OpenRexec(S.Password, socket), "Run"));
+			Assert.Equal("No remote directory.", error.Message);
+			peer.Close();
 		}
 
 		[Fact]

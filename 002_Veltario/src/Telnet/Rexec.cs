@@ -416,22 +416,10 @@ namespace Veltario.Telnet
 				// Reads until ReadByte returns -1, which happens only once the host closes the
 				// connection; with a nonzero ReadTimeout, a stalled read raises an exception
 				// instead.
-				try
+				while((inChar = stream.ReadByte()) != -1)
 				{
-					while((inChar = stream.ReadByte()) != -1)
-					{
-						mem.WriteByte((byte) inChar);
-					}	
-				}
-				catch (IOException)
-				{
-					// A host that refuses the login may reset the connection, after its error
-					// message or with no reply at all.
-					if (mem.Length > 0 && mem.GetBuffer()[0] == 0)
-					{
-						throw;
-					}
-				}
+					mem.WriteByte((byte) inChar);
+				}	
 			
 				Disconnect();
 				byte[] reply = mem.ToArray();

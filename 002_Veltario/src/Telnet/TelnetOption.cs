@@ -43,19 +43,6 @@ namespace Veltario.Telnet
 			}
 		}
 
-		/// <summary>Sets and returns the subnegotiation data.</summary>
-		public byte[] Subnegotiation
-		{
-			get
-			{
-				return subnegotiation;
-			}
-			set
-			{
-				subnegotiation = value;
-			}
-		}
-
 		/// <summary>Reads the subnegotiation data the server sent (IAC pairs already undone).</summary>
 		public virtual void ReadSubnegotiation(Stream stream)
 		{

@@ -25,7 +25,7 @@ namespace Veltario.Telnet
 		private const long TASK_TIMEOUT = 2 * 60 * 1000;
 		private const int POLL_INTERVAL = 100;
 
-		private readonly string name;
+		private readonly string name = null;
 		private readonly string command;
 		private Prompt startPrompt;
 		private Prompt endPrompt;
@@ -40,22 +40,15 @@ namespace Veltario.Telnet
 		private readonly StringBuilder response = new StringBuilder();
 		private readonly StringBuilder lookahead = new StringBuilder();
 
-		/// <summary>Creates a named task; a null start prompt runs it as soon as its turn comes.</summary>
-		public TelnetTask(string name, string startPrompt, string command, string endPrompt)
+		/// <summary>Creates a task; a null start prompt runs it as soon as its turn comes.</summary>
+		public TelnetTask(string startPrompt, string command, string endPrompt)
 		{
-			this.name = name;
 			this.startPrompt = new Prompt(startPrompt);
 			this.command = command;
 			this.endPrompt = new Prompt(endPrompt);
 		}
 
-		/// <summary>Creates a task with no name.</summary>
-		public TelnetTask(string startPrompt, string command, string endPrompt)
-			: this(null, startPrompt, command, endPrompt)
-		{
-		}
-
-		/// <summary>Name of the task, looked up by TelnetScript.GetTask. </summary>
+		/// <summary>Name of the task, looked up by TelnetScript.GetTask; a task is made without one. </summary>
 		public string Name
 		{
 			get { return name; }
