@@ -58,6 +58,25 @@ namespace Veltario.Tests
 				SocketException e = Assert.Throws<SocketException>(() => parameters.CreateTcpClient());
 				Assert.Equal(10060, e.ErrorCode);
 				Assert.True(DateTime.Now - start < TimeSpan.FromSeconds(5));
+
+				// Let the late connection in: the client closes it, as nobody wants it any more.
+				ArrayList fillerPorts = new ArrayList();
+				foreach (Socket s in fillers)
+				{
+					fillerPorts.Add(((IPEndPoint) s.LocalEndPoint).Port);
+					s.Close();
+				}
+				Socket late = null;
+				while (late == null && listener.Poll(10000000, SelectMode.SelectRead))
+				{
+					late = listener.Accept();
+					if (fillerPorts.Contains(((IPEndPoint) late.RemoteEndPoint).Port))
+						late = null;
+				}
+				Assert.NotNull(late);
+				late.ReceiveTimeout = 10000;
+				Assert.Equal(0, late.Receive(new byte[1]));
+				late.Close();
 			}
 			finally
 			{

@@ -141,9 +141,8 @@ namespace Veltario.Util
 
 				return created;
 			} else {
-				result.AsyncWaitHandle.Close();
-
-				// prepare for cleanup of unfinished call
+				// prepare for cleanup of unfinished call (the killer closes the wait handle once
+				// the call has ended: closed earlier, the call could not end)
 				SilentKiller killer = new SilentKiller(creator, result);
 				System.Threading.Thread victim = new System.Threading.Thread(new System.Threading.ThreadStart(killer.Run));
 				victim.Start();
@@ -170,9 +169,11 @@ namespace Veltario.Util
 			public void Run()
 			{
 				try {
-					creator.EndInvoke(result);
+					// the late comer's connection is not wanted any more
+					creator.EndInvoke(result).Close();
 				}
 				catch (Exception) {}
+				result.AsyncWaitHandle.Close();
 			}
 
 			private readonly TcpClientCreator creator;
