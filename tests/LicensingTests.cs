@@ -139,9 +139,8 @@ namespace Veltario.Tests
 			start.WorkingDirectory = dir;
 			using (Process p = Process.Start(start))
 			{
-				string output = p.StandardOutput.ReadToEnd();
-				p.WaitForExit();
-				return output;
+				Assert.True(p.WaitForExit(60000), "KeyGenerationApp ends");
+				return p.StandardOutput.ReadToEnd();
 			}
 		}
 

@@ -14,17 +14,26 @@ namespace Veltario.Licensing
 
         private const char SEPARATOR = ',';
 
+        /// <summary>
+        /// Writes Exponent and Modulus as one line.
+        /// </summary>
         public string FormatPublicKey(RSAParameters parameters)
         {
             return Format(parameters.Exponent, parameters.Modulus);
         }
 
+        /// <summary>
+        /// Writes Exponent, Modulus, D, DP, DQ, InverseQ, P and Q as one line.
+        /// </summary>
         public string FormatPrivateKey(RSAParameters parameters)
         {
             return Format(parameters.Exponent, parameters.Modulus, parameters.D, parameters.DP,
                 parameters.DQ, parameters.InverseQ, parameters.P, parameters.Q);
         }
 
+        /// <summary>
+        /// Reads a line written by FormatPublicKey; throws ArgumentException on another count of parts.
+        /// </summary>
         public RSAParameters ParsePublicKey(string data)
         {
             byte[][] parts = Parse(data, 2);
@@ -34,6 +43,9 @@ namespace Veltario.Licensing
             return parameters;
         }
 
+        /// <summary>
+        /// Reads a line written by FormatPrivateKey; throws ArgumentException on another count of parts.
+        /// </summary>
         public RSAParameters ParsePrivateKey(string data)
         {
             byte[][] parts = Parse(data, 8);

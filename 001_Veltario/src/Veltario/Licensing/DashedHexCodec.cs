@@ -50,11 +50,17 @@ namespace Veltario.Licensing
 			return byteArray;
 		}
 
+		/// <summary>
+		/// Encode the license buffer, as IBinaryDataFormat names it.
+		/// </summary>
 		public string Format(byte[] buffer)
 		{
 			return Serialize(buffer);
 		}
 
+		/// <summary>
+		/// Decode the license string, as IBinaryDataFormat names it.
+		/// </summary>
 		public byte[] Parse(string data)
 		{
 			return Deserialize(data);
