@@ -112,6 +112,19 @@ namespace Veltario.Tests
 			peer.Shutdown(SocketShutdown.Send);
 			Assert.Throws<PopException>(() => pop.GetTop(1, 0));
 			peer.Close();
+
+			// the secure stream's reader before the login ends at the end of the stream too
+			TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+			server.Start();
+			SocketSsl client = new SocketSsl(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, new SecurityOptions(SecureProtocol.None));
+			client.Connect(server.LocalEndpoint);
+			server.AcceptSocket().Close();
+			server.Stop();
+			PopSsl ssl = new PopSsl() { Timeout = 300 };
+			typeof(Pop).GetField("input", Private).SetValue(ssl, new SecurePopInputStream(client, ssl, client.GetSocket()));
+			typeof(Pop).GetField("output", Private).SetValue(ssl, new SecurePopOutputStream(client, ssl, client.GetSocket()));
+			Assert.Throws<PopException>(() => ssl.IssueCommand("NOOP"));
+			client.Close();
 		}
 
 		[Theory]

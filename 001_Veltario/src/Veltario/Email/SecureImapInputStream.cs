@@ -27,6 +27,33 @@ namespace Veltario.Email
             this.connection = connection;
         }
 
+		/// <summary>Reads a string line from the client.</summary>
+		public override string ReadLine()
+		{
+			// if we are not logged in, then handle the responses differently
+			if (!Imap.Authenticated)
+			{
+				StringBuilder builder = new StringBuilder();
+				byte[] buffer = new byte[1024];
+
+				// read until a CRLF pair is detected
+				int read =  Connection.Receive(buffer);
+				while(read > 0) 
+				{
+					builder.Append(Encoding.ASCII.GetString(buffer, 0, read));
+					if (IsLineComplete(builder.ToString())) break;
+					read =  Connection.Receive(buffer);
+				}
+				if (read <= 0) throw new System.IO.IOException("Connection closed by the server.");
+
+				// convert buffer to a string
+				return builder.ToString();
+			}
+
+			// imap writes all responses with CRLF at the end of line.
+			return base.ReadLine();
+		}
+
 		/// <summary>Reads data from the client socket.</summary>
         public override int Read(byte[] buffer, int offset, int size) => Connection.Receive(buffer, offset, size, 0);
 

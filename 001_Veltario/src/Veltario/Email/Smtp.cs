@@ -172,9 +172,6 @@ namespace Veltario.Email
 						// use a proxy
 						this.sock = GetProxy(endpoint);
 					}
-					this.sock.ReceiveTimeout = this.Timeout;
-					this.sock.SendTimeout = this.Timeout;
-
 					this.input = new SmtpInputStream(this, this.sock);
 					this.output = new SmtpOutputStream(this, this.sock);
 					this.OnConnected(this, new SmtpConnectedEventArgs(this.Hostname, this.Port));
@@ -501,16 +498,6 @@ namespace Veltario.Email
 			get { lock(this) { return debug_stream; } }
 			set { lock(this) { debug_stream = value; } }
 		}
-
-		public bool IsConnected()
-		{
-			return this.output != null;
-		}
-
-		public SmtpOutputStream GetOutputStream()
-		{
-			return output;
-		}
 		#endregion
 
 		#region Event triggers
@@ -590,7 +577,7 @@ namespace Veltario.Email
 				SocketType.Stream, ProtocolType.Tcp, proxyUser, proxyPassword);
 			socket.ProxyType = ProxyType;
 			// This should be the IP address of your proxy server
-			socket.ProxyEndPoint = new IPEndPoint(IPAddress.Parse(proxyHost),
+			socket.ProxyEndPoint = new IPEndPoint(ProxySocket.Resolve(proxyHost),
 				proxyPort);
 
 			// Connect to the SMTP server via the proxy	

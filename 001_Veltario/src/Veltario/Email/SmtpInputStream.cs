@@ -10,6 +10,7 @@ namespace Veltario.Email
 		public SmtpInputStream (Smtp smtp, Socket client) : base(client)
 		{
 			Smtp = smtp;
+			client.ReceiveTimeout = client.SendTimeout = smtp.Timeout;
 		}
 
 		public virtual string ReadLine()

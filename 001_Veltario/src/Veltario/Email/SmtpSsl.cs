@@ -153,11 +153,12 @@ namespace Veltario.Email
 
 		public SmtpSsl(System.ComponentModel.IContainer container) : base(container)
 		{			
+			this.Port = DEFAULT_PORT;
 		}
 
 		public SmtpSsl() : base()
 		{
-			
+			this.Port = DEFAULT_PORT;
 		}
 
 		public SmtpSsl(string hostname) : this(hostname, DEFAULT_PORT)

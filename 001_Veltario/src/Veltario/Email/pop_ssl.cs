@@ -149,6 +149,35 @@ namespace Veltario.Email
 			this.connection = connection;
 		}
 
+		public override string ReadLine() 
+		{
+			if (this.Pop.Authenticated) 
+			{
+				return base.ReadLine();
+			}
+			
+			StringBuilder sb = new StringBuilder();
+			byte[] buffer = new byte[1024];
+			int bytes = this.Connection.Receive(buffer);
+			while (bytes > 0) 
+			{
+				string response = (sb.Append(Encoding.ASCII.GetString(buffer, 0, bytes))).ToString();
+
+				if (EndsWithTerminator(response)) 
+				{
+					break;
+				}
+
+				bytes = this.Connection.Receive(buffer);
+			}
+			if (bytes <= 0) 
+			{
+				throw new System.IO.IOException("Connection closed by the server.");
+			}
+
+			return sb.ToString();
+		}
+
 		public override int Read(byte[]buffer, int offset, int size)
 		{
 			return this.Connection.Receive(buffer, offset, size, SocketFlags.None);

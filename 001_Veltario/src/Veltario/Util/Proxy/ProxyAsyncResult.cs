@@ -44,7 +44,7 @@ namespace Veltario.Util.Proxy
 		{
 			get
 			{
-				if(m_event == null) m_event = new ManualResetEvent(false);
+				if(m_event == null) m_event = new ManualResetEvent(isCompleted);
 				return m_event;
 			}
 		}

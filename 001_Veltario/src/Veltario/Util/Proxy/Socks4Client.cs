@@ -56,10 +56,13 @@ namespace Veltario.Util.Proxy
         public override ProxyAsyncResult BeginNegotiate(string host, int port, ErrorHandler callback, IPEndPoint proxyEndPoint)
             => BeginNegotiate(new IPEndPoint(ProxySocket.Resolve(host), port), callback, proxyEndPoint);
 
-        /// <summary>Asynchronously negotiates the connection.</summary>
+        /// <summary>
+        /// Asynchronously negotiates the connection: once connected to the proxy, the request and
+        /// its 8-byte reply are exchanged on the connect callback's thread.
+        /// </summary>
         public override ProxyAsyncResult BeginNegotiate(IPEndPoint remoteEP, ErrorHandler callback, IPEndPoint proxyEndPoint)
         {
-            request = GetEndPointRequestBytes(remoteEP);
+            destination = remoteEP;
             ProxyAsyncResult result = BeginResult(callback);
             Socket.BeginConnect(proxyEndPoint, new AsyncCallback(OnConnect), Socket);
             return result;
@@ -70,40 +73,12 @@ namespace Veltario.Util.Proxy
             try
             {
                 Socket.EndConnect(ar);
-                Socket.BeginSend(request, 0, request.Length, 0, new AsyncCallback(OnRequestSent), Socket);
-            }
-            catch (Exception e) { Callback(e); }
-        }
-
-        private void OnRequestSent(IAsyncResult ar)
-        {
-            try
-            {
-                Socket.EndSend(ar);
-                ResponseBuffer = new byte[8];
-                Step = 0;
-                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnReplyReceived), Socket);
-            }
-            catch (Exception e) { Callback(e); }
-        }
-
-        private void OnReplyReceived(IAsyncResult ar)
-        {
-            try
-            {
-                Step += EndReceive(ar);
-                if (Step < ResponseBuffer.Length)
-                {
-                    Socket.BeginReceive(ResponseBuffer, Step,
-                        ResponseBuffer.Length - Step, 0, new AsyncCallback(OnReplyReceived), Socket);
-                    return;
-                }
-                CheckReply(ResponseBuffer);
+                Negotiate(destination);
             }
             catch (Exception e) { Callback(e); return; }
             Callback(null);
         }
 
-        private byte[] request;
+        private IPEndPoint destination;
     }
 }
