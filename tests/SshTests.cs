@@ -173,8 +173,8 @@ namespace Veltario.Tests
 				ManualResetEvent disconnected = new ManualResetEvent(false);
 				ssh.SshDisconnectedEvent += (o, a) => disconnected.Set();
 				ssh.Connect();
-				byte[] kill = Encoding.ASCII.GetBytes("kill -9 $PPID\n");
-				ssh.GetStream().Write(kill, 0, kill.Length);
+				byte[] exit = Encoding.ASCII.GetBytes("exit\n");
+				ssh.GetStream().Write(exit, 0, exit.Length);
 				Assert.True(disconnected.WaitOne(10000));
 				Assert.False(ssh.Connected);
 			}

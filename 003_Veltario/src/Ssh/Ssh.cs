@@ -418,24 +418,28 @@ namespace Veltario.Ssh {
 
                 _session.Dispose();
 
-                _conn.Dispose();
-                _conn = null;
-
-                foreach (RemotePort forward in _forwards) {
-                    forward.Dispose();
-                }
-                _forwards.Clear();
-
-                SshDisconnectedEvent(this, new SshDisconnectedEventArgs(Hostname, Port));
+                Close();
             }
+        }
+
+        private void Close() {
+            _conn.Dispose();
+            _conn = null;
+
+            foreach (RemotePort forward in _forwards) {
+                forward.Dispose();
+            }
+            _forwards.Clear();
+
+            SshDisconnectedEvent(this, new SshDisconnectedEventArgs(Hostname, Port));
         }
 
         private void StartReader() {
             if (_read) {
                 // The reader keeps to this session and connection, which RequestExec may replace.
-                global::System.IO.Stream stream = _session.GetStream();
+                Veltario.Ssh.Connection.Channels.SessionClient session = _session;
                 Veltario.Ssh.Connection.ConnectionClient conn = _conn;
-                Thread read = new Thread(delegate() { run(stream, conn); });
+                Thread read = new Thread(delegate() { run(session, conn); });
                 read.Name = "SSH session reader";
                 read.IsBackground = true;
                 read.Start();
@@ -516,8 +520,10 @@ namespace Veltario.Ssh {
             }
         }
 
-        private void run(global::System.IO.Stream stream, Veltario.Ssh.Connection.ConnectionClient conn) {
+        private void run(Veltario.Ssh.Connection.Channels.SessionClient session, Veltario.Ssh.Connection.ConnectionClient conn) {
             try {
+                global::System.IO.Stream stream = session.GetStream();
+
                 int readByte;
                 for (readByte = stream.ReadByte(); readByte != -1; readByte = stream.ReadByte()) {
                     SshDataEvent(this, new SshDataEventArgs(new String((char)readByte, 1)));
@@ -526,10 +532,11 @@ namespace Veltario.Ssh {
                 //Swallow any exceptions.
             }
 
-            // The server closed the connection (Disconnect clears _conn before it reports).
+            // The server ended the session or the connection (Disconnect clears _conn, and
+            // RequestExec replaces _session, before they end a reader's session).
             lock (this) {
-                if (conn == _conn && conn.IsClosed) {
-                    SshDisconnectedEvent(this, new SshDisconnectedEventArgs(Hostname, Port));
+                if (conn == _conn && session == _session) {
+                    Close();
                 }
             }
         }
