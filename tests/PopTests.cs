@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Text;
 using Org.Mentalis.Security.Ssl;
 using Veltario.Email;
+using Veltario.Util.Proxy;
 using Xunit;
 
 namespace Veltario.Tests
@@ -125,6 +126,20 @@ namespace Veltario.Tests
 			typeof(Pop).GetField("output", Private).SetValue(ssl, new SecurePopOutputStream(client, ssl, client.GetSocket()));
 			Assert.Throws<PopException>(() => ssl.IssueCommand("NOOP"));
 			client.Close();
+		}
+
+		[Fact]
+		public void ThroughSocks5ProxyWithPassword()
+		{
+			// The proxy given by name, with its own login.
+			Pop pop = new Pop(settings.Host, settings.Username, settings.Password) { Timeout = settings.ReadingTimeout,
+				ProxyHostname = "localhost", ProxyPort = settings.SocksAuthPort, ProxyType = ProxyTypes.Socks5,
+				ProxyUsername = settings.Username, ProxyPassword = settings.Password };
+			Socket socket = (Socket) typeof(Pop).GetMethod("GetProxy", Private)
+				.Invoke(pop, new object[] { new IPEndPoint(IPAddress.Parse(settings.Host), settings.PopPort) });
+			Login(pop, "LoginPASS", Open(pop, socket, new PopInputStream(pop, socket), new PopOutputStream(pop, socket)));
+			Assert.True(pop.GetMessageCount() >= 0);
+			pop.Disconnect();
 		}
 
 		[Theory]
