@@ -45,10 +45,9 @@ namespace Veltario.Tests
 		/// <summary>The connected socket and streams of a refused Connect, the greeting and EHLO.</summary>
 		private Smtp Open()
 		{
-			Smtp smtp = new Smtp(settings.Host) { Port = settings.SmtpPort };
+			Smtp smtp = new Smtp(settings.Host) { Port = settings.SmtpPort, Timeout = settings.ReadingTimeout };
 			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			socket.Connect(settings.Host, settings.SmtpPort);
-			socket.ReceiveTimeout = settings.ReadingTimeout;
 			typeof(Smtp).GetField("sock", Private).SetValue(smtp, socket);
 			typeof(Smtp).GetField("input", Private).SetValue(smtp, new SmtpInputStream(smtp, socket));
 			typeof(Smtp).GetField("output", Private).SetValue(smtp, new SmtpOutputStream(smtp, socket));
@@ -138,13 +137,13 @@ namespace Veltario.Tests
 		{
 			// What SmtpSsl.Connect sets up, the certificate checked against the name it carries.
 			int port = mode == SmtpSsl.ConnectionType.IMPLICIT_SSL ? settings.SmtpsPort : settings.SmtpPort;
-			SmtpSsl smtp = new SmtpSsl("localhost", port) { CurrentConnectionType = mode, Username = settings.Username, Password = "wrong" };
+			SmtpSsl smtp = new SmtpSsl("localhost", port)
+				{ CurrentConnectionType = mode, Username = settings.Username, Password = "wrong", Timeout = settings.ReadingTimeout };
 			SecurityOptions options = new SecurityOptions(mode == SmtpSsl.ConnectionType.IMPLICIT_SSL ? SecureProtocol.Tls1 : SecureProtocol.None);
 			options.VerificationType = CredentialVerification.Auto;
 			options.CommonName = smtp.Hostname;
 			SocketSsl client = new SocketSsl(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, options);
 			client.Connect(new IPEndPoint(IPAddress.Parse(settings.Host), port));
-			client.GetSocket().ReceiveTimeout = settings.ReadingTimeout;
 			typeof(SmtpSsl).GetField("client", Private).SetValue(smtp, client);
 			typeof(Smtp).GetField("input", Private).SetValue(smtp, new SecureSmtpInputStream(client, smtp, client.GetSocket()));
 			typeof(Smtp).GetField("output", Private).SetValue(smtp, new SecureSmtpOutputStream(client, smtp, client.GetSocket()));
