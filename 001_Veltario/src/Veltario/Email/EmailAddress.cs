@@ -8,7 +8,6 @@ namespace Veltario.Email
 	/// </summary>
 	public class EmailAddress
 	{
-		private string text;
 		private string address;
 		private string name;
 
@@ -18,21 +17,21 @@ namespace Veltario.Email
 		/// <param name="text">The address as written, with any display name or comment.</param>
 		public EmailAddress(string text)
 		{
-			this.text = text.Trim();
-			int open = this.text.LastIndexOf('<');
-			int close = open == -1 ? -1 : this.text.IndexOf('>', open);
+			text = text.Trim();
+			int open = text.LastIndexOf('<');
+			int close = open == -1 ? -1 : text.IndexOf('>', open);
 			if (close != -1)
 			{
-				address = this.text.Substring(open + 1, close - open - 1).Trim();
-				name = this.text.Substring(0, open).Trim().Trim('"');
+				address = text.Substring(open + 1, close - open - 1).Trim();
+				name = text.Substring(0, open).Trim().Trim('"');
 			}
 			else
 			{
 				// A comment in parentheses holds the name.
-				int comment = this.text.IndexOf('(');
-				int end = comment == -1 ? -1 : this.text.IndexOf(')', comment);
-				address = (comment == -1 ? this.text : this.text.Substring(0, comment)).Trim();
-				name = end == -1 ? "" : this.text.Substring(comment + 1, end - comment - 1).Trim();
+				int comment = text.IndexOf('(');
+				int end = comment == -1 ? -1 : text.IndexOf(')', comment);
+				address = (comment == -1 ? text : text.Substring(0, comment)).Trim();
+				name = end == -1 ? "" : text.Substring(comment + 1, end - comment - 1).Trim();
 			}
 		}
 
@@ -50,14 +49,6 @@ namespace Veltario.Email
 		public string Name
 		{
 			get { return name; }
-		}
-
-		/// <summary>
-		/// Returns the address as it was written.
-		/// </summary>
-		public override string ToString()
-		{
-			return text;
 		}
 	}
 }

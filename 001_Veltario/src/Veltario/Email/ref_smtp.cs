@@ -48,17 +48,8 @@ namespace Veltario.Email
 
 	public class SmtpOutputStream : NetworkStream
 	{
-		private Smtp smtp = null;
-
 		public SmtpOutputStream(Smtp smtp, Socket client) : base(client)
 		{
-			this.Smtp = smtp;
-		}
-
-		private Smtp Smtp
-		{
-			get { lock (this) { return this.smtp; } }
-			set { lock (this) { this.smtp = value; } }
 		}
 	}
 
