@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Veltario.IpClient;
 using Veltario.Ssh;
 using Veltario.Ssh.Authentication;
 using Veltario.Ssh.Connection.Channels;
@@ -204,6 +205,10 @@ namespace Veltario.Tests
 					Assert.Equal("through the tunnel", ReadAll(tunnel.Stream));
 				}
 				tunnel.Disconnect();
+				// A target nobody listens on is refused, and the client may try again.
+				listener.Stop();
+				Assert.Throws<IpClientException>(() => tunnel.Connect());
+				Assert.Throws<IpClientException>(() => tunnel.Connect());
 			}
 			finally
 			{

@@ -50,6 +50,10 @@ namespace Veltario.Ssh
 					FireIpConnected();
 				}
 				catch (Exception ex) {
+					// the connection stays open for no tunnel: closed, it leaves the client free
+					if (connectionClient != null)
+						connectionClient.Dispose();
+					connectionClient = null;
 					throw new IpClientException(ex.Message,ex);
 				}
 			}
