@@ -143,6 +143,22 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void TelnetScriptFindsTasksByName()
+		{
+			TelnetClient telnet = OpenTelnet(null);
+			TelnetSession session = new TelnetSession(S.Host, S.Username, S.Password, S.TelnetPort);
+			Assert.Throws<Exception>(() => session.Connect(telnet));
+			TelnetScript script = (TelnetScript) Field(session, "script");
+			TelnetTask date = new TelnetTask("date", "$", "date", "$"), uptime = new TelnetTask("uptime", "$", "uptime", "$");
+			script.AddTask(date);
+			script.AddTask(uptime);
+			Assert.Same(date, script.GetTask("date"));
+			Assert.Same(uptime, script.GetTask("uptime"));
+			Assert.Null(script.GetTask("who"));
+			telnet.Disconnect();
+		}
+
+		[Fact]
 		public void RloginLogsInAndRunsCommand()
 		{
 			Rlogin rlogin = new Rlogin();

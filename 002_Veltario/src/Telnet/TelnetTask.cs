@@ -41,14 +41,20 @@ namespace Veltario.Telnet
 		private readonly StringBuilder lookahead = new StringBuilder();
 
 		/// <summary>Creates a task; a null start prompt runs it as soon as its turn comes.</summary>
-		public TelnetTask(string startPrompt, string command, string endPrompt)
+		public TelnetTask(string startPrompt, string command, string endPrompt) : this(null, startPrompt, command, endPrompt)
 		{
+		}
+
+		/// <summary>Creates a named task; a null start prompt runs it as soon as its turn comes.</summary>
+		public TelnetTask(string name, string startPrompt, string command, string endPrompt)
+		{
+			this.name = name;
 			this.startPrompt = new Prompt(startPrompt);
 			this.command = command;
 			this.endPrompt = new Prompt(endPrompt);
 		}
 
-		/// <summary>Name of the task, looked up by TelnetScript.GetTask; a task is made without one. </summary>
+		/// <summary>Name of the task, looked up by TelnetScript.GetTask; null for a task made without one. </summary>
 		public string Name
 		{
 			get { return name; }
