@@ -237,6 +237,19 @@ namespace Veltario.Tests
 			}
 		}
 
+		[Fact]
+		public void ADisposedRemoteForwardFreesItsPortOnTheServer()
+		{
+			using (Ssh.Ssh ssh = NewSsh(S.Password, new SshConfiguration()))
+			{
+				ssh.Connect();
+				RemotePort forward = ssh.ForwardRemotePort(S.Host, 0);
+				forward.Dispose();
+				Assert.Equal(forward.Port, ssh.ForwardRemotePort(S.Host, forward.Port).Port);
+				ssh.Disconnect();
+			}
+		}
+
 		[Theory]
 		[InlineData("diffie-hellman-group14-sha1", "ssh-rsa", "aes128-cbc", "hmac-sha1")]
 		[InlineData("diffie-hellman-group1-sha1", "ssh-dss", "aes192-cbc", "hmac-sha1-96")]

@@ -75,9 +75,23 @@ namespace Veltario.Ssh.Connection
 			data.WriteString(address);
 			data.WriteUint32(port);
 			byte[] reply = SendGlobalRequest(GlobalRequests.TCP_FORWARD, data.ToArray());
-			RemotePort remote = port == 0 ? new RemotePort(address, reply) : new RemotePort(address, port);
+			RemotePort remote = port == 0 ? new RemotePort(address, reply, this) : new RemotePort(address, port, this);
 			((TcpChannel.ForwardedTcpOpenHandler)GetHandler(FORWARDED_TCPIP))[remote.Port] = remote;
 			return remote;
+		}
+
+		/// <summary>
+		/// Stops handing the connections made to a forwarded port to it, and asks the server
+		/// to stop listening on its address and port.
+		/// </summary>
+		/// <exception cref="ConnectionException">if the server refuses.</exception>
+		internal void CancelRemotePort(string address, int port)
+		{
+			((TcpChannel.ForwardedTcpOpenHandler)GetHandler(FORWARDED_TCPIP)).RemovePort(port);
+			SshMemoryWriter data = new SshMemoryWriter();
+			data.WriteString(address);
+			data.WriteUint32(port);
+			SendGlobalRequest(GlobalRequests.CANCEL_TCP_FORWARD, data.ToArray());
 		}
 
 		private const string SERVICE = "ssh-connection";

@@ -12,17 +12,19 @@ namespace Veltario.Ssh.Connection.Channels
    {
       private readonly string address;
       private readonly int port;
-      public RemotePort(string address,byte[] data)
-         : this(address,(int)new SshMemoryReader(data).ReadUint32())
+      private readonly ConnectionClient connection;
+      public RemotePort(string address,byte[] data,ConnectionClient connection)
+         : this(address,(int)new SshMemoryReader(data).ReadUint32(),connection)
       {
       }
       private readonly IList channels=new ArrayList();
       private volatile bool closed=false;
-      public RemotePort(string address,int port) 
+      public RemotePort(string address,int port,ConnectionClient connection) 
       {
          Assert.NotNull(address) ;
          this.address=address;
          this.port=port;
+         this.connection=connection;
       }
       public  bool IsClosed
       {
@@ -77,6 +79,8 @@ namespace Veltario.Ssh.Connection.Channels
          {
             Monitor.PulseAll(channels) ;
          }
+         if (!connection.IsClosed)
+            connection.CancelRemotePort(address,port) ;
       }
    }
 }
