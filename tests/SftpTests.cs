@@ -220,6 +220,15 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void RenamingAMissingFileKeepsTheTarget()
+		{
+			Connect();
+			sftp.Upload(Data(1), "t");
+			Assert.Equal(remote + "/missing", Assert.Throws<SftpFileNotFoundException>(() => sftp.RenameFile("missing", "t")).Filename);
+			Assert.Equal(Data(1), File.ReadAllBytes(remote + "/t"));
+		}
+
+		[Fact]
 		public void WrongPasswordRaisesAuthenticationException()
 		{
 			sftp.Password = "wrong";

@@ -138,8 +138,8 @@ namespace Veltario.Sftp {
 
         /// <summary>
         /// Renames a file or directory, replacing an existing file of the new name:
-        /// with the overwrite flag from version 5 on, before that by removing it and
-        /// trying again.
+        /// with the overwrite flag from version 5 on, before that, when the old path
+        /// exists, by removing it and trying again.
         /// </summary>
         public void Rename(string oldPath, string newPath) {
             SshFxpRename request = protocol[SshFxpRename.TYPE] as SshFxpRename;
@@ -150,9 +150,21 @@ namespace Veltario.Sftp {
             }
             try {
                 request.ApplyTo(this);
-            } catch (SftpException) when (!(request is SshFxpRename5) && !Lstat(newPath).IsDirectory) {
+            } catch (SftpException) when (!(request is SshFxpRename5) && LstatOrNull(oldPath) != null &&
+                    LstatOrNull(newPath)?.IsDirectory == false) {
                 Remove(newPath);
                 request.ApplyTo(this);
+            }
+        }
+
+        /// <summary>
+        /// Returns the attributes of a path as Lstat does, or null if the server refuses them.
+        /// </summary>
+        private Attrs LstatOrNull(string path) {
+            try {
+                return Lstat(path);
+            } catch (SftpException) {
+                return null;
             }
         }
 
