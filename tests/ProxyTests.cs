@@ -102,6 +102,36 @@ namespace Veltario.Tests
 			Assert.Throws<ProxyException>(() => Connect(ProxyTypes.Socks5, true, "wrong", EchoPort));
 		}
 
+		private ProxySocket Socks5Socket(bool auth, string password)
+		{
+			ProxySocket s = new ProxySocket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp,
+				auth ? settings.Username : "", password);
+			s.ProxyType = ProxyTypes.Socks5;
+			s.ProxyEndPoint = new IPEndPoint(IPAddress.Parse(settings.Host), auth ? settings.SocksAuthPort : settings.SocksPort);
+			return s;
+		}
+
+		[Fact]
+		public void BeginConnectGoesThroughProxy()
+		{
+			using (ProxySocket s = Socks5Socket(false, ""))
+			{
+				s.EndConnect(s.BeginConnect(settings.Host, EchoPort, null, null));
+				Assert.Equal(s.ProxyEndPoint, s.RemoteEndPoint);
+				AssertEchoes(s);
+			}
+		}
+
+		[Fact]
+		public void WrongPasswordComesBackFromEndConnect()
+		{
+			using (ProxySocket s = Socks5Socket(true, "wrong"))
+			{
+				IAsyncResult ar = s.BeginConnect(new IPEndPoint(IPAddress.Parse(settings.Host), EchoPort), null, null);
+				Assert.Throws<ProxyException>(() => s.EndConnect(ar));
+			}
+		}
+
 		/// <summary>Receives the outcome of an asynchronous negotiation.</summary>
 		private class Outcome
 		{

@@ -24,7 +24,6 @@ namespace Veltario.Util.Proxy
 		
 		internal void Complete()
 		{
-			m_state = null;
 			isCompleted = true;
 			
 			if(m_event != null)

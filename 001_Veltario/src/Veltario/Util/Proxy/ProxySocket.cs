@@ -15,6 +15,7 @@ namespace Veltario.Util.Proxy
 		private IPEndPoint proxyEndPoint;
 		private string proxyUser;
 		private string proxyPassword;
+		private Exception connectError;
 
 		/// <summary>
 		/// Initializes a new ProxySocket.
@@ -74,9 +75,74 @@ namespace Veltario.Util.Proxy
 				ConnectProxy().Negotiate(host, port);
 		}
 
+		/// <summary>
+		/// Begins to connect to the remote end point, through the proxy unless ProxyType is None.
+		/// </summary>
+		/// <param name="remoteEP">the destination.</param>
+		/// <param name="callback">called when the connection is made or has failed.</param>
+		/// <param name="state">the result's AsyncState.</param>
+		public new IAsyncResult BeginConnect(EndPoint remoteEP, AsyncCallback callback, object state)
+		{
+			if (proxyType == ProxyTypes.None)
+				return base.BeginConnect(remoteEP, callback, state);
+			ProxyAsyncResult result = new ProxyAsyncResult();
+			result.Begin(state);
+			ProxyClient().BeginNegotiate((IPEndPoint)remoteEP, Report(result, callback), proxyEndPoint);
+			return result;
+		}
+
+		/// <summary>
+		/// Begins to connect to the remote host and port, through the proxy unless ProxyType is None.
+		/// </summary>
+		/// <param name="host">the destination's host name or address.</param>
+		/// <param name="port">the destination's port.</param>
+		/// <param name="callback">called when the connection is made or has failed.</param>
+		/// <param name="state">the result's AsyncState.</param>
+		public new IAsyncResult BeginConnect(string host, int port, AsyncCallback callback, object state)
+		{
+			if (proxyType == ProxyTypes.None)
+				return base.BeginConnect(host, port, callback, state);
+			ProxyAsyncResult result = new ProxyAsyncResult();
+			result.Begin(state);
+			ProxyClient().BeginNegotiate(host, port, Report(result, callback), proxyEndPoint);
+			return result;
+		}
+
+		/// <summary>
+		/// Waits for a connect begun by BeginConnect to end, and throws the error it met.
+		/// </summary>
+		/// <param name="asyncResult">the result BeginConnect returned.</param>
+		public new void EndConnect(IAsyncResult asyncResult)
+		{
+			if (proxyType == ProxyTypes.None)
+			{
+				base.EndConnect(asyncResult);
+				return;
+			}
+			asyncResult.AsyncWaitHandle.WaitOne();
+			if (connectError != null)
+				throw connectError;
+		}
+
+		private ErrorHandler Report(ProxyAsyncResult result, AsyncCallback callback)
+		{
+			return delegate(Exception error)
+			{
+				connectError = error;
+				result.Complete();
+				if (callback != null)
+					callback(result);
+			};
+		}
+
 		private ProxyClientBase ConnectProxy()
 		{
 			base.Connect(proxyEndPoint);
+			return ProxyClient();
+		}
+
+		private ProxyClientBase ProxyClient()
+		{
 			if (proxyType == ProxyTypes.Socks4)
 				return new Socks4Client(this, proxyUser);
 			return new Socks5Client(this, proxyUser, proxyPassword);
