@@ -243,6 +243,14 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void QuotedPrintableQuotesWhiteSpaceAtTheEnd()
+		{
+			QuotedPrintable qp = new QuotedPrintable();
+			Assert.Equal("total: 5=20", new string(qp.Encode(Encoding.ASCII.GetBytes("total: 5 "))));
+			Assert.Equal("a=09", new string(qp.Encode(Encoding.ASCII.GetBytes("a\t"))));
+		}
+
+		[Fact]
 		public void AddressListParsesNamesQuotesAndComments()
 		{
 			IEnumerator e = new EmailAddressList("\"Doe, John\" <jd@example.org>, Ann Lee <ann@example.org>,bob@example.org (Bob Smith), carl@example.org").GetEmailAddresses();

@@ -130,6 +130,14 @@ namespace Veltario.Email
 					outputBuffer = newOutputBuffer;
 				}
 			}
+
+			// whitespace at the end of the data must be quoted too
+			if (outputBuffer[count-1] == ' ' || outputBuffer[count-1] == '\t')
+			{
+				char[] quoted = (outputBuffer[count-1] == ' ' ? "=20" : "=09").ToCharArray();
+				System.Array.Copy(quoted, 0, outputBuffer, count-1, 3);
+				count += 2;
+			}
 			
 			temp2 = new char[count - 1];
 
