@@ -251,6 +251,21 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void AddressHeaderEncodesNamesAndKeepsAddresses()
+		{
+			string to = "J\u00f6rg M\u00fcller <joerg@example.org>, ann@example.org";
+			EmailMessage msg = new EmailMessage();
+			msg.SetTo(to, "utf-8");
+			IEnumerator e = new EmailAddressList(msg.To).GetEmailAddresses();
+			Assert.True(e.MoveNext());
+			Assert.Equal("joerg@example.org", ((EmailAddress) e.Current).Address);
+			Assert.True(e.MoveNext());
+			Assert.Equal("ann@example.org", ((EmailAddress) e.Current).Address);
+			Assert.False(e.MoveNext());
+			Assert.Equal(to, RFC2047Encoder.Decode(msg.To));
+		}
+
+		[Fact]
 		public void AddressListParsesNamesQuotesAndComments()
 		{
 			IEnumerator e = new EmailAddressList("\"Doe, John\" <jd@example.org>, Ann Lee <ann@example.org>,bob@example.org (Bob Smith), carl@example.org").GetEmailAddresses();

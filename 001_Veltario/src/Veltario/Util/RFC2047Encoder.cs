@@ -18,8 +18,14 @@ namespace Veltario.Util
 		private static Regex encodedWord = new Regex(@"=\?([^?\s]+)\?([BbQq])\?([^?\s]*)\?=(\s+(?==\?[^?\s]+\?[BbQq]\?[^?\s]*\?=))?");
 
 		/// <summary>
-		/// Encodes a header value with the given character set. Pure ASCII is returned unchanged;
-		/// other text becomes B encoded words of at most 75 characters, separated by spaces.
+		/// A run of words (split at white space) that hold non-ASCII characters.
+		/// </summary>
+		private static Regex nonAsciiWords = new Regex(@"\S*[^\x00-\x7f]\S*(\s+\S*[^\x00-\x7f]\S*)*");
+
+		/// <summary>
+		/// Encodes a header value with the given character set. Each run of words that hold non-ASCII
+		/// characters becomes B encoded words of at most 75 characters, separated by spaces; the other
+		/// words (addresses, separators) stay as they are, so pure ASCII is returned unchanged.
 		/// </summary>
 		/// <param name="value">The text to encode</param>
 		/// <param name="charset">The character set; null for utf-8</param>
@@ -27,12 +33,11 @@ namespace Veltario.Util
 		/// <returns>The encoded text</returns>
 		public static string Encode(string value, string charset, int offset)
 		{
-			bool ascii = true;
-			foreach (char c in value)
-				ascii &= c < 128;
-			if (ascii)
-				return value;
+			return nonAsciiWords.Replace(value, delegate(Match m) { return EncodeWords(m.Value, charset, offset + m.Index); });
+		}
 
+		private static string EncodeWords(string value, string charset, int offset)
+		{
 			if (charset == null)
 				charset = "utf-8";
 			Encoding encoding = Encoding.GetEncoding(charset);
