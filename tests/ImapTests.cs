@@ -103,6 +103,24 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void MailboxNamesWithASpaceStayWhole()
+		{
+			Imap imap = Open("LoginPASS", settings.Password);
+			string box = "Sent " + Guid.NewGuid().ToString("N");
+			imap.CreateMailbox(box + " Old");
+			imap.RenameMailbox(box + " Old", box);
+			imap.SelectMailbox(box);
+			Assert.Equal(0, imap.GetMessageCount());
+			ArrayList boxes = new ArrayList();
+			for (IEnumerator e = imap.ListMailboxes(); e.MoveNext(); )
+				boxes.Add(e.Current);
+			Assert.True(boxes.Contains(box) && !boxes.Contains(box + " Old"));
+			imap.SelectMailbox("INBOX");
+			imap.DeleteMailbox(box);
+			imap.Disconnect();
+		}
+
+		[Fact]
 		public void CramMd5LoginAndNoReplies()
 		{
 			Assert.Throws<ImapException>(() => Open("LoginPASS", "wrong"));

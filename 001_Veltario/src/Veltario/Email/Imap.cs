@@ -808,7 +808,7 @@ namespace Veltario.Email
 
 			// Setup strings & command.
 			string cmd = "STATUS";
-			string exp = this.CurrentMailbox + " (MESSAGES)";
+			string exp = Quote(this.CurrentMailbox) + " (MESSAGES)";
 
 			lock(this)
 			{
@@ -1046,8 +1046,8 @@ namespace Veltario.Email
 				if(line.Trim().IndexOf(terminator) != -1)
 					continue;
 
-				// Take the last token of the line.
-				id = line.LastIndexOf(" ");
+				// Take the last token of the line, a quoted one whole.
+				id = line.EndsWith("\"") ? line.LastIndexOf("\"", line.Length - 2) : line.LastIndexOf(" ");
 				line = line.Substring(id).Trim();
 
 				// Remove the enclosing quotes.
@@ -1410,7 +1410,7 @@ namespace Veltario.Email
 		/// <exception cref=" ImapEvent "/>
 		public void CreateMailbox(string mailbox)
 		{
-			this.IssueCommand("CREATE " + mailbox);
+			this.IssueCommand("CREATE " + Quote(mailbox));
 		}
 
 		/// <summary>
@@ -1422,7 +1422,7 @@ namespace Veltario.Email
 		/// <exception cref=" ImapEvent "/>
 		public void DeleteMailbox(string mailbox)
 		{
-			this.IssueCommand("DELETE " + mailbox);
+			this.IssueCommand("DELETE " + Quote(mailbox));
 		}
 
 		/// <summary>
@@ -1435,7 +1435,7 @@ namespace Veltario.Email
 		/// <exception cref=" ImapEvent "/>
 		public void RenameMailbox(string mailbox, string newMailbox)
 		{
-			this.IssueCommand("RENAME " + mailbox + " " + newMailbox);
+			this.IssueCommand("RENAME " + Quote(mailbox) + " " + Quote(newMailbox));
 		}
 
 		/// <summary>
@@ -1449,7 +1449,7 @@ namespace Veltario.Email
 		{
 			lock(this)
 			{
-				this.IssueCommand("SELECT " + mailbox);
+				this.IssueCommand("SELECT " + Quote(mailbox));
 				this.CurrentMailbox = mailbox;
 			}
 		}
