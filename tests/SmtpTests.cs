@@ -164,5 +164,23 @@ namespace Veltario.Tests
 			smtp.Disconnect();
 			Delivered("alice", message);
 		}
+
+		[Fact]
+		public void TrustedCertificateIsReportedValid()
+		{
+			// SmtpSsl's OnVerify, as Connect hands it to the socket, reports the chain's status last.
+			SmtpSsl smtp = new SmtpSsl("localhost", settings.SmtpsPort);
+			ArrayList received = new ArrayList();
+			smtp.DataReceivedEvent += (sender, e) => received.Add(e.Response);
+			SecurityOptions options = new SecurityOptions(SecureProtocol.Tls1);
+			options.VerificationType = CredentialVerification.Auto;
+			options.CommonName = smtp.Hostname;
+			options.Verifier = (CertVerifyEventHandler) Delegate.CreateDelegate(typeof(CertVerifyEventHandler), smtp,
+				typeof(SmtpSsl).GetMethod("OnVerify", Private));
+			SocketSsl client = new SocketSsl(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, options);
+			client.Connect(new IPEndPoint(IPAddress.Parse(settings.Host), settings.SmtpsPort));
+			client.Close();
+			Assert.Equal("ValidCertificate", received[received.Count - 1]);
+		}
 	}
 }

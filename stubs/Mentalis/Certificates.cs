@@ -50,6 +50,8 @@ namespace Org.Mentalis.Security.Certificates
 		{
 			X509Chain check = new X509Chain();
 			check.ChainPolicy.ApplicationPolicy.Add(new Oid(type == AuthType.Server ? "1.3.6.1.5.5.7.3.1" : "1.3.6.1.5.5.7.3.2"));
+			// The same policy as the handshake, which checks no revocation.
+			check.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
 			if (!check.Build(leaf))
 			{
 				X509ChainStatusFlags flags = X509ChainStatusFlags.NoError;
