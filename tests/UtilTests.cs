@@ -177,5 +177,21 @@ namespace Veltario.Tests
 				File.Delete(file);
 			}
 		}
+
+		[Fact]
+		public void TestParametersSaveReplacesALongerFile()
+		{
+			string file = Path.GetTempFileName();
+			try
+			{
+				TestParameters.Save(file, TestSettings.Current);
+				TestParameters.Save(file, new TestParameters());
+				Assert.Null(TestParameters.Load(file, typeof(TestParameters)).Host);
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
 	}
 }

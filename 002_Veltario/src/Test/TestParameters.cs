@@ -75,8 +75,8 @@ namespace Veltario.Test
 		public static void Save( string file, TestParameters parameters )
 		{
 			FileInfo f = new FileInfo( file );
-			// OpenWrite creates the file if it does not exist.
-			Stream stream = f.OpenWrite();
+			// Create makes the file, replacing an existing one whole.
+			Stream stream = f.Create();
 
 			// Using the runtime type writes a subclass's extra properties too, matching how Load
 			// accepts a type.
