@@ -243,6 +243,29 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void QuotedPrintableQuotesWhiteSpaceAtTheEnd()
+		{
+			QuotedPrintable qp = new QuotedPrintable();
+			Assert.Equal("total: 5=20", new string(qp.Encode(Encoding.ASCII.GetBytes("total: 5 "))));
+			Assert.Equal("a=09", new string(qp.Encode(Encoding.ASCII.GetBytes("a\t"))));
+		}
+
+		[Fact]
+		public void AddressHeaderEncodesNamesAndKeepsAddresses()
+		{
+			string to = "J\u00f6rg M\u00fcller <joerg@example.org>, ann@example.org";
+			EmailMessage msg = new EmailMessage();
+			msg.SetTo(to, "utf-8");
+			IEnumerator e = new EmailAddressList(msg.To).GetEmailAddresses();
+			Assert.True(e.MoveNext());
+			Assert.Equal("joerg@example.org", ((EmailAddress) e.Current).Address);
+			Assert.True(e.MoveNext());
+			Assert.Equal("ann@example.org", ((EmailAddress) e.Current).Address);
+			Assert.False(e.MoveNext());
+			Assert.Equal(to, RFC2047Encoder.Decode(msg.To));
+		}
+
+		[Fact]
 		public void AddressListParsesNamesQuotesAndComments()
 		{
 			IEnumerator e = new EmailAddressList("\"Doe, John\" <jd@example.org>, Ann Lee <ann@example.org>,bob@example.org (Bob Smith), carl@example.org").GetEmailAddresses();
