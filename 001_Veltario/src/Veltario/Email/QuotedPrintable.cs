@@ -80,18 +80,7 @@ namespace Veltario.Email
 				if (contentChar == lineseparator[0] && containsLineBreak(contents, i, lineseparator))
 				{
 					// preceding whitespace must be quoted
-					if (outputBuffer[count-1] == ' ')
-					{
-						outputBuffer[count-1] = '=';
-						outputBuffer[count++] = '2';
-						outputBuffer[count++] = '0';
-					}
-					else if (outputBuffer[count-1] == '\t')
-					{
-						outputBuffer[count-1] = '=';
-						outputBuffer[count++] = '0';
-						outputBuffer[count++] = '9';
-					}
+					count = quoteWhitespace(outputBuffer, count);
 
 					outputBuffer[count++] = '\r';
 					outputBuffer[count++] = '\n';
@@ -132,12 +121,7 @@ namespace Veltario.Email
 			}
 
 			// whitespace at the end of the data must be quoted too
-			if (outputBuffer[count-1] == ' ' || outputBuffer[count-1] == '\t')
-			{
-				char[] quoted = (outputBuffer[count-1] == ' ' ? "=20" : "=09").ToCharArray();
-				System.Array.Copy(quoted, 0, outputBuffer, count-1, 3);
-				count += 2;
-			}
+			count = quoteWhitespace(outputBuffer, count);
 			
 			temp2 = new char[count - 1];
 
@@ -251,6 +235,27 @@ namespace Veltario.Email
 		//======================================================================
 		// local helper functions
 		//----------------------------------------------------------------------
+
+		/// <summary>
+		/// Quotes a space or tab that ends the output so far as "=20" or "=09".
+		/// </summary>
+		/// <returns>the new length of the output</returns>
+		private static int quoteWhitespace(char[] outputBuffer, int count)
+		{
+			if (outputBuffer[count-1] == ' ')
+			{
+				outputBuffer[count-1] = '=';
+				outputBuffer[count++] = '2';
+				outputBuffer[count++] = '0';
+			}
+			else if (outputBuffer[count-1] == '\t')
+			{
+				outputBuffer[count-1] = '=';
+				outputBuffer[count++] = '0';
+				outputBuffer[count++] = '9';
+			}
+			return count;
+		}
 
 	    /// <summary>
 		/// Dertermines if the current content matches the line break sequence

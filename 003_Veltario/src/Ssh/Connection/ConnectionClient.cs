@@ -71,10 +71,7 @@ namespace Veltario.Ssh.Connection
 				if (GetHandler(FORWARDED_TCPIP) == null)
 					AddHandler(new TcpChannel.ForwardedTcpOpenHandler(WINDOW_SIZE, PACKET_SIZE));
 			}
-			SshMemoryWriter data = new SshMemoryWriter();
-			data.WriteString(address);
-			data.WriteUint32(port);
-			byte[] reply = SendGlobalRequest(GlobalRequests.TCP_FORWARD, data.ToArray());
+			byte[] reply = SendForwardRequest(GlobalRequests.TCP_FORWARD, address, port);
 			RemotePort remote = port == 0 ? new RemotePort(address, reply, this) : new RemotePort(address, port, this);
 			((TcpChannel.ForwardedTcpOpenHandler)GetHandler(FORWARDED_TCPIP))[remote.Port] = remote;
 			return remote;
@@ -88,10 +85,16 @@ namespace Veltario.Ssh.Connection
 		internal void CancelRemotePort(string address, int port)
 		{
 			((TcpChannel.ForwardedTcpOpenHandler)GetHandler(FORWARDED_TCPIP)).RemovePort(port);
+			SendForwardRequest(GlobalRequests.CANCEL_TCP_FORWARD, address, port);
+		}
+
+		/// <summary>Sends a global request about the forwarding of an address and port.</summary>
+		private byte[] SendForwardRequest(string request, string address, int port)
+		{
 			SshMemoryWriter data = new SshMemoryWriter();
 			data.WriteString(address);
 			data.WriteUint32(port);
-			SendGlobalRequest(GlobalRequests.CANCEL_TCP_FORWARD, data.ToArray());
+			return SendGlobalRequest(request, data.ToArray());
 		}
 
 		private const string SERVICE = "ssh-connection";
