@@ -176,6 +176,16 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void ChangedPartIsWrittenWithItsParent()
+		{
+			string raw = "Content-Type: multipart/mixed; boundary=b\r\n\r\n--b\r\nContent-Type: text/plain\r\n\r\nold\r\n--b--\r\n";
+			MimeMessage msg = new MimeMessage(Encoding.ASCII.GetBytes(raw));
+			Assert.Equal(raw, Encoding.ASCII.GetString(msg.GetMessage()));
+			msg.GetPart(0).SetBody(Encoding.ASCII.GetBytes("new"));
+			Assert.Equal("new", new MimeMessage(msg.GetMessage()).GetPart(0).GetBody());
+		}
+
+		[Fact]
 		public void LongHeadersAreFoldedAndUnfoldedWithTheirSpace()
 		{
 			string words = "one two three four five six seven eight nine ten eleven twelve thirteen fourteen fifteen";

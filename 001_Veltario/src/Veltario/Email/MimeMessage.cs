@@ -80,8 +80,8 @@ public class MimeMessage {
      * @return message in byte array
      */
     public virtual byte[] GetMessage() {
-		if (Message != null && !changed) {
-			return Message;	//there's original message and not changed
+		if (Message != null && !IsChanged()) {
+			return Message;	//there's original message and neither it nor a part changed
 		}
 
 		ByteBuffer buff = new ByteBuffer();
@@ -148,6 +148,15 @@ public class MimeMessage {
 		return buff.ToByteArray();
     }
 
+
+    private bool IsChanged() {
+		for (int i = 0; i < parts.Count; ++i) {
+			if (((MimeMessage) parts[i]).IsChanged()) {
+				return true;
+			}
+		}
+		return changed;
+    }
 
     private void GetMessageBody(ByteBuffer body) {
 		MimeHeader header = GetHeader("Content-Type");
