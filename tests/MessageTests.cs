@@ -100,6 +100,11 @@ namespace Veltario.Tests
 
 				// A part without a name has no file name.
 				Assert.Null(new Attachment(new byte[] { 1, 2 }).GetFilename());
+
+				// A binary type with "text" past its main type is still sent in BASE64.
+				Attachment odt = new Attachment("report.odt", AllBytes(256));
+				odt.SetContentType("application/vnd.oasis.opendocument.text");
+				Assert.Equal("BASE64", odt.GetContentEncoding());
 			}
 			finally
 			{

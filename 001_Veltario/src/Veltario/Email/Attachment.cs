@@ -88,10 +88,10 @@ namespace Veltario.Email
 		public override void SetContentType(String contentType) {
 			MimeHeader encoding = null;
 			try {
-				// Any type containing "text" gets 7BIT, for example "text/html"; "image/png" gets
+				// A type of main type "text" gets 7BIT, for example "text/html"; "image/png" gets
 				// BASE64. A null type throws inside the try block and also falls back to BASE64.
-				int i = contentType.ToLower().IndexOf("text", 0);
-				if (i != -1)
+				int i = contentType.ToLower().IndexOf("text/", 0);
+				if (i == 0)
 					encoding = new MimeHeader("Content-Transfer-Encoding", "7BIT");
 				else
 					encoding = new MimeHeader("Content-Transfer-Encoding", "BASE64");
