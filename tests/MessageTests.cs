@@ -151,6 +151,30 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void HtmlMessageFailsOnAnImageItCannotRead()
+		{
+			string png = Path.Combine(Path.GetTempPath(), "veltario-logo-" + Guid.NewGuid().ToString("N") + ".png");
+			HtmlEmailMessage html = new HtmlEmailMessage();
+			html.SetHtmlBody("<img src=\"cid:logo\">");
+			html.Embed(new FileInfo(png), "logo");
+			Assert.ThrowsAny<Exception>(() => html.GetMessage());
+
+			// Once the image is there, the message is built whole, its parts once.
+			File.WriteAllBytes(png, AllBytes(10));
+			try
+			{
+				MimeMessage back = new MimeMessage(html.GetMessage());
+				Assert.Equal("multipart/alternative", back.GetPart(0).GetContentType());
+				Assert.Equal(AllBytes(10), back.GetPart(1).GetBodyData());
+				Assert.Throws<ArgumentOutOfRangeException>(() => back.GetPart(2));
+			}
+			finally
+			{
+				File.Delete(png);
+			}
+		}
+
+		[Fact]
 		public void ReceivedMessageWithFoldedAndEncodedHeaders()
 		{
 			string raw = "Date: Fri, 18 Dec 2026 10:30:00 +0000\r\n" +

@@ -134,6 +134,7 @@ namespace Veltario.Email
 				{ Console.Write(e.Message); }
 
 				//Add the mainMessage as an attachment
+				int partCount = parts.Count;
 				AddPart(mainMessage);
 				
 				//Add the embedded images
@@ -186,8 +187,12 @@ namespace Veltario.Email
 						AddPart(message);
 					}
 				}
-				catch(Exception e)
-				{ Console.Write(e.Message); }
+				catch(Exception)
+				{
+					//Without an image there is no message; the parts go, so the next call builds them again
+					parts.RemoveRange(partCount, parts.Count - partCount);
+					throw;
+				}
 				
 				//The parts are only built once
 				first_attempt = false;
