@@ -130,7 +130,10 @@ namespace Veltario.Tests
 				html.Embed(new FileInfo(png), "logo");
 
 				MimeMessage mime = html;
-				byte[] bytes = mime.GetMessage();
+				byte[] bytes;
+				// The image is read also while it is open for reading elsewhere.
+				using (new FileStream(png, FileMode.Open, FileAccess.Read, FileShare.Read))
+					bytes = mime.GetMessage();
 				AssertSevenBitShortLines(bytes);
 				MimeMessage back = new EmailMessage(bytes);
 				Assert.Equal("plain text version", back.GetBody());

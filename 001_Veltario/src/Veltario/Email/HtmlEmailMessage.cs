@@ -162,7 +162,7 @@ namespace Veltario.Email
 						else if(row["file"] != null)
 						{
 							FileInfo file = (FileInfo) row["file"];
-							stream = new FileStream(file.FullName, FileMode.Open);
+							stream = new FileStream(file.FullName, FileMode.Open, FileAccess.Read);
 							type = Attachment.GetMIMEType(file.FullName);
 						}
 
@@ -208,7 +208,7 @@ namespace Veltario.Email
 
 			try
 			{
-				fileOut = new FileStream(file.FullName, FileMode.Open);
+				fileOut = new FileStream(file.FullName, FileMode.Open, FileAccess.Read);
 
 				memOut = new MemoryStream();
 
