@@ -218,6 +218,17 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void ByteBufferFindsAndCountsEveryMatch()
+		{
+			// The search starts again after a partial match, so an overlapping match is found.
+			Assert.Equal(4, new ByteBuffer(Encoding.ASCII.GetBytes("x--a--a--b")).IndexOf("--a--b", "US-ASCII"));
+			// Without skipping, an empty token between two delimiters counts as a token.
+			ByteBufferTokenizer tokens = new ByteBufferTokenizer(new ByteBuffer(Encoding.ASCII.GetBytes("a,,b")), new byte[] { 44 }, false, false);
+			Assert.Equal(3, tokens.CountTokens());
+			Assert.Equal("a", tokens.NextToken().ToString("US-ASCII"));
+		}
+
+		[Fact]
 		public void LongHeadersAreFoldedAndUnfoldedWithTheirSpace()
 		{
 			string words = "one two three four five six seven eight nine ten eleven twelve thirteen fourteen fifteen";

@@ -163,8 +163,12 @@ namespace Veltario.Email {
         for(int i=begin, pos=0; i < len; i++) {
           byte c = this._buf[i];
 
-          if (data[pos] != c && pos != 0)
+          // A partial match that fails starts again one byte after where it began.
+          if (data[pos] != c && pos != 0) {
+            i -= pos;
             pos = 0;
+            continue;
+          }
 
           if (data[pos] == c) {
             if ((++pos) == data.Length) {
@@ -415,21 +419,21 @@ namespace Veltario.Email {
 
         int position = _cursor;
 
-        while (true) {
+        while (HasMoreElements()) {
           ByteBuffer token = null;
 
           token = Tokenize(true);
 
           byte[] a = token.ToByteArray();
 
-          if (a.Length == 0) {
-            _cursor = position;
+          // An empty token ends the count only when empty tokens are skipped.
+          if (a.Length == 0 && _skip)
             break;
-          }
 
           count++;
         }
 
+        _cursor = position;
         return count;
       }
     }
