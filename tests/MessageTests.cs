@@ -205,6 +205,9 @@ namespace Veltario.Tests
 			// A multipart message without parts gives its preamble as its body.
 			msg = new EmailMessage(Encoding.ASCII.GetBytes("Content-Type: multipart/mixed; boundary=b\r\n\r\npreamble only"));
 			Assert.Equal("preamble only", msg.GetBody());
+
+			// A charset without a value leaves the body in the default one.
+			Assert.Equal("hello", new MimeMessage(Encoding.ASCII.GetBytes("Content-Type: text/plain; charset\r\n\r\nhello")).GetBody());
 		}
 
 		[Fact]

@@ -160,8 +160,8 @@ namespace Veltario.Email
 		public String GetValueString(){
 			lock(this){
 				// A "=?" marker means an encoded word. If decoding throws, the raw value is
-				// returned instead. val must not be null here.
-				if(val.IndexOf("=?") != -1){
+				// returned instead. An attribute without a value gives null.
+				if(val != null && val.IndexOf("=?") != -1){
           try{
             return RFC2047Encoder.Decode(val);
           }catch(Exception){
