@@ -193,6 +193,8 @@ namespace Veltario.Tests
 			Assert.Equal("Gr\u00fc\u00dfe aus K\u00f6ln and\tmore", RFC2047Encoder.Decode(msg.Subject));
 			Assert.Equal("Andr\u00e9 <andre@example.org>", RFC2047Encoder.Decode(msg.From));
 			Assert.Equal(new DateTime(2026, 12, 18, 10, 30, 0, DateTimeKind.Utc), msg.GetDate(CultureInfo.InvariantCulture).ToUniversalTime());
+			EmailMessage cet = new EmailMessage(Encoding.ASCII.GetBytes("Date: Fri, 18 Dec 2026 10:30:00 +0100\r\n\r\nhi"));
+			Assert.Equal(new DateTime(2026, 12, 18, 9, 30, 0, DateTimeKind.Utc), cet.GetDate(CultureInfo.InvariantCulture).ToUniversalTime());
 			Assert.Equal("multipart/alternative", msg.GetContentType());
 			Assert.Equal("K\u00f6ln", msg.GetBody());
 
