@@ -558,7 +558,12 @@ namespace Veltario.Email
 		//<private methods>
 		private string GetMessageID()
 		{
-			return "<2.4." + DateTime.Now.Ticks + "@localhost>";
+			//a message made within the same tick of the clock as the one before gets the next number
+			lock(typeof(EmailMessage))
+			{
+				lastTicks = Math.Max(lastTicks + 1, DateTime.Now.Ticks);
+				return "<2.4." + lastTicks + "@localhost>";
+			}
 		}
 		
 		private string GetDate4Header()
@@ -575,6 +580,7 @@ namespace Veltario.Email
 
 		//<private attributes>
 		private static TimeZone timeZone = TimeZone.CurrentTimeZone;
+		private static long lastTicks = 0;
 		//</private attributes>
 	}
 }
