@@ -506,7 +506,7 @@ namespace Veltario.Email
 			string date = GetDate();
 			
 			if(!date.EndsWith("GMT")) date += " GMT";
-			string format = "ddd, dd MMM yyyy HH:mm:ss zz00 'GMT'";
+			string format = "ddd, dd MMM yyyy HH:mm:ss zzz 'GMT'";
 			if(culture == null) culture = new CultureInfo("en-US");
 			DateTime ret = DateTime.ParseExact(date, format, culture);
 			
@@ -573,7 +573,9 @@ namespace Veltario.Email
 			//use a fixed culture for the header format
 			CultureInfo fmt = new CultureInfo("en-US", false);
 
-			retVal = DateTime.Now.ToString("ddd, dd MMM yyyy HH\':\'mm\':\'ss zz00", fmt);
+			retVal = DateTime.Now.ToString("ddd, dd MMM yyyy HH\':\'mm\':\'ss zzz", fmt);
+			//the offset as hours and minutes without the colon, e.g. +0530
+			retVal = retVal.Remove(retVal.Length - 3, 1);
 			return retVal;
 		}
 		//</private methods>
