@@ -375,7 +375,8 @@ public class MimeMessage {
 				body = Encoding.GetEncoding(charEncoding).GetString(messageBody);
 			}
 		} catch (Exception) {
-			body = Encoding.Default.GetString(messageBody);
+			// a body that could not be decoded is given as it came
+			body = Encoding.Default.GetString(messageBody != null ? messageBody : GetRawBodyData());
 		}
 		while (body == null) {
 			body = "";
