@@ -284,7 +284,7 @@ public class MimeMessage {
 		lock (this) {
 	    	changed = true;
         	try {
-				definedBody = Encoding.GetEncoding(characterSet).GetBytes(body);
+				definedBody = Encoding.GetEncoding(characterSet == null ? "us-ascii" : characterSet).GetBytes(body);
 				messageBody = null;
 			} catch (Exception e) {
 				throw new Exception("character encoding " + characterSet + " not supported", e);
