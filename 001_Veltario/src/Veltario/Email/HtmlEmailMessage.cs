@@ -49,8 +49,8 @@ namespace Veltario.Email
 		/// <param name="htmlBody">The file holding the HTML.</param>
 		public void SetHtmlBody(FileInfo htmlBody)
 		{
-			StreamReader reader = new StreamReader(htmlBody.FullName);
-			e_htmlBody = reader.ReadToEnd();
+			using(StreamReader reader = new StreamReader(htmlBody.FullName))
+				e_htmlBody = reader.ReadToEnd();
 		}
 		
 		/// <summary>
@@ -59,8 +59,8 @@ namespace Veltario.Email
 		/// <param name="textBody">The file holding the text.</param>
 		public void SetTextBody(FileInfo textBody)
 		{
-			StreamReader reader = new StreamReader(textBody.FullName);
-			e_textBody = reader.ReadToEnd();
+			using(StreamReader reader = new StreamReader(textBody.FullName))
+				e_textBody = reader.ReadToEnd();
 		}
 
 		/// <summary>
