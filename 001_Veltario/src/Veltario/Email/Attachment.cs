@@ -28,8 +28,12 @@ namespace Veltario.Email
 			Charset = charset;
 			// The length is cast to int, so the whole file is read in one call and must fit in an
 			// int-sized array.
-			byte[] data = r.ReadBytes((int) f.Length);
-			f.Close();
+			byte[] data;
+			try {
+				data = r.ReadBytes((int) f.Length);
+			} finally {
+				f.Close();
+			}
 			initialize(data);
 		}
 
