@@ -60,13 +60,13 @@ namespace Veltario.Email
 				Name = name.Trim();
 				Value = val.Trim();
 				try{
-					// Value is replaced by the encoded form of the untrimmed argument. Any failure
+					// Value is replaced by the encoded form of the trimmed argument. Any failure
 					// is rethrown as a plain Exception that carries the original text, so its type
 					// is lost.
-					Value = encodeValue(val, characterEncoding);
-					// The quote test looks at the argument, but the specials test looks at the
-					// encoded Value. A value that already starts with '"' is never wrapped again.
-					if (!val.StartsWith("\"")) {
+					Value = encodeValue(Value, characterEncoding);
+					// The quote test looks at the trimmed argument, but the specials test looks at
+					// the encoded Value. A value that already starts with '"' is never wrapped again.
+					if (!val.Trim().StartsWith("\"")) {
 						if (containsSpecials()) {
 							Value = "\"" + Value + "\"";
 						}
