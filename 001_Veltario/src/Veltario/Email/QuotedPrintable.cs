@@ -173,7 +173,7 @@ namespace Veltario.Email
 						if (contents[i-1] == '\r' && contents[i] == '\n')
 							i++;
 					}
-					else
+					else if (Uri.IsHexDigit(contents[i]) && Uri.IsHexDigit(contents[i+1]))
 					{
 						// We should see the hex byte here
 						byte hexByte1 = System.Convert.ToByte(contents[i].ToString(), 16);
@@ -181,6 +181,11 @@ namespace Veltario.Email
 
 						outputBuffer[count++] = (byte)((hexByte1 << 4) | hexByte2);
 						i += 2;
+					}
+					else
+					{
+						// An equals sign without a hex byte is kept as it is
+						outputBuffer[count++] = (byte)ascii;
 					}
 
 					lineEnd = count;
