@@ -125,8 +125,8 @@ namespace Veltario.Tests
 				html.To = "ann@example.org";
 				html.From = "bob@example.org";
 				html.Subject = "news";
-				html.SetTextBody("plain text version");
-				html.SetHtmlBody("<p>html <img src=\"cid:logo\"></p>");
+				html.SetTextBody("plain text version, Gr\u00fc\u00dfe");
+				html.SetHtmlBody("<p>html \u20ac <img src=\"cid:logo\"></p>");
 				html.Embed(new FileInfo(png), "logo");
 
 				MimeMessage mime = html;
@@ -136,12 +136,12 @@ namespace Veltario.Tests
 					bytes = mime.GetMessage();
 				AssertSevenBitShortLines(bytes);
 				MimeMessage back = new EmailMessage(bytes);
-				Assert.Equal("plain text version", back.GetBody());
+				Assert.Equal("plain text version, Gr\u00fc\u00dfe", back.GetBody());
 
 				MimeMessage alternative = back.GetPart(0);
 				Assert.Equal("multipart/alternative", alternative.GetContentType());
 				Assert.Equal("text/plain", alternative.GetPart(0).GetContentType());
-				Assert.Equal("<p>html <img src=\"cid:logo\"></p>", alternative.GetPart(1).GetBody());
+				Assert.Equal("<p>html \u20ac <img src=\"cid:logo\"></p>", alternative.GetPart(1).GetBody());
 				MimeMessage image = back.GetPart(1);
 				Assert.Equal("<logo>", image.GetHeaderValue("Content-ID"));
 				Assert.Equal("image/png", image.GetContentType());

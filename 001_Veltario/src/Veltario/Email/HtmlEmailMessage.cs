@@ -107,7 +107,7 @@ namespace Veltario.Email
 					message.AddHeader(encoding);
 
 					//Add the text as the body
-					message.SetBody(e_textBody);
+					message.SetBody(e_textBody, "utf-8");
 					
 					//Add the body to the overall message
 					mainMessage.AddPart(message);
@@ -125,7 +125,7 @@ namespace Veltario.Email
 					message.AddHeader(encoding);
 
 					//Add the HTML as the body
-					message.SetBody(e_htmlBody);
+					message.SetBody(e_htmlBody, "utf-8");
 					
 					//Add the body to the overall message
 					mainMessage.AddPart(message);
