@@ -98,6 +98,11 @@ namespace Veltario.Tests
 				Assert.Equal("application/octet-stream", b.GetContentType());
 				Assert.Equal(data, b.GetFileData());
 
+				// A received message without a transfer encoding takes an attachment too.
+				EmailMessage received = new EmailMessage(Encoding.ASCII.GetBytes("From: ann@example.org\r\nContent-Type: text/plain\r\n\r\nhello"));
+				received.AddAttachment(new Attachment("data.bin", data));
+				Assert.Equal("hello", new EmailMessage(received.GetMessage()).GetBody());
+
 				// A part without a name has no file name.
 				Assert.Null(new Attachment(new byte[] { 1, 2 }).GetFilename());
 

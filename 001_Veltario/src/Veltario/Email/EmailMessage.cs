@@ -133,8 +133,8 @@ namespace Veltario.Email
 
 					//new message for original body
 					MimeMessage cont = new MimeMessage();
-					cont.AddHeader(contentType);
-					cont.AddHeader(contentEncoding);
+					if(contentType != null) cont.AddHeader(contentType);
+					if(contentEncoding != null) cont.AddHeader(contentEncoding);
 
 					//get body
 					byte[] body    = GetBodyData();
