@@ -200,6 +200,9 @@ namespace Veltario.Tests
 			Assert.Equal(new DateTime(2026, 12, 18, 10, 30, 0, DateTimeKind.Utc), msg.GetDate(CultureInfo.InvariantCulture).ToUniversalTime());
 			EmailMessage cet = new EmailMessage(Encoding.ASCII.GetBytes("Date: Fri, 18 Dec 2026 10:30:00 +0100\r\n\r\nhi"));
 			Assert.Equal(new DateTime(2026, 12, 18, 9, 30, 0, DateTimeKind.Utc), cet.GetDate(CultureInfo.InvariantCulture).ToUniversalTime());
+			// A day of one digit, as many mailers write it.
+			cet = new EmailMessage(Encoding.ASCII.GetBytes("Date: Tue, 8 Dec 2026 10:30:00 +0100\r\n\r\nhi"));
+			Assert.Equal(new DateTime(2026, 12, 8, 9, 30, 0, DateTimeKind.Utc), cet.GetDate(CultureInfo.InvariantCulture).ToUniversalTime());
 			Assert.Equal("multipart/alternative", msg.GetContentType());
 			Assert.Equal("K\u00f6ln", msg.GetBody());
 

@@ -506,7 +506,7 @@ namespace Veltario.Email
 			string date = GetDate();
 			
 			if(!date.EndsWith("GMT")) date += " GMT";
-			string format = "ddd, dd MMM yyyy HH:mm:ss zzz 'GMT'";
+			string format = "ddd, d MMM yyyy HH:mm:ss zzz 'GMT'";
 			if(culture == null) culture = new CultureInfo("en-US");
 			DateTime ret = DateTime.ParseExact(date, format, culture);
 			
