@@ -48,6 +48,6 @@ namespace Org.Mentalis.Security.Certificates
 		/// <summary>
 		/// The store of the users.
 		/// </summary>
-		Users = 65536
+		Users = 393216
 	}
 }
