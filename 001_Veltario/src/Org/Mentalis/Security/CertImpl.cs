@@ -65,14 +65,14 @@ namespace Org.Mentalis.Security
         public IntPtr PublicKeyParametersData;// SubjectPublicKeyInfo.Algorithm.Parameters.pbData;
         public int PublicKeySize;// SubjectPublicKeyInfo.PublicKey.cbData;
         public IntPtr PublicKeyData;// SubjectPublicKeyInfo.PublicKey.pbData;
+        public int PublicKeyBits;// SubjectPublicKeyInfo.PublicKey.cUnusedBits;
         public int IssuerUniqueIdSize;                        // IssuerUniqueId.cbData;
-        public int IssuerUniqueIdBits;                        // IssuerUniqueId.cUnusedBits;
         public IntPtr IssuerUniqueIdData;                        // IssuerUniqueId.pbData;
+        public int IssuerUniqueIdBits;                        // IssuerUniqueId.cUnusedBits;
         public int SubjectUniqueIdSize;                       // SubjectUniqueId.cbData;
-        public int SubjectUniqueIdBits;                       // SubjectUniqueId.cUnusedBits;
         public IntPtr SubjectUniqueIdData;                      // SubjectUniqueId.pbData;
+        public int SubjectUniqueIdBits;                       // SubjectUniqueId.cUnusedBits;
         public int ExtensionCount;                        // cExtension;
-        public int ExtensionFlags;
         public IntPtr ExtensionData;               // rgExtension;
     }
 
