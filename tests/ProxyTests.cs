@@ -132,6 +132,35 @@ namespace Veltario.Tests
 			}
 		}
 
+		/// <summary>
+		/// A proxy that reads the request and closes the connection without a reply: the connect
+		/// ends with an error, and a wait handle asked for after the end is signalled.
+		/// </summary>
+		[Theory]
+		[InlineData(ProxyTypes.Socks5)]
+		[InlineData(ProxyTypes.Socks4)]
+		public void ProxyClosingBeforeItsReplyEndsTheConnect(ProxyTypes type)
+		{
+			TcpListener proxy = new TcpListener(IPAddress.Loopback, 0);
+			proxy.Start();
+			proxy.BeginAcceptSocket(delegate(IAsyncResult ar)
+			{
+				using (Socket s = proxy.EndAcceptSocket(ar))
+					s.Receive(new byte[256]);
+			}, null);
+			ManualResetEvent called = new ManualResetEvent(false);
+			using (ProxySocket s = new ProxySocket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp, "", ""))
+			{
+				s.ProxyType = type;
+				s.ProxyEndPoint = (IPEndPoint) proxy.LocalEndpoint;
+				IAsyncResult ar = s.BeginConnect(settings.Host, EchoPort, delegate { called.Set(); }, null);
+				Assert.True(called.WaitOne(10000));
+				Assert.True(ar.AsyncWaitHandle.WaitOne(0));
+				Assert.Throws<SocketException>(() => s.EndConnect(ar));
+			}
+			proxy.Stop();
+		}
+
 		/// <summary>Receives the outcome of an asynchronous negotiation.</summary>
 		private class Outcome
 		{
