@@ -24,10 +24,13 @@ namespace Veltario.Util.Proxy
 		
 		internal void Complete()
 		{
-			isCompleted = true;
-			
-			if(m_event != null)
-				m_event.Set();
+			lock(this)
+			{
+				isCompleted = true;
+				
+				if(m_event != null)
+					m_event.Set();
+			}
 		}
 		
 		public bool IsCompleted
@@ -43,8 +46,11 @@ namespace Veltario.Util.Proxy
 		{
 			get
 			{
-				if(m_event == null) m_event = new ManualResetEvent(isCompleted);
-				return m_event;
+				lock(this)
+				{
+					if(m_event == null) m_event = new ManualResetEvent(isCompleted);
+					return m_event;
+				}
 			}
 		}
 	}
