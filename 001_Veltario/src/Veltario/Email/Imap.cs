@@ -1256,13 +1256,6 @@ namespace Veltario.Email
 					// Notify the user of the data return.
 					ImapDataReceivedEventArgs ev3 = new ImapDataReceivedEventArgs(line);					
 					this.OnDataReceived(this, ev3);
-
-					// We may want to delete the message
-					while (this.delete)
-					{
-						this.DeleteMessage(index);
-						break;
-					}
 				} 
 				catch ( Exception e ) 
 				{
