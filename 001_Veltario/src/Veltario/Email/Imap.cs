@@ -322,6 +322,11 @@ namespace Veltario.Email
 				}
 				catch (System.Exception e)
 				{
+					// A failed login or SELECT leaves no open connection behind.
+					if (this.socket != null) this.socket.Close();
+					this.input = null;
+					this.output = null;
+					this.socket = null;
 					throw new ImapException(e.ToString());
 				}
 			}

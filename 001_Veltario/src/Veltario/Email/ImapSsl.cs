@@ -194,6 +194,10 @@ namespace Veltario.Email
             }
             catch(System.Exception e)
             {
+                // A failed handshake, login or SELECT leaves no open connection behind.
+                if (client != null) client.Close();
+                input = null;
+                output = null;
                 throw new ImapException(e.Message, e);
             }
         }
