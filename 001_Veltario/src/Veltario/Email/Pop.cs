@@ -207,6 +207,11 @@ namespace Veltario.Email {
 					
 				}
 			} catch(Exception e) {
+				// a failed login leaves no open connection behind
+				if(this.sock != null) this.sock.Close();
+				this.output = null;
+				this.input = null;
+				this.sock = null;
 				throw new PopException("An I/O Error occured: " + e.ToString());
 			}
 		}

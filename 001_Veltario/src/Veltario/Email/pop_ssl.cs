@@ -104,6 +104,10 @@ namespace Veltario.Email
 			}
 			catch (Exception e) 
 			{
+				// a failed handshake or login leaves no open connection behind
+				if (this.client != null) this.client.Close();
+				this.input = null;
+				this.output = null;
 				throw new PopException(e.Message, e);
 			}
 		}
