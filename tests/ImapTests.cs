@@ -175,6 +175,21 @@ namespace Veltario.Tests
 			peer.Close();
 		}
 
+		[Fact]
+		public void NoReplyAfterUntaggedLinesEndsTheCommand()
+		{
+			Socket peer, socket = Loopback(out peer);
+			Imap imap = new Imap();
+			Attach(imap, socket, 300);
+			peer.Send(Encoding.ASCII.GetBytes("* 2 EXISTS\r\nA0 NO failed\r\n"));
+			Assert.Contains("A0 NO failed", Assert.Throws<ImapException>(() => imap.IssueCommand("NOOP")).Message);
+			peer.Send(Encoding.ASCII.GetBytes("* 3 EXISTS\r\nA1 NO failed\r\n"));
+			Assert.Contains("A1 NO failed", Assert.Throws<ImapException>(() => imap.GetMessage(1)).Message);
+			peer.Send(Encoding.ASCII.GetBytes("* 4 EXISTS\r\nA2 BAD failed\r\n"));
+			Assert.Contains("A2 BAD failed", Assert.Throws<ImapException>(() => imap.GetMessageHeaders(1)).Message);
+			peer.Close();
+		}
+
 		[Theory]
 		[InlineData(ImapSsl.ConnectionType.IMPLICIT_SSL)]
 		[InlineData(ImapSsl.ConnectionType.STARTTLS)]

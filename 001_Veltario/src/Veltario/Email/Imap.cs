@@ -1102,9 +1102,13 @@ namespace Veltario.Email
 					if(line.StartsWith(tag + " BAD ") || line.StartsWith(tag + " NO "))
 						throw new ImapException(line);
 
-					// Read the next line until the * message id FETCH is found.
+					// Read the next line until the * message id FETCH is found; a NO or BAD reply ends the fetch.
 					while(!line.StartsWith("* " + index + " FETCH"))
+					{
 						line = this.input.ReadLine();
+						if(line.StartsWith(tag + " BAD ") || line.StartsWith(tag + " NO "))
+							throw new ImapException(line);
+					}
 
 					// Pull the current byte count.
 					int sIndex = line.IndexOf('{');
@@ -1221,9 +1225,13 @@ namespace Veltario.Email
 					if(line.StartsWith(tag + " BAD ") || line.StartsWith(tag + " NO "))
 						throw new ImapException(line);
 
-					// Read the next line until the * message id FETCH is found.
+					// Read the next line until the * message id FETCH is found; a NO or BAD reply ends the fetch.
 					while (!line.StartsWith("* " + index + " FETCH"))
+					{
 						line = this.input.ReadLine();
+						if(line.StartsWith(tag + " BAD ") || line.StartsWith(tag + " NO "))
+							throw new ImapException(line);
+					}
 
 					// Parse out the body of the message header
 					int sIndex = line.IndexOf('{');
