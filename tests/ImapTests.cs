@@ -223,7 +223,7 @@ namespace Veltario.Tests
 		public void ThroughSocks5Proxy()
 		{
 			Imap imap = new Imap(settings.Host, settings.Username, settings.Password)
-				{ ProxyHostname = settings.Host, ProxyPort = settings.SocksPort, ProxyType = ProxyTypes.Socks5 };
+				{ ProxyHostname = "localhost", ProxyPort = settings.SocksPort, ProxyType = ProxyTypes.Socks5 };
 			Socket socket = (Socket) typeof(Imap).GetMethod("GetProxy", Private)
 				.Invoke(imap, new object[] { new IPEndPoint(IPAddress.Parse(settings.Host), settings.ImapPort) });
 			Open(imap, socket);
