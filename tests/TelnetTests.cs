@@ -54,12 +54,29 @@ namespace Veltario.Tests
 			return telnet;
 		}
 
-		/// <summary>The reader thread Telnet.Connect starts.</summary>
-		private static void StartReader(TelnetClient telnet)
+		/// <summary>Starts run as Start does; the call returned waits for it to end and gives what
+		/// escaped it (on a reader's own thread that ends the process).</summary>
+		private static Func<Exception> StartCaught(ThreadStart run)
+		{
+			Exception escaped = null;
+			Thread thread = new Thread(() => { try { run(); } catch (Exception e) { escaped = e; } });
+			thread.IsBackground = true;
+			thread.Start();
+			return () => { Assert.True(thread.Join(10000), "waiting for the reader to end"); return escaped; };
+		}
+
+		/// <summary>The reader Telnet.Connect runs on its own thread.</summary>
+		private static ThreadStart Reader(TelnetClient telnet)
 		{
 			Type type = typeof(TelnetClient).GetNestedType("TelnetReader", BindingFlags.NonPublic);
 			object reader = Activator.CreateInstance(type, telnet, Field(telnet, "input"));
-			Start((ThreadStart) Delegate.CreateDelegate(typeof(ThreadStart), reader, "Run"));
+			return (ThreadStart) Delegate.CreateDelegate(typeof(ThreadStart), reader, "Run");
+		}
+
+		/// <summary>The reader thread Telnet.Connect starts.</summary>
+		private static void StartReader(TelnetClient telnet)
+		{
+			Start(Reader(telnet));
 		}
 
 		private static Socket Dial(int port, int localPort)
@@ -117,6 +134,38 @@ namespace Veltario.Tests
 				lock (text) Assert.Equal("ok", text.ToString());
 				telnet.Disconnect();
 			}
+		}
+
+		[Fact]
+		public void ReadersEndQuietlyWhenTheConnectionIsClosedUnderThem()
+		{
+			// Disconnect while the Telnet reader waits for the byte after IAC.
+			Socket server, client = ImapTests.Loopback(out server);
+			using (server)
+			{
+				TelnetClient telnet = OpenTelnet(client);
+				int disconnected = 0;
+				telnet.DisconnectedEvent += (s, e) => disconnected++;
+				Func<Exception> telnetReader = StartCaught(Reader(telnet));
+				server.Send(new byte[] { 255 });
+				Thread.Sleep(300);
+				telnet.Disconnect();
+				Assert.Null(telnetReader());
+				Assert.Equal(1, disconnected);
+			}
+			// The host resets the rlogin connection.
+			Socket peer, socket = ImapTests.Loopback(out peer);
+			Rlogin rlogin = new Rlogin();
+			NetworkStream stream = new NetworkStream(socket);
+			Field(rlogin, "socket", socket);
+			Field(rlogin, "stream", stream);
+			rlogin.FireConnectedEvent(rlogin, new RloginConnectedEventArgs(S.Host));
+			Func<Exception> rloginReader = StartCaught(new RloginReader(rlogin, stream).Run);
+			Thread.Sleep(300);
+			peer.LingerState = new LingerOption(true, 0);
+			peer.Close();
+			Assert.Null(rloginReader());
+			Assert.False(rlogin.Connected);
 		}
 
 		[Fact]

@@ -41,18 +41,15 @@ namespace Veltario.Telnet
 					}
 				}
 			}
-			catch (IOException e)
+			catch (IOException)
 			{
-				// don't throw an exception if we've disconnected.
-				// this could be a deliberate action.
-				if (rlogin.Connected)
-				{
-					throw e;
-				}
+				// The host reset the connection, or Disconnect closed it: the reader ends here, as
+				// nothing would catch the error on its own thread.
 			}
 			finally
 			{
-				// Disconnect is called whether the stream ended normally or failed.
+				// Disconnect is called whether the stream ended normally or failed, so a reset
+				// connection raises the Disconnected event.
 				rlogin.Disconnect();
 			}
 		}

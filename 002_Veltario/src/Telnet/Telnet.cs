@@ -374,9 +374,10 @@ namespace Veltario.Telnet
 							}
 						}
 					}
-					catch (System.IO.IOException e)
+					catch (System.IO.IOException)
 					{
-						throw e;
+						// Disconnect closed the socket under the read: the reader ends here, as
+						// nothing would catch the error on its own thread.
 					}
 					finally
 					{
