@@ -169,6 +169,16 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void TelnetSessionWithoutAccountQueuesNoLogin()
+		{
+			TelnetClient telnet = OpenTelnet(null);
+			TelnetSession session = new TelnetSession(S.Host, S.TelnetPort);
+			Assert.Throws<Exception>(() => session.Connect(telnet));
+			Assert.Null(((TelnetScript) Field(session, "script")).Tail);
+			telnet.Disconnect();
+		}
+
+		[Fact]
 		public void TelnetSessionLogsInRunsCommandsAndTimesOut()
 		{
 			TelnetClient telnet = OpenTelnet(null);

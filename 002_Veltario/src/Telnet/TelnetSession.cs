@@ -704,8 +704,9 @@ namespace Veltario.Telnet
 		private string passwordPrompt = "Password:";
 		private string shellPrompt = "$";
 		private string commandTerminator = "\n";
-		private string username = "";
-		private string password = "";
+		// No account until one is given: Connect(Telnet) then queues no login or password task.
+		private string username = null;
+		private string password = null;
 		private long sessionTimeout = 120000;
 
 		private bool loginPromptRegex = false;
