@@ -467,8 +467,9 @@ namespace Veltario.Telnet
 
 			IPHostEntry host = Dns.GetHostEntry(this.Hostname);
 			IPAddress[] addrList = host.AddressList;
-			// Only the first resolved address is used.
-			IPAddress hostAddress = addrList[0];
+			// The first IPv4 address is used, as the socket is IPv4; a host with none keeps its
+			// first address.
+			IPAddress hostAddress = Array.Find(addrList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? addrList[0];
 
 			IPEndPoint remoteEP = 
 				new IPEndPoint(hostAddress, Port);

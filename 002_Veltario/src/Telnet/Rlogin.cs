@@ -442,8 +442,9 @@ namespace Veltario.Telnet
 
 				IPHostEntry host = Dns.GetHostEntry(this.hostname);
 				IPAddress[] addrList = host.AddressList;
-				// Only the first resolved address is tried.
-				hostAddress = addrList[0];
+				// The first IPv4 address is tried, as the socket is IPv4; a host with none keeps
+				// its first address.
+				hostAddress = Array.Find(addrList, a => a.AddressFamily == AddressFamily.InterNetwork) ?? addrList[0];
 
 				IPEndPoint remoteEP = 
 					new IPEndPoint(hostAddress, port);
