@@ -93,16 +93,16 @@ namespace Veltario.Telnet
 				}
 				else
 				{
-					// An empty list makes the task both head and tail; here Execute runs before
-					// the handler is subscribed, the reverse of the order in the non-empty case.
+					// An empty list makes the task both head and tail; as in the non-empty case the
+					// handler is subscribed before Execute, so a quick reply is not missed.
 					Head = task;
 					Tail = head;
 					Head.Status = TelnetTask.ACTIVE;
+					telnet.DataReceivedEvent += new Telnet.DataReceivedEventHandler( Head.OnTaskDataReceived );
 					if ( head.StartPrompt == null )
 					{
 						head.Execute();
 					}
-					telnet.DataReceivedEvent += new Telnet.DataReceivedEventHandler( Head.OnTaskDataReceived );
 				}
 			}
 			
