@@ -146,6 +146,8 @@ namespace Veltario.Telnet
 		{
 			lock(this)
 			{						
+				// A connection made before is closed, not left open behind the new one.
+				this.Disconnect();
 				this.telnet = new Telnet(this.hostname, this.port);
 				this.telnet.LicenseKey = this.licenseKey;
 				this.telnet.Debug = this.Debug;
