@@ -389,7 +389,16 @@ namespace Veltario.Telnet
 			lock(this)
 			{
 				Connect();
-				return Run();
+				try
+				{
+					return Run();
+				}
+				catch (IOException)
+				{
+					// A failed write or read (a reset, a receive timeout) still closes the socket.
+					Disconnect();
+					throw;
+				}
 			}
 		}
 
