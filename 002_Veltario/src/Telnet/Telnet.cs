@@ -266,6 +266,7 @@ namespace Veltario.Telnet
 		public Telnet()
 		{
 			InitializeComponent();
+			DataReceivedEvent += new DataReceivedEventHandler(OnDataReceived);
 		}
 		public Telnet(string host) : this(host,23)
 		{
@@ -274,7 +275,6 @@ namespace Veltario.Telnet
 		{
 			Hostname = host;
 			Port = port;
-			DataReceivedEvent += new DataReceivedEventHandler(OnDataReceived);
 		}
 		/// <summary>
 		/// Clean up any resources being used.
