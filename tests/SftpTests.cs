@@ -10,6 +10,7 @@ using Assert = Xunit.Assert;
 namespace Veltario.Tests
 {
 	using Sftp = Veltario.Sftp.Sftp;
+	using SshFxpRead = Veltario.Sftp.Packets.SshFxpRead;
 
 	/// <summary>
 	/// The Sftp component against the SFTP subsystem of the test sshd (tests/servers/sshd.sh) on
@@ -162,6 +163,19 @@ namespace Veltario.Tests
 			string path = Local("p.bin", head);
 			sftp.ResumeDownload("p.bin", "r.bin", 40000);
 			Assert.Equal(data, File.ReadAllBytes(path));
+		}
+
+		[Fact]
+		public void ReadPacketRestoresItsOffsetAndLength()
+		{
+			SshFxpRead read = new SshFxpRead(), back = new SshFxpRead();
+			read.Handle = new byte[] { 1, 2 };
+			read.Offset = 40000;
+			read.Length = 32768;
+			back.Restore(read.ToArray());
+			Assert.Equal(new byte[] { 1, 2 }, back.Handle);
+			Assert.Equal(40000, back.Offset);
+			Assert.Equal(32768, back.Length);
 		}
 
 		[Fact]

@@ -112,7 +112,7 @@ namespace Veltario.Sftp.Packets
 				Assert.Equal(type,TYPE,("wrong packet type: " + type));
 				id = buffer.ReadUint32();
 				handle = buffer.ReadStringAsByteArray();
-				offset = buffer.ReadUint32();
+				offset = (long)buffer.ReadUint64();
 				len = buffer.ReadUint32();
 			}
 			catch (Exception e)
