@@ -163,6 +163,9 @@ namespace Veltario.Tests
 			string path = Local("p.bin", head);
 			sftp.ResumeDownload("p.bin", "r.bin", 40000);
 			Assert.Equal(data, File.ReadAllBytes(path));
+			path = Local("r.bin", head);
+			sftp.ResumeDownload(remote + "/r.bin", 40000);
+			Assert.Equal(data, File.ReadAllBytes(path));
 		}
 
 		[Fact]
@@ -192,6 +195,8 @@ namespace Veltario.Tests
 			sftp.LocalDir = local.CreateSubdirectory("m");
 			sftp.Mdownload("x*.txt");
 			Assert.Equal(new[] { "x1.txt", "x2.txt" }, sftp.LocalDir.GetFiles().Select(f => f.Name).OrderBy(n => n));
+			sftp.Mdownload(new[] { remote + "/x3.dat" }.GetEnumerator());
+			Assert.Equal(Data(4), File.ReadAllBytes(Path.Combine(sftp.LocalDir.FullName, "x3.dat")));
 
 			DirectoryInfo tree = local.CreateSubdirectory("tree");
 			Local("tree/t.bin", Data(5));

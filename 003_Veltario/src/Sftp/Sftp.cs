@@ -1123,7 +1123,7 @@ const string PUBLIC_KEY =
     /// </summary>
     /// <param name="pathname">Filename. pathname can be relative or absolute path.</param>
     /// <exception cref="SftpException">if an I/O exception occured.</exception>"
-    public void Download(string pathname) => Download(pathname, pathname);
+    public void Download(string pathname) => Download(IsAbsolute(pathname) ? Path.GetFileName(pathname) : pathname, pathname);
     
     /// <summary>
     /// Downloads a remote file.
@@ -1148,7 +1148,7 @@ const string PUBLIC_KEY =
     /// <param name="pathname">Filename. pathname can be a relative or absolute path.</param>
     /// <param name="pos">Start offset.</param>
     /// <exception cref="SftpException">if an I/O exception occured.</exception">
-    public void ResumeDownload(string pathname, long pos) => ResumeDownload(pathname, pathname, pos);
+    public void ResumeDownload(string pathname, long pos) => ResumeDownload(IsAbsolute(pathname) ? Path.GetFileName(pathname) : pathname, pathname, pos);
     
     /// <summary>
     /// Resume downloading a file from the remote server using specified position to the local 
