@@ -10,6 +10,7 @@ using Assert = Xunit.Assert;
 namespace Veltario.Tests
 {
 	using Sftp = Veltario.Sftp.Sftp;
+	using SshFxpRead = Veltario.Sftp.Packets.SshFxpRead;
 
 	/// <summary>
 	/// The Sftp component against the SFTP subsystem of the test sshd (tests/servers/sshd.sh) on
@@ -162,6 +163,22 @@ namespace Veltario.Tests
 			string path = Local("p.bin", head);
 			sftp.ResumeDownload("p.bin", "r.bin", 40000);
 			Assert.Equal(data, File.ReadAllBytes(path));
+			path = Local("r.bin", head);
+			sftp.ResumeDownload(remote + "/r.bin", 40000);
+			Assert.Equal(data, File.ReadAllBytes(path));
+		}
+
+		[Fact]
+		public void ReadPacketRestoresItsOffsetAndLength()
+		{
+			SshFxpRead read = new SshFxpRead(), back = new SshFxpRead();
+			read.Handle = new byte[] { 1, 2 };
+			read.Offset = 40000;
+			read.Length = 32768;
+			back.Restore(read.ToArray());
+			Assert.Equal(new byte[] { 1, 2 }, back.Handle);
+			Assert.Equal(40000, back.Offset);
+			Assert.Equal(32768, back.Length);
 		}
 
 		[Fact]
@@ -178,6 +195,8 @@ namespace Veltario.Tests
 			sftp.LocalDir = local.CreateSubdirectory("m");
 			sftp.Mdownload("x*.txt");
 			Assert.Equal(new[] { "x1.txt", "x2.txt" }, sftp.LocalDir.GetFiles().Select(f => f.Name).OrderBy(n => n));
+			sftp.Mdownload(new[] { remote + "/x3.dat" }.GetEnumerator());
+			Assert.Equal(Data(4), File.ReadAllBytes(Path.Combine(sftp.LocalDir.FullName, "x3.dat")));
 
 			DirectoryInfo tree = local.CreateSubdirectory("tree");
 			Local("tree/t.bin", Data(5));
