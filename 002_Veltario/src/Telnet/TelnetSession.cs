@@ -146,6 +146,8 @@ namespace Veltario.Telnet
 		{
 			lock(this)
 			{						
+				// A connection made before is closed, not left open behind the new one.
+				this.Disconnect();
 				this.telnet = new Telnet(this.hostname, this.port);
 				this.telnet.LicenseKey = this.licenseKey;
 				this.telnet.Debug = this.Debug;
@@ -704,8 +706,9 @@ namespace Veltario.Telnet
 		private string passwordPrompt = "Password:";
 		private string shellPrompt = "$";
 		private string commandTerminator = "\n";
-		private string username = "";
-		private string password = "";
+		// No account until one is given: Connect(Telnet) then queues no login or password task.
+		private string username = null;
+		private string password = null;
 		private long sessionTimeout = 120000;
 
 		private bool loginPromptRegex = false;
