@@ -86,12 +86,18 @@ namespace Veltario.Tests
 			}
 			SshConfiguration kbi = new SshConfiguration();
 			kbi.ConnectionConfig.AuthenticationConfig.RemoveClient(AuthenticationMethods.PASSWORD);
+			StringWriter log = new StringWriter();
 			using (Ssh.Ssh ssh = NewSsh(S.Password, kbi))
 			{
+				ssh.DebugStream = log;
+				ssh.Debug = true;
 				ssh.Connect();
 				Assert.True(ssh.Connected);
 				ssh.Disconnect();
 			}
+			// The debug log shows the keyboard-interactive answers' message, not the password in it.
+			Assert.Contains("SSH_MSG_USERAUTH_INFO_RESPONSE", log.ToString());
+			Assert.DoesNotContain(S.Password, log.ToString());
 			using (Ssh.Ssh ssh = NewSsh("wrong-" + S.Password, new SshConfiguration()))
 			{
 				SshAuthenticationException e = Assert.Throws<SshAuthenticationException>(() => ssh.Connect());

@@ -95,7 +95,8 @@ namespace Veltario.Ssh.Authentication.Messages
 			buf.Append("SSH_MSG_USERAUTH_INFO_RESPONSE, responses: ");
 			for (int i = 0; i < responses.Length; i++)
 			{
-				buf.Append(responses[i]);
+				// the answers are secrets (passwords, one-time codes): only masks are shown
+				buf.Append("********");
 				if (i < (responses.Length - 1)) buf.Append(", ");
 			}
 			return buf.ToString();
