@@ -524,9 +524,17 @@ namespace Veltario.Ssh {
             try {
                 global::System.IO.Stream stream = session.GetStream();
 
+                // The text is UTF-8, as in the SSH strings: a character's bytes are kept until it is whole.
+                global::System.Text.Decoder decoder = global::System.Text.Encoding.UTF8.GetDecoder();
+                char[] chars = new char[2];
+
                 int readByte;
                 for (readByte = stream.ReadByte(); readByte != -1; readByte = stream.ReadByte()) {
-                    SshDataEvent(this, new SshDataEventArgs(new String((char)readByte, 1)));
+                    int count = decoder.GetChars(new byte[] { (byte)readByte }, 0, 1, chars, 0);
+
+                    if (count > 0) {
+                        SshDataEvent(this, new SshDataEventArgs(new String(chars, 0, count)));
+                    }
                 }
             } catch (Exception) {
                 //Swallow any exceptions.
