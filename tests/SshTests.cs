@@ -195,6 +195,21 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
+		public void AFailedConnectOrADisposeLeavesNoConnectionOpen()
+		{
+			using (Ssh.Ssh ssh = NewSsh(S.Password, new SshConfiguration()))
+			{
+				ssh.SshConnectedEvent += (o, a) => { throw new InvalidOperationException("handler failed"); };
+				Assert.Throws<SshException>(() => ssh.Connect());
+				Assert.False(ssh.Connected);
+			}
+			Ssh.Ssh disposed = NewSsh(S.Password, new SshConfiguration());
+			disposed.Connect();
+			disposed.Dispose();
+			Assert.False(disposed.Connected);
+		}
+
+		[Fact]
 		public void ServerClosingRaisesTheDisconnectedEvent()
 		{
 			using (Ssh.Ssh ssh = NewSsh(S.Password, new SshConfiguration()))

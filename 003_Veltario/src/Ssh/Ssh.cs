@@ -253,6 +253,8 @@ namespace Veltario.Ssh {
         /// </summary>
         protected override void Dispose(bool disposing) {
             if (disposing) {
+                Disconnect();
+
                 if (components != null) {
                     components.Dispose();
                 }
@@ -403,6 +405,12 @@ namespace Veltario.Ssh {
                 } catch (Veltario.Ssh.Authentication.RequestFailureException) {
                     throw new SshAuthenticationException(Hostname, _params.Username);
                 } catch (Exception e) {
+                    // a connection made before the failure is closed, so Connected is false
+                    if (_conn != null) {
+                        _conn.Dispose();
+                        _conn = null;
+                    }
+
                     throw new SshException(e.Message, e);
                 }
             }
