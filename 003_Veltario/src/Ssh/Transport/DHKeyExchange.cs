@@ -98,10 +98,10 @@ namespace Veltario.Ssh.Transport
 			BigInteger s=kexDhInit.E;
 			CheckFactor(s);
 			BigInteger k=CreateSharedSecret(s);
-			byte[] hostKey=format.FormatKey(null);
+			byte[] hostKey=format.FormatKey(keyPair);
 
 			byte[] id=GetSessionId(transport,hostKey,kexDhInit.E,publicKey,k);
-			byte[] signature=format.Sign(id,null);
+			byte[] signature=format.Sign(id,keyPair);
 			SshMsgKexDhReply kexDhReply=new SshMsgKexDhReply(hostKey,publicKey,signature);
 			transport.SendMessage(kexDhReply);
 
