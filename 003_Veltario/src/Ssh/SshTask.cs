@@ -166,7 +166,7 @@ public class SshTask {
       catch (Exception ex) {
         _script.FireTaskFailed(this, ex);
 
-        _status = COMPLETE;
+        Status = COMPLETE;
       }
     }
     else

@@ -117,7 +117,10 @@ namespace Veltario.Ssh.Authentication
 
         public void removeAllClients()
         {
-            clients.Clear();
+            lock (clients)
+            {
+                clients.Clear();
+            }
         }
 
         public MethodClient GetClient(string name)

@@ -77,6 +77,9 @@ namespace Veltario.Ssh.Connection.Channels
          closed=true;
          lock (channels)
          {
+            foreach (TcpChannel channel in channels)
+               channel.Dispose() ;
+            channels.Clear() ;
             Monitor.PulseAll(channels) ;
          }
          if (!connection.IsClosed)
