@@ -86,12 +86,18 @@ namespace Veltario.Tests
 			}
 			SshConfiguration kbi = new SshConfiguration();
 			kbi.ConnectionConfig.AuthenticationConfig.RemoveClient(AuthenticationMethods.PASSWORD);
+			StringWriter log = new StringWriter();
 			using (Ssh.Ssh ssh = NewSsh(S.Password, kbi))
 			{
+				ssh.DebugStream = log;
+				ssh.Debug = true;
 				ssh.Connect();
 				Assert.True(ssh.Connected);
 				ssh.Disconnect();
 			}
+			// The debug log shows the keyboard-interactive answers' message, not the password in it.
+			Assert.Contains("SSH_MSG_USERAUTH_INFO_RESPONSE", log.ToString());
+			Assert.DoesNotContain(S.Password, log.ToString());
 			using (Ssh.Ssh ssh = NewSsh("wrong-" + S.Password, new SshConfiguration()))
 			{
 				SshAuthenticationException e = Assert.Throws<SshAuthenticationException>(() => ssh.Connect());
@@ -164,6 +170,43 @@ namespace Veltario.Tests
 				Assert.Equal("start one;end one;start two;end two;", events.ToString());
 				ssh.Disconnect();
 			}
+		}
+
+		[Fact]
+		public void DataEventsCarryUtf8TextWhole()
+		{
+			using (Ssh.Ssh ssh = NewSsh(S.Password, new SshConfiguration()))
+			{
+				StringBuilder data = new StringBuilder();
+				ManualResetEvent done = new ManualResetEvent(false);
+				ssh.SshDataEvent += (o, a) =>
+				{
+					data.Append(a.Data);
+					if (data.ToString().Contains("done2"))
+						done.Set();
+				};
+				ssh.Connect();
+				byte[] command = Encoding.ASCII.GetBytes("printf 'M\\303\\244rz\\n'; echo done$((1+1))\n");
+				ssh.GetStream().Write(command, 0, command.Length);
+				Assert.True(done.WaitOne(10000));
+				Assert.Contains("M\u00e4rz", data.ToString());
+				ssh.Disconnect();
+			}
+		}
+
+		[Fact]
+		public void AFailedConnectOrADisposeLeavesNoConnectionOpen()
+		{
+			using (Ssh.Ssh ssh = NewSsh(S.Password, new SshConfiguration()))
+			{
+				ssh.SshConnectedEvent += (o, a) => { throw new InvalidOperationException("handler failed"); };
+				Assert.Throws<SshException>(() => ssh.Connect());
+				Assert.False(ssh.Connected);
+			}
+			Ssh.Ssh disposed = NewSsh(S.Password, new SshConfiguration());
+			disposed.Connect();
+			disposed.Dispose();
+			Assert.False(disposed.Connected);
 		}
 
 		[Fact]
