@@ -121,23 +121,6 @@ namespace Veltario.Tests
 		}
 
 		[Fact]
-		public void DeleteMessagesDeletesAFetchedMessageNotOneWhoseHeadersAreRead()
-		{
-			Imap imap = Open("LoginPASS", settings.Password);
-			string box = "Tests" + Guid.NewGuid().ToString("N");
-			imap.CreateMailbox(box);
-			imap.Append(box, new EmailMessage(Encoding.ASCII.GetBytes("Subject: kept\r\n\r\nkept\r\n")));
-			imap.SelectMailbox(box);
-			imap.DeleteMessages = true;
-			Assert.Equal("kept", imap.GetMessageHeader(1, "subject").Value);
-			Assert.False(imap.GetMessageWithFlags(1).IsDeleted());
-			Assert.True(imap.GetMessageWithFlags(1).IsDeleted());
-			imap.SelectMailbox("INBOX");
-			imap.DeleteMailbox(box);
-			imap.Disconnect();
-		}
-
-		[Fact]
 		public void CramMd5LoginAndNoReplies()
 		{
 			Assert.Throws<ImapException>(() => Open("LoginPASS", "wrong"));

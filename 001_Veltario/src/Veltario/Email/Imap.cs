@@ -1269,6 +1269,13 @@ namespace Veltario.Email
 					// Notify the user of the data return.
 					ImapDataReceivedEventArgs ev3 = new ImapDataReceivedEventArgs(line);					
 					this.OnDataReceived(this, ev3);
+
+					// We may want to delete the message
+					while (this.delete)
+					{
+						this.DeleteMessage(index);
+						break;
+					}
 				} 
 				catch ( Exception e ) 
 				{
