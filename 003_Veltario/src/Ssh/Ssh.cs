@@ -253,6 +253,8 @@ namespace Veltario.Ssh {
         /// </summary>
         protected override void Dispose(bool disposing) {
             if (disposing) {
+                Disconnect();
+
                 if (components != null) {
                     components.Dispose();
                 }
@@ -403,6 +405,12 @@ namespace Veltario.Ssh {
                 } catch (Veltario.Ssh.Authentication.RequestFailureException) {
                     throw new SshAuthenticationException(Hostname, _params.Username);
                 } catch (Exception e) {
+                    // a connection made before the failure is closed, so Connected is false
+                    if (_conn != null) {
+                        _conn.Dispose();
+                        _conn = null;
+                    }
+
                     throw new SshException(e.Message, e);
                 }
             }
@@ -524,9 +532,17 @@ namespace Veltario.Ssh {
             try {
                 global::System.IO.Stream stream = session.GetStream();
 
+                // The text is UTF-8, as in the SSH strings: a character's bytes are kept until it is whole.
+                global::System.Text.Decoder decoder = global::System.Text.Encoding.UTF8.GetDecoder();
+                char[] chars = new char[2];
+
                 int readByte;
                 for (readByte = stream.ReadByte(); readByte != -1; readByte = stream.ReadByte()) {
-                    SshDataEvent(this, new SshDataEventArgs(new String((char)readByte, 1)));
+                    int count = decoder.GetChars(new byte[] { (byte)readByte }, 0, 1, chars, 0);
+
+                    if (count > 0) {
+                        SshDataEvent(this, new SshDataEventArgs(new String(chars, 0, count)));
+                    }
                 }
             } catch (Exception) {
                 //Swallow any exceptions.

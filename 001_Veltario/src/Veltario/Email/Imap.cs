@@ -322,6 +322,11 @@ namespace Veltario.Email
 				}
 				catch (System.Exception e)
 				{
+					// A failed login or SELECT leaves no open connection behind.
+					if (this.socket != null) this.socket.Close();
+					this.input = null;
+					this.output = null;
+					this.socket = null;
 					throw new ImapException(e.ToString());
 				}
 			}
@@ -1097,9 +1102,13 @@ namespace Veltario.Email
 					if(line.StartsWith(tag + " BAD ") || line.StartsWith(tag + " NO "))
 						throw new ImapException(line);
 
-					// Read the next line until the * message id FETCH is found.
+					// Read the next line until the * message id FETCH is found; a NO or BAD reply ends the fetch.
 					while(!line.StartsWith("* " + index + " FETCH"))
+					{
 						line = this.input.ReadLine();
+						if(line.StartsWith(tag + " BAD ") || line.StartsWith(tag + " NO "))
+							throw new ImapException(line);
+					}
 
 					// Pull the current byte count.
 					int sIndex = line.IndexOf('{');
@@ -1216,9 +1225,13 @@ namespace Veltario.Email
 					if(line.StartsWith(tag + " BAD ") || line.StartsWith(tag + " NO "))
 						throw new ImapException(line);
 
-					// Read the next line until the * message id FETCH is found.
+					// Read the next line until the * message id FETCH is found; a NO or BAD reply ends the fetch.
 					while (!line.StartsWith("* " + index + " FETCH"))
+					{
 						line = this.input.ReadLine();
+						if(line.StartsWith(tag + " BAD ") || line.StartsWith(tag + " NO "))
+							throw new ImapException(line);
+					}
 
 					// Parse out the body of the message header
 					int sIndex = line.IndexOf('{');
