@@ -535,10 +535,12 @@ namespace Veltario.Ssh {
                 // The text is UTF-8, as in the SSH strings: a character's bytes are kept until it is whole.
                 global::System.Text.Decoder decoder = global::System.Text.Encoding.UTF8.GetDecoder();
                 char[] chars = new char[2];
+                byte[] bytes = new byte[1];
 
                 int readByte;
                 for (readByte = stream.ReadByte(); readByte != -1; readByte = stream.ReadByte()) {
-                    int count = decoder.GetChars(new byte[] { (byte)readByte }, 0, 1, chars, 0);
+                    bytes[0] = (byte)readByte;
+                    int count = decoder.GetChars(bytes, 0, 1, chars, 0);
 
                     if (count > 0) {
                         SshDataEvent(this, new SshDataEventArgs(new String(chars, 0, count)));
