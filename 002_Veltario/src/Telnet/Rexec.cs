@@ -483,7 +483,16 @@ namespace Veltario.Telnet
 			IPEndPoint remoteEP = 
 				new IPEndPoint(hostAddress, Port);
 
-			socket.Connect(remoteEP);
+			try
+			{
+				socket.Connect(remoteEP);
+			}
+			catch (SocketException)
+			{
+				// A refused or failed connect closes the socket made above.
+				socket.Close();
+				throw;
+			}
 
 			// Setting the property while socket is no longer null applies the stored timeout to
 			// the new socket.

@@ -483,6 +483,7 @@ namespace Veltario.Telnet
 				// A value of 511 means every port failed.
 				if (localPort < 512)
 				{
+					socket.Close();
 					throw new Exception(
 						"Cannot initialize connection. No " +
 						"ports available, or insufficient " +
