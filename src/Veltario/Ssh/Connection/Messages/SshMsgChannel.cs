@@ -18,7 +18,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public void Accept(ConnectionDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannel(this);
     }
 
@@ -30,9 +30,7 @@ namespace Veltario.Ssh.Connection.Messages
       try
       {
         sshMemoryWriter.WriteByte(this.type);
-        SshWriter sshWriter = (SshWriter) sshMemoryWriter;
-        long recipientChannel = this.recipientChannel;
-        sshWriter.WriteUint32(recipientChannel);
+        sshMemoryWriter.WriteUint32(this.recipientChannel);
         return sshMemoryWriter.ToArray();
       }
       catch (IOException)

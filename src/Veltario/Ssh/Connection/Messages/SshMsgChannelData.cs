@@ -10,29 +10,29 @@ namespace Veltario.Ssh.Connection.Messages
   {
     public const byte TYPE = 94;
     private readonly byte[] data;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 94, new Message.Restorer(SshMsgChannelData.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgChannelData.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 94L, "wrong message type: " + (object) num);
-        long uint32 = (long) sshMemoryReader.ReadUint32();
-        byte[] byteArray = sshMemoryReader.ReadStringAsByteArray();
-        return (Message) new SshMsgChannelData(uint32, byteArray);
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        long recipientChannel = sshMemoryReader.ReadUint32();
+        byte[] channelData = sshMemoryReader.ReadStringAsByteArray();
+        return new SshMsgChannelData(recipientChannel, channelData);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
     public SshMsgChannelData(long recipientChannel, byte[] data)
-      : base((byte) 94, recipientChannel)
+      : base(TYPE, recipientChannel)
     {
-      Assert.NotNull((object) data);
+      Assert.NotNull(data);
       this.data = data;
     }
 
@@ -40,7 +40,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public override void Accept(ChannelDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannelData(this);
     }
 
@@ -64,7 +64,7 @@ namespace Veltario.Ssh.Connection.Messages
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_CHANNEL_DATA");
-      stringBuilder.Append(", recipient channel: " + (object) this.recipientChannel);
+      stringBuilder.Append(", recipient channel: " + this.recipientChannel);
       return stringBuilder.ToString();
     }
   }

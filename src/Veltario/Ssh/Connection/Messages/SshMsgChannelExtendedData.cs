@@ -12,30 +12,30 @@ namespace Veltario.Ssh.Connection.Messages
     public const int SSH_EXTENDED_DATA_STDERR = 1;
     private readonly long dataTypeCode;
     private readonly byte[] data;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 95, new Message.Restorer(SshMsgChannelExtendedData.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgChannelExtendedData.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 95L, "wrong message type: " + (object) num);
-        long uint32_1 = (long) sshMemoryReader.ReadUint32();
-        long uint32_2 = (long) sshMemoryReader.ReadUint32();
-        byte[] byteArray = sshMemoryReader.ReadStringAsByteArray();
-        return (Message) new SshMsgChannelExtendedData(uint32_1, uint32_2, byteArray);
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        long recipientChannel = sshMemoryReader.ReadUint32();
+        long dataTypeCode = sshMemoryReader.ReadUint32();
+        byte[] channelData = sshMemoryReader.ReadStringAsByteArray();
+        return new SshMsgChannelExtendedData(recipientChannel, dataTypeCode, channelData);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
     public SshMsgChannelExtendedData(long recipientChannel, long dataTypeCode, byte[] data)
-      : base((byte) 95, recipientChannel)
+      : base(TYPE, recipientChannel)
     {
-      Assert.NotNull((object) data);
+      Assert.NotNull(data);
       this.dataTypeCode = dataTypeCode;
       this.data = data;
     }
@@ -46,7 +46,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public override void Accept(ChannelDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannelExtendedData(this);
     }
 
@@ -71,8 +71,8 @@ namespace Veltario.Ssh.Connection.Messages
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_CHANNEL_EXTENDED_DATA");
-      stringBuilder.Append(", recipient channel: " + (object) this.recipientChannel);
-      stringBuilder.Append(", data type code: " + (object) this.dataTypeCode);
+      stringBuilder.Append(", recipient channel: " + this.recipientChannel);
+      stringBuilder.Append(", data type code: " + this.dataTypeCode);
       return stringBuilder.ToString();
     }
   }

@@ -9,32 +9,32 @@ namespace Veltario.Ssh.Connection.Messages
   public sealed class SshMsgChannelFailure : SshMsgChannel
   {
     public const byte TYPE = 100;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 100, new Message.Restorer(SshMsgChannelFailure.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgChannelFailure.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 100L, "wrong message type: " + (object) num);
-        long uint32 = (long) sshMemoryReader.ReadUint32();
-        return (Message) new SshMsgChannelFailure(uint32);
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        long recipientChannel = sshMemoryReader.ReadUint32();
+        return new SshMsgChannelFailure(recipientChannel);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
     public SshMsgChannelFailure(long recipientChannel)
-      : base((byte) 100, recipientChannel)
+      : base(TYPE, recipientChannel)
     {
     }
 
     public override void Accept(ChannelDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannelFailure(this);
     }
 
@@ -42,7 +42,7 @@ namespace Veltario.Ssh.Connection.Messages
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_CHANNEL_FAILURE");
-      stringBuilder.Append(", recipient channel: " + (object) this.recipientChannel);
+      stringBuilder.Append(", recipient channel: " + this.recipientChannel);
       return stringBuilder.ToString();
     }
   }

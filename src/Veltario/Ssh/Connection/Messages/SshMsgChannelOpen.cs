@@ -14,25 +14,25 @@ namespace Veltario.Ssh.Connection.Messages
     private readonly long initialWindowSize;
     private readonly long maxPacketSize;
     private readonly byte[] data;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 90, new Message.Restorer(SshMsgChannelOpen.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgChannelOpen.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 90L, "wrong message type: " + (object) num);
-        string @string = sshMemoryReader.ReadString();
-        long uint32_1 = (long) sshMemoryReader.ReadUint32();
-        long uint32_2 = (long) sshMemoryReader.ReadUint32();
-        long uint32_3 = (long) sshMemoryReader.ReadUint32();
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        string channelType = sshMemoryReader.ReadString();
+        long senderChannel = sshMemoryReader.ReadUint32();
+        long initialWindowSize = sshMemoryReader.ReadUint32();
+        long maxPacketSize = sshMemoryReader.ReadUint32();
         byte[] rest = sshMemoryReader.ReadRest();
-        return (Message) new SshMsgChannelOpen(@string, uint32_1, uint32_2, uint32_3, rest);
+        return new SshMsgChannelOpen(channelType, senderChannel, initialWindowSize, maxPacketSize, rest);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
@@ -42,10 +42,10 @@ namespace Veltario.Ssh.Connection.Messages
       long initialWindowSize,
       long maxPacketSize,
       byte[] data)
-      : base((byte) 90)
+      : base(TYPE)
     {
-      Assert.NotNull((object) channelType);
-      Assert.NotNull((object) data);
+      Assert.NotNull(channelType);
+      Assert.NotNull(data);
       this.channelType = channelType;
       this.senderChannel = senderChanel;
       this.initialWindowSize = initialWindowSize;
@@ -65,7 +65,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public void Accept(ConnectionDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannelOpen(this);
     }
 
@@ -76,9 +76,7 @@ namespace Veltario.Ssh.Connection.Messages
       {
         sshMemoryWriter.WriteByte(this.type);
         sshMemoryWriter.WriteString(this.channelType);
-        SshWriter sshWriter = (SshWriter) sshMemoryWriter;
-        long senderChannel = this.senderChannel;
-        sshWriter.WriteUint32(senderChannel);
+        sshMemoryWriter.WriteUint32(this.senderChannel);
         sshMemoryWriter.WriteUint32(this.initialWindowSize);
         sshMemoryWriter.WriteUint32(this.maxPacketSize);
         sshMemoryWriter.Write(this.data);
@@ -95,9 +93,9 @@ namespace Veltario.Ssh.Connection.Messages
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_CHANNEL_OPEN");
       stringBuilder.Append(", channel type: " + this.channelType);
-      stringBuilder.Append(", sender channel: " + (object) this.senderChannel);
-      stringBuilder.Append(", initial window size: " + (object) this.initialWindowSize);
-      stringBuilder.Append(", max packet size: " + (object) this.maxPacketSize);
+      stringBuilder.Append(", sender channel: " + this.senderChannel);
+      stringBuilder.Append(", initial window size: " + this.initialWindowSize);
+      stringBuilder.Append(", max packet size: " + this.maxPacketSize);
       return stringBuilder.ToString();
     }
   }

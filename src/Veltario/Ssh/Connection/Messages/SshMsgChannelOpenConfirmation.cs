@@ -14,25 +14,25 @@ namespace Veltario.Ssh.Connection.Messages
     private readonly long initialWindowSize;
     private readonly long maxPacketSize;
     private readonly byte[] data;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 91, new Message.Restorer(SshMsgChannelOpenConfirmation.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgChannelOpenConfirmation.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 91L, "wrong message type: " + (object) num);
-        long uint32_1 = (long) sshMemoryReader.ReadUint32();
-        long uint32_2 = (long) sshMemoryReader.ReadUint32();
-        long uint32_3 = (long) sshMemoryReader.ReadUint32();
-        long uint32_4 = (long) sshMemoryReader.ReadUint32();
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        long recipientChannel = sshMemoryReader.ReadUint32();
+        long senderChannel = sshMemoryReader.ReadUint32();
+        long initialWindowSize = sshMemoryReader.ReadUint32();
+        long maxPacketSize = sshMemoryReader.ReadUint32();
         byte[] rest = sshMemoryReader.ReadRest();
-        return (Message) new SshMsgChannelOpenConfirmation(uint32_1, uint32_2, uint32_3, uint32_4, rest);
+        return new SshMsgChannelOpenConfirmation(recipientChannel, senderChannel, initialWindowSize, maxPacketSize, rest);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
@@ -42,9 +42,9 @@ namespace Veltario.Ssh.Connection.Messages
       long initialWindowSize,
       long maxPacketSize,
       byte[] data)
-      : base((byte) 91)
+      : base(TYPE)
     {
-      Assert.NotNull((object) data);
+      Assert.NotNull(data);
       this.recipientChannel = recipientChannel;
       this.senderChannel = senderChanel;
       this.initialWindowSize = initialWindowSize;
@@ -64,7 +64,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public void Accept(ConnectionDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannelOpenConfirmation(this);
     }
 
@@ -91,10 +91,10 @@ namespace Veltario.Ssh.Connection.Messages
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_CHANNEL_OPEN_CONFIRMATION");
-      stringBuilder.Append(", recipient channel: " + (object) this.recipientChannel);
-      stringBuilder.Append(", sender channel: " + (object) this.senderChannel);
-      stringBuilder.Append(", initial window size: " + (object) this.initialWindowSize);
-      stringBuilder.Append(", max packet size: " + (object) this.maxPacketSize);
+      stringBuilder.Append(", recipient channel: " + this.recipientChannel);
+      stringBuilder.Append(", sender channel: " + this.senderChannel);
+      stringBuilder.Append(", initial window size: " + this.initialWindowSize);
+      stringBuilder.Append(", max packet size: " + this.maxPacketSize);
       return stringBuilder.ToString();
     }
   }

@@ -13,24 +13,24 @@ namespace Veltario.Ssh.Connection.Messages
     private readonly OpenFailureCodes reasonCode;
     private readonly string additionalInfo;
     private readonly string languageTag;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 92, new Message.Restorer(SshMsgChannelOpenFailure.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgChannelOpenFailure.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 92L, "wrong message type: " + (object) num);
-        long uint32_1 = (long) sshMemoryReader.ReadUint32();
-        OpenFailureCodes openFailureCodes = (OpenFailureCodes) (int) sshMemoryReader.ReadUint32();
-        string @string1 = sshMemoryReader.ReadString();
-        string @string2 = sshMemoryReader.ReadString();
-        return (Message) new SshMsgChannelOpenFailure(uint32_1, openFailureCodes, @string1, @string2);
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        long recipientChannel = sshMemoryReader.ReadUint32();
+        OpenFailureCodes reasonCode = (OpenFailureCodes) (int) sshMemoryReader.ReadUint32();
+        string additionalInfo = sshMemoryReader.ReadString();
+        string languageTag = sshMemoryReader.ReadString();
+        return new SshMsgChannelOpenFailure(recipientChannel, reasonCode, additionalInfo, languageTag);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
@@ -39,10 +39,10 @@ namespace Veltario.Ssh.Connection.Messages
       OpenFailureCodes reasonCode,
       string additionalInfo,
       string languageTag)
-      : base((byte) 92)
+      : base(TYPE)
     {
-      Assert.NotNull((object) additionalInfo);
-      Assert.NotNull((object) languageTag);
+      Assert.NotNull(additionalInfo);
+      Assert.NotNull(languageTag);
       this.recipientChannel = recipientChannel;
       this.reasonCode = reasonCode;
       this.additionalInfo = additionalInfo;
@@ -59,7 +59,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public void Accept(ConnectionDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannelOpenFailure(this);
     }
 
@@ -85,8 +85,8 @@ namespace Veltario.Ssh.Connection.Messages
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_CHANNEL_OPEN_FAILURE");
-      stringBuilder.Append(", recepient channel: " + (object) this.recipientChannel);
-      stringBuilder.Append(", reason code: " + (object) this.reasonCode);
+      stringBuilder.Append(", recepient channel: " + this.recipientChannel);
+      stringBuilder.Append(", reason code: " + this.reasonCode);
       stringBuilder.Append(", additional information: " + this.additionalInfo);
       stringBuilder.Append("(" + this.languageTag + ")");
       return stringBuilder.ToString();

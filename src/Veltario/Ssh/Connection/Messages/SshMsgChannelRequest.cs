@@ -12,32 +12,32 @@ namespace Veltario.Ssh.Connection.Messages
     private readonly string requestType;
     private readonly bool wantReply;
     private readonly byte[] data;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 98, new Message.Restorer(SshMsgChannelRequest.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgChannelRequest.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 98L, "wrong message type: " + (object) num);
-        long uint32 = (long) sshMemoryReader.ReadUint32();
-        string @string = sshMemoryReader.ReadString();
-        bool boolean = sshMemoryReader.ReadBoolean();
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        long recipientChannel = sshMemoryReader.ReadUint32();
+        string requestType = sshMemoryReader.ReadString();
+        bool wantReply = sshMemoryReader.ReadBoolean();
         byte[] rest = sshMemoryReader.ReadRest();
-        return (Message) new SshMsgChannelRequest(uint32, @string, boolean, rest);
+        return new SshMsgChannelRequest(recipientChannel, requestType, wantReply, rest);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
     public SshMsgChannelRequest(long recipientChannel, string requestType, bool wantReply, byte[] data)
-      : base((byte) 98, recipientChannel)
+      : base(TYPE, recipientChannel)
     {
-      Assert.NotNull((object) requestType);
-      Assert.NotNull((object) data);
+      Assert.NotNull(requestType);
+      Assert.NotNull(data);
       this.requestType = requestType;
       this.wantReply = wantReply;
       this.data = data;
@@ -51,7 +51,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public override void Accept(ChannelDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannelRequest(this);
     }
 
@@ -77,9 +77,9 @@ namespace Veltario.Ssh.Connection.Messages
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_CHANNEL_REQUEST");
-      stringBuilder.Append(", recipient channel: " + (object) this.recipientChannel);
+      stringBuilder.Append(", recipient channel: " + this.recipientChannel);
       stringBuilder.Append(", request type: " + this.requestType);
-      stringBuilder.Append(", want reply: " + (object) this.wantReply);
+      stringBuilder.Append(", want reply: " + this.wantReply);
       return stringBuilder.ToString();
     }
   }

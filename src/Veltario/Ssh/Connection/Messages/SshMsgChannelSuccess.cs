@@ -9,32 +9,32 @@ namespace Veltario.Ssh.Connection.Messages
   public sealed class SshMsgChannelSuccess : SshMsgChannel
   {
     public const byte TYPE = 99;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 99, new Message.Restorer(SshMsgChannelSuccess.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgChannelSuccess.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 99L, "wrong message type: " + (object) num);
-        long uint32 = (long) sshMemoryReader.ReadUint32();
-        return (Message) new SshMsgChannelSuccess(uint32);
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        long recipientChannel = sshMemoryReader.ReadUint32();
+        return new SshMsgChannelSuccess(recipientChannel);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
     public SshMsgChannelSuccess(long recipientChannel)
-      : base((byte) 99, recipientChannel)
+      : base(TYPE, recipientChannel)
     {
     }
 
     public override void Accept(ChannelDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannelSuccess(this);
     }
 
@@ -42,7 +42,7 @@ namespace Veltario.Ssh.Connection.Messages
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_CHANNEL_SUCCESS");
-      stringBuilder.Append(", recipient channel: " + (object) this.recipientChannel);
+      stringBuilder.Append(", recipient channel: " + this.recipientChannel);
       return stringBuilder.ToString();
     }
   }

@@ -10,27 +10,27 @@ namespace Veltario.Ssh.Connection.Messages
   {
     public const byte TYPE = 93;
     private readonly long bytesToAdd;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 93, new Message.Restorer(SshMsgChannelWindowAdjust.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgChannelWindowAdjust.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 93L, "wrong message type: " + (object) num);
-        long uint32_1 = (long) sshMemoryReader.ReadUint32();
-        long uint32_2 = (long) sshMemoryReader.ReadUint32();
-        return (Message) new SshMsgChannelWindowAdjust(uint32_1, uint32_2);
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        long recipientChannel = sshMemoryReader.ReadUint32();
+        long bytesToAdd = sshMemoryReader.ReadUint32();
+        return new SshMsgChannelWindowAdjust(recipientChannel, bytesToAdd);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
     public SshMsgChannelWindowAdjust(long recipientChannel, long bytesToAdd)
-      : base((byte) 93, recipientChannel)
+      : base(TYPE, recipientChannel)
     {
       this.bytesToAdd = bytesToAdd;
     }
@@ -39,7 +39,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public override void Accept(ChannelDispatcher dispatcher)
     {
-      Assert.NotNull((object) dispatcher);
+      Assert.NotNull(dispatcher);
       dispatcher.OnSshMsgChannelWindowAdjust(this);
     }
 
@@ -50,9 +50,7 @@ namespace Veltario.Ssh.Connection.Messages
       {
         sshMemoryWriter.WriteByte(this.type);
         sshMemoryWriter.WriteUint32(this.recipientChannel);
-        SshWriter sshWriter = (SshWriter) sshMemoryWriter;
-        long bytesToAdd = this.bytesToAdd;
-        sshWriter.WriteUint32(bytesToAdd);
+        sshMemoryWriter.WriteUint32(this.bytesToAdd);
         return sshMemoryWriter.ToArray();
       }
       catch (IOException)
@@ -65,8 +63,8 @@ namespace Veltario.Ssh.Connection.Messages
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_CHANNEL_WINDOW_ADJUST");
-      stringBuilder.Append(", recipient channel: " + (object) this.recipientChannel);
-      stringBuilder.Append(", bytes to add: " + (object) this.bytesToAdd);
+      stringBuilder.Append(", recipient channel: " + this.recipientChannel);
+      stringBuilder.Append(", bytes to add: " + this.bytesToAdd);
       return stringBuilder.ToString();
     }
   }

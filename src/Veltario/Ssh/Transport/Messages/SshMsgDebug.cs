@@ -12,28 +12,28 @@ namespace Veltario.Ssh.Transport.Messages
     private readonly bool alwaysDisplay;
     private readonly string message;
     private readonly string languageTag;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 4, new Message.Restorer(SshMsgDebug.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgDebug.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 4L, "wrong message type: " + (object) num);
-        bool boolean = sshMemoryReader.ReadBoolean();
-        string @string1 = sshMemoryReader.ReadString();
-        string @string2 = sshMemoryReader.ReadString();
-        return (Message) new SshMsgDebug(boolean, @string1, @string2);
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        bool alwaysDisplay = sshMemoryReader.ReadBoolean();
+        string message = sshMemoryReader.ReadString();
+        string languageTag = sshMemoryReader.ReadString();
+        return new SshMsgDebug(alwaysDisplay, message, languageTag);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
     public SshMsgDebug(bool alwaysDisplay, string message, string languageTag)
-      : base((byte) 4)
+      : base(TYPE)
     {
       this.alwaysDisplay = alwaysDisplay;
       this.message = message;

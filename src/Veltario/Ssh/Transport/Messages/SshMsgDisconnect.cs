@@ -12,28 +12,28 @@ namespace Veltario.Ssh.Transport.Messages
     private readonly DisconnectReasons reasonCode;
     private readonly string description;
     private readonly string languageTag;
-    public static readonly Message.Creator CREATOR = new Message.Creator((byte) 1, new Message.Restorer(SshMsgDisconnect.RestoreFrom));
+    public static readonly Message.Creator CREATOR = new Message.Creator(TYPE, new Message.Restorer(SshMsgDisconnect.RestoreFrom));
 
     public static Message RestoreFrom(byte[] data)
     {
       SshMemoryReader sshMemoryReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshMemoryReader.ReadByte();
-        Assert.Equal((long) num, 1L, "wrong message type: " + (object) num);
-        long uint32 = (long) sshMemoryReader.ReadUint32();
-        string @string1 = sshMemoryReader.ReadString();
-        string @string2 = sshMemoryReader.ReadString();
-        return (Message) new SshMsgDisconnect((DisconnectReasons) (int) uint32, @string1, @string2);
+        byte type = sshMemoryReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong message type: " + type);
+        long reasonCode = sshMemoryReader.ReadUint32();
+        string description = sshMemoryReader.ReadString();
+        string languageTag = sshMemoryReader.ReadString();
+        return new SshMsgDisconnect((DisconnectReasons) (int) reasonCode, description, languageTag);
       }
       catch (IOException ex)
       {
-        throw new ArgumentException(ex.Message, (Exception) ex);
+        throw new ArgumentException(ex.Message, ex);
       }
     }
 
     public SshMsgDisconnect(DisconnectReasons reasonCode, string description, string languageTag)
-      : base((byte) 1)
+      : base(TYPE)
     {
       this.reasonCode = reasonCode;
       this.description = description;
@@ -67,7 +67,7 @@ namespace Veltario.Ssh.Transport.Messages
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_MSG_DISCONNECT");
-      stringBuilder.Append(", code: ").Append((object) this.reasonCode);
+      stringBuilder.Append(", code: ").Append(this.reasonCode);
       stringBuilder.Append(", description: ").Append(this.description);
       stringBuilder.Append(" (").Append(this.languageTag).Append(")");
       return stringBuilder.ToString();
