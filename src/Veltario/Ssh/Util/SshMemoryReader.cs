@@ -5,7 +5,7 @@ namespace Veltario.Ssh.Util
   public class SshMemoryReader : SshReader
   {
     public SshMemoryReader(byte[] data)
-      : base((Stream) new MemoryStream(data), true)
+      : base(new MemoryStream(data), true)
     {
     }
   }
