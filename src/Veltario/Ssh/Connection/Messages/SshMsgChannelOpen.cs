@@ -38,7 +38,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public SshMsgChannelOpen(
       string channelType,
-      long senderChanel,
+      long senderChannel,
       long initialWindowSize,
       long maxPacketSize,
       byte[] data)
@@ -47,7 +47,7 @@ namespace Veltario.Ssh.Connection.Messages
       Assert.NotNull(channelType);
       Assert.NotNull(data);
       this.channelType = channelType;
-      this.senderChannel = senderChanel;
+      this.senderChannel = senderChannel;
       this.initialWindowSize = initialWindowSize;
       this.maxPacketSize = maxPacketSize;
       this.data = data;

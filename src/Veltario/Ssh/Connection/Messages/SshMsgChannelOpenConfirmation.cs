@@ -38,7 +38,7 @@ namespace Veltario.Ssh.Connection.Messages
 
     public SshMsgChannelOpenConfirmation(
       long recipientChannel,
-      long senderChanel,
+      long senderChannel,
       long initialWindowSize,
       long maxPacketSize,
       byte[] data)
@@ -46,7 +46,7 @@ namespace Veltario.Ssh.Connection.Messages
     {
       Assert.NotNull(data);
       this.recipientChannel = recipientChannel;
-      this.senderChannel = senderChanel;
+      this.senderChannel = senderChannel;
       this.initialWindowSize = initialWindowSize;
       this.maxPacketSize = maxPacketSize;
       this.data = data;
