@@ -122,8 +122,7 @@ namespace Veltario.Ssh
 			task.Terminator = commandTerminator;
 			task.IsStartPromptRegex = regex;
 			task.IsEndPromptRegex = regex;
-			long t = timeout;
-			if (t > 0) task.Timeout = timeout;
+			if (timeout > 0) task.Timeout = timeout;
 			script.AddTask(task);
 			return task;
 		}

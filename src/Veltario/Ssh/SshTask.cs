@@ -40,7 +40,7 @@ public class SshTask {
 
   public bool IsStartPromptRegex {
     get { return _startPrompt is RegexPrompt; }
-    set { _startPrompt = value ? (Prompt) new RegexPrompt(_startPrompt.Value) : (Prompt) new Prompt(_startPrompt.Value); }
+    set { _startPrompt = value ? (Prompt) new RegexPrompt(_startPrompt.Value) : new Prompt(_startPrompt.Value); }
   }
 
   public String EndPrompt {
@@ -49,7 +49,7 @@ public class SshTask {
 
   public bool IsEndPromptRegex {
     get { return _endPrompt is RegexPrompt; }
-    set { _endPrompt = value ? (Prompt) new RegexPrompt(_endPrompt.Value) : (Prompt) new Prompt(_endPrompt.Value); }
+    set { _endPrompt = value ? (Prompt) new RegexPrompt(_endPrompt.Value) : new Prompt(_endPrompt.Value); }
   }
 
   public String Command {
@@ -72,18 +72,14 @@ public class SshTask {
 
       switch (_status) {
         case ACTIVE:
-          SshScript script = _script;
-
-          script.Ssh.SshDataEvent += new Ssh.SshDataEventHandler(OnData);
+          _script.Ssh.SshDataEvent += new Ssh.SshDataEventHandler(OnData);
 
           break;
 
         case RUNNING:
           _script.FireTaskStarted(this);
 
-          ThreadStart start = new ThreadStart(DoRun);
-
-          new Thread(start).Start();
+          new Thread(new ThreadStart(DoRun)).Start();
 
           break;
 
@@ -181,9 +177,7 @@ public class SshTask {
     long count = 0;
 
     while (IsRunning) {
-      int timeout = (int) POLL_INTERVAL;
-
-      Thread.Sleep(timeout);
+      Thread.Sleep((int) POLL_INTERVAL);
 
       count += POLL_INTERVAL;
 
