@@ -7,22 +7,22 @@ namespace Veltario.Util {
 	/// </summary>
 	public class Assert {
 		/// <summary>
-		/// Thrown unless the obj reference is non-null.  If the reference
+		/// Thrown unless the reference is non-null.  If the reference
 		/// is null throw a NullReferenceException with the msg.
 		/// </summary>
-		public static void NotNull(object obj, string msg) {
-			if(obj == null) {
+		public static void NotNull(object reference, string msg) {
+			if(reference == null) {
 				throw new NullReferenceException(msg);
 			}
 		}
 
 		/// <summary>
-		/// Thrown unless the obj reference is non-null.  If the reference
+		/// Thrown unless the reference is non-null.  If the reference
 		/// is null throw a NullReferenceException with predefined
 		/// message.
 		/// </summary>
-		public static void NotNull(object obj) {
-			NotNull(obj, "null reference is not allowed");
+		public static void NotNull(object reference) {
+			NotNull(reference, "null reference is not allowed");
 		}
 		
 		/// <summary>
@@ -123,10 +123,10 @@ namespace Veltario.Util {
 		/// <summary>
 		/// Throw if the two variables are not equal.
 		/// </summary>
-		public static void Equal(object obj1, object obj2, string msg) {
-			NotNull(obj1);
-			NotNull(obj2);
-			if(!obj1.Equals(obj2)) {
+		public static void Equal(object first, object second, string msg) {
+			NotNull(first);
+			NotNull(second);
+			if(!first.Equals(second)) {
 				throw new ArgumentException(msg);
 			}
 		}
@@ -134,11 +134,11 @@ namespace Veltario.Util {
 		/// <summary>
 		/// Validates the array and specified offset and length.
 		/// </summary>
-		public static void ValidArray(byte[] array, int offset, int len) {
-			NotNull(array);
-			InRangeInclusive(offset, 0, array.Length, "bad offset: " + offset);
+		public static void ValidArray(byte[] buffer, int offset, int len) {
+			NotNull(buffer);
+			InRangeInclusive(offset, 0, buffer.Length, "bad offset: " + offset);
 			GreaterOrEqual(len, 0, "bad length: " + len);
-			LessOrEqual(offset + len, array.Length, "bad offset + length value");
+			LessOrEqual(offset + len, buffer.Length, "bad offset + length value");
 		}
 		
 		/// <summary>
