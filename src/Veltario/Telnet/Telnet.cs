@@ -333,13 +333,13 @@ namespace Veltario.Telnet
 
 		private class TelnetReader
 		{
-			private NetworkStream In = null;
+			private NetworkStream inStream = null;
 			private Veltario.Telnet.Telnet telnet = null;
 			private MemoryStream stream = new MemoryStream();
 			public TelnetReader(Veltario.Telnet.Telnet telnet, NetworkStream inStream)
 			{
 				this.telnet = telnet;
-				In = inStream;
+				this.inStream = inStream;
 				telnet.telnetReader = this;
 			}
 
@@ -364,11 +364,11 @@ namespace Veltario.Telnet
 
 					try
 					{
-						while ((b = In.ReadByte()) != -1)
+						while ((b = inStream.ReadByte()) != -1)
 						{
 							stream.WriteByte((byte)b);
 
-							if (In.DataAvailable == false)
+							if (inStream.DataAvailable == false)
 							{
 								Flush();
 							}
@@ -404,9 +404,9 @@ namespace Veltario.Telnet
 						if(address == null)
 						{
 							IPHostEntry entry = Dns.GetHostEntry(Hostname);
-							IPAddress[] addr = entry.AddressList;
-							address = addr[0];
-							foreach (IPAddress candidate in addr)
+							IPAddress[] addresses = entry.AddressList;
+							address = addresses[0];
+							foreach (IPAddress candidate in addresses)
 							{
 								if (candidate.AddressFamily == AddressFamily.InterNetwork)
 								{
@@ -424,19 +424,19 @@ namespace Veltario.Telnet
 					this.output = new TelnetOutputStream(this, socket);
 					ReadTimeout = readTimeout;
 
-					TelnetReader thread = new TelnetReader(this, this.input);
+					TelnetReader dataReader = new TelnetReader(this, this.input);
 
-					ThreadStart t = new ThreadStart(thread.Run);
-					Thread thd = new Thread(t);
-					thd.Start();
+					ThreadStart start = new ThreadStart(dataReader.Run);
+					Thread readerThread = new Thread(start);
+					readerThread.Start();
 
 					TelnetConnectedEventArgs ea = new TelnetConnectedEventArgs(Hostname, Port);
 					FireConnectedEvent(this, ea);
 				}
-				catch (Exception e1)
+				catch (Exception e)
 				{
 					Disconnect();
-					throw e1;
+					throw e;
 				}
 			}
 		}
@@ -501,8 +501,8 @@ namespace Veltario.Telnet
 					return;
 				}
 				// read the option
-				int intOption = input.ReadByte();
-				TelnetOption opt = new TelnetOption(intOption);
+				int optionCode = input.ReadByte();
+				TelnetOption opt = new TelnetOption(optionCode);
 				if (code == WILL)
 				{
 					TelnetWillOptionEventArgs ea = new TelnetWillOptionEventArgs(opt);
