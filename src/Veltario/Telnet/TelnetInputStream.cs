@@ -68,7 +68,7 @@ namespace Veltario.Telnet
 					prevchar = c;
 					return c;
 				}
-				catch (System.Exception ex)
+				catch (System.Exception)
 				{
 					// assume it's end of stream
 					return -1;

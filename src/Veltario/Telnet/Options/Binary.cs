@@ -14,7 +14,7 @@ namespace Veltario.Telnet.Options
 		/// <summary>Constructs a binary telnet option.</summary>
 		public Binary()
 		{
-			OptionCode = (byte)(0);
+			OptionCode = 0;
 		}
 	}
 }
