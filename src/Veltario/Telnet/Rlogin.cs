@@ -492,13 +492,13 @@ namespace Veltario.Telnet
 
 				// our reader thread. blindly reads the socket stream input 
 				// and fires events to the registered clients.
-				RloginReader readerThreadRunnable = new RloginReader(this, stream);
-				ThreadStart readerThread = 
-					new ThreadStart(readerThreadRunnable.Run);
+				RloginReader reader = new RloginReader(this, stream);
+				ThreadStart start = 
+					new ThreadStart(reader.Run);
 				// The reader runs on its own thread, so DataReceived and the Disconnected event it
 				// triggers are raised on that thread, not on the caller's thread.
-				Thread thread = new Thread(readerThread);
-				thread.Start();
+				Thread readerThread = new Thread(start);
+				readerThread.Start();
 			}
 		}
 
