@@ -116,22 +116,22 @@ namespace Veltario.Telnet
 		{
 			lock ( this )
 			{
-				TelnetTask t = null;
+				TelnetTask found = null;
 				// Linear search from the head returns the first task whose name equals the
 				// argument; tasks with null names are skipped and null is returned when nothing
 				// matches.
-				TelnetTask ptr = Head;
-				while (ptr != null)
+				TelnetTask task = Head;
+				while (task != null)
 				{
-					string taskName = ptr.Name;
+					string taskName = task.Name;
 					if (taskName != null && taskName.Equals(name))
 					{
-						t = ptr;
+						found = task;
 						break;
 					}
-					ptr = ptr.NextTask;
+					task = task.NextTask;
 				}
-				return t;
+				return found;
 			}
 		}
 

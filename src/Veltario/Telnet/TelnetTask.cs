@@ -171,8 +171,8 @@ namespace Veltario.Telnet
 			char[] chars = new char[decoder.GetCharCount(e.Data, 0, e.Data.Length)];
 			decoder.GetChars(e.Data, 0, e.Data.Length, chars, 0);
 
-			int s = Status;
-			if (s == ACTIVE)
+			int current = Status;
+			if (current == ACTIVE)
 			{
 				lookahead.Append(chars);
 				if (startPrompt.Match(lookahead.ToString()) && (previousTask == null || previousTask.IsComplete()))
@@ -181,7 +181,7 @@ namespace Veltario.Telnet
 					Execute();
 				}
 			}
-			else if (s == RUNNING)
+			else if (current == RUNNING)
 			{
 				bool end;
 				lock ( response )
