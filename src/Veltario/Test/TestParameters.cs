@@ -62,8 +62,7 @@ namespace Veltario.Test
 			
 			try
 			{
-				TestParameters test = ( TestParameters ) serializer.Deserialize( stream );
-				return test;
+				return ( TestParameters ) serializer.Deserialize( stream );
 			} finally
 			{
 				// Closing in finally releases the file even when deserialization throws.
