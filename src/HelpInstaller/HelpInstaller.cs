@@ -132,10 +132,10 @@ namespace HelpInstaller
 						/* Create info */
 						ProcessStartInfo psi = new ProcessStartInfo(FILE_NAME, file);
 						/* Peak install path */
-						DirectoryInfo fi = new DirectoryInfo(
+						DirectoryInfo installDir = new DirectoryInfo(
 							Context.Parameters["InstallPath"]);
 						/* Peak working dir */
-						psi.WorkingDirectory = Path.Combine(fi.FullName,
+						psi.WorkingDirectory = Path.Combine(installDir.FullName,
 							@"docs\h2reg");
 						/* Hide window */
 						psi.WindowStyle = ProcessWindowStyle.Hidden;
