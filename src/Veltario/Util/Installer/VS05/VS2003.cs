@@ -42,11 +42,11 @@ namespace Veltario.Util.Installer.VS05
 			ToolBoxTabs tbts = tb.ToolBoxTabs;
 
 			//Remove tab if already exists
-			foreach ( ToolBoxTab tabs in tbts )
+			foreach ( ToolBoxTab tab in tbts )
 			{
-				if ( tabs.Name.Equals( tabName ) )
+				if ( tab.Name.Equals( tabName ) )
 				{
-					tabs.Delete();
+					tab.Delete();
 				}
 			}
 
@@ -65,9 +65,9 @@ namespace Veltario.Util.Installer.VS05
 			//Add controls to tab
 			ToolBoxItem tbi = tbt.ToolBoxItems.Add( productName, file,
 				( vsToolBoxItemFormat.vsToolBoxItemFormatDotNETComponent ) );
-			foreach ( ToolBoxItem cit in tbt.ToolBoxItems )
+			foreach ( ToolBoxItem item in tbt.ToolBoxItems )
 			{
-				cit.Select();
+				item.Select();
 			}
 			dte.Quit();
 			// Releasing the COM object and then forcing a collection with pending finalizers drops
@@ -88,11 +88,11 @@ namespace Veltario.Util.Installer.VS05
 			ToolBoxTabs tbts = tb.ToolBoxTabs;
 
 			//Remove tab if already exists
-			foreach ( ToolBoxTab tabs in tbts )
+			foreach ( ToolBoxTab tab in tbts )
 			{
-				if ( tabs.Name.Equals( tabName ) )
+				if ( tab.Name.Equals( tabName ) )
 				{
-					tabs.Delete();
+					tab.Delete();
 				}
 			}
 			dte.Quit();

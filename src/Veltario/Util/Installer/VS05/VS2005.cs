@@ -24,7 +24,7 @@ namespace Veltario.Util.Installer.VS05
 	{
 		private DirectoryInfo installationDir = null;
 
-		private FileInfo destinyFile = null;
+		private FileInfo destinationFile = null;
 
 		/// @param tabName 
 		/// @param installPath 
@@ -39,7 +39,7 @@ namespace Veltario.Util.Installer.VS05
 				Path.Combine( Environment.GetFolderPath(
 				Environment.SpecialFolder.Personal ),
 				"Visual Studio 2005\\Controls\\" + this.tabName ) );
-			this.destinyFile = new FileInfo( Path.Combine(
+			this.destinationFile = new FileInfo( Path.Combine(
 				this.installationDir.FullName,
 				Path.GetFileName( this.assemblyName ) ) );
 		}
@@ -55,16 +55,16 @@ namespace Veltario.Util.Installer.VS05
 			// second InstallTab needs an UninstallTab first.
 			System.IO.File.Copy( Path.Combine( installPath,
 				assemblyName ),
-				destinyFile.FullName );
+				destinationFile.FullName );
 			this.ExecuteCommand();
 		}
 
 		/// @see IInstaller#uninstallTab
 		public void UninstallTab()
 		{
-			if ( destinyFile.Exists )
+			if ( destinationFile.Exists )
 			{
-				destinyFile.Delete();
+				destinationFile.Delete();
 			}
 			this.ExecuteCommand();
 		}
