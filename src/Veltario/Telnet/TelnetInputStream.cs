@@ -60,7 +60,7 @@ namespace Veltario.Telnet
 				{
 					int c = base.ReadByte();
 					// Only one NUL is dropped: the input CR, NUL, NUL returns CR and then NUL.
-					while (prevchar == Telnet.CR && c == 0)
+					while (prevchar == Telnet.CR && c == Telnet.NULL)
 					{
 						prevchar = c;
 						c = base.ReadByte();
