@@ -171,7 +171,7 @@ namespace Veltario.Telnet
 			Command = command;
 		}
 
-		#region Span of Component Designer supported code
+		#region Component Designer generated code
 		/// <summary>
 		/// Releases the resources used by the component.
 		/// </summary>

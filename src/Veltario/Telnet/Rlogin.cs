@@ -167,7 +167,7 @@ namespace Veltario.Telnet
 			InitializeComponent();
 		}
 
-		#region Span of Component Designer supported code
+		#region Component Designer generated code
 		/// <summary>
 		/// Releases the resources used by the component.
 		/// </summary>
