@@ -18,9 +18,9 @@ namespace Veltario.Email {
 			public static int AUTH_PASS = 0;
 			public static int AUTH_APOP = 1;
 
-			private static byte CR = (byte) 0x0d;
-			private static byte LF = (byte) 0x0a;
-			private static byte DOT = (byte) 0x2e;
+			private static byte CR = 0x0d;
+			private static byte LF = 0x0a;
+			private static byte DOT = 0x2e;
 
 			private System.ComponentModel.Container components = null;
 
@@ -162,10 +162,10 @@ namespace Veltario.Email {
 				IPEndPoint endpoint = null;
 				lock(this) {
 					// get a list of aliases for this host name
-					IPHostEntry hse = Dns.Resolve(this.Hostname);
+					IPHostEntry host = Dns.Resolve(this.Hostname);
 
 					// get list of the IP addresses
-					IPAddress[] address_list = hse.AddressList;
+					IPAddress[] address_list = host.AddressList;
 
 					// get the first IP address
 					ipaddr = address_list[0];
@@ -261,19 +261,19 @@ namespace Veltario.Email {
 				}
 
 				// find first '<'
-				int index = banner.IndexOf("<");
+				int open = banner.IndexOf("<");
 
 				// find first '>' after '<'
-				int index2 = index == -1 ? -1 : banner.IndexOf(">", index);
+				int close = open == -1 ? -1 : banner.IndexOf(">", open);
 
 				// determine if timestamp exists in banner i.e. RFC 822 Date format
-				if(index == -1 || index2 == -1) {
+				if(open == -1 || close == -1) {
 					throw new PopException("APOP authentication not supported.");
 				}
 
 				try {
 					// generate a timestamp in the form of <72890.890023@TinyMsgSrv.Local>
-					string timestamp = banner.Substring(index, index2 - index + 1);
+					string timestamp = banner.Substring(open, close - open + 1);
 
 					// encrypt password
 					MD5 apop_md5 = new MD5CryptoServiceProvider();
@@ -361,7 +361,7 @@ namespace Veltario.Email {
 			try {
 				lock(this) {
 					// call private implementation
-					IssueCommand2(command);
+					SendCommand(command);
 
 					while (readResponse) {
 						// read line from server
@@ -388,7 +388,7 @@ namespace Veltario.Email {
 		/// <summary>
 		/// Sends POP3 command to server.
 		/// </summary>
-		private void IssueCommand2(string command) {
+		private void SendCommand(string command) {
 			// commands must be terminated with a CRLF pair
 			command = command + "\r\n";
 			byte[] b = encoding.GetBytes(command);
@@ -506,7 +506,7 @@ namespace Veltario.Email {
 		/// Method to strip RFC 822 transparency.
 		/// </summary>
 		private static byte[] stripRFC822(byte[] message) {
-			MemoryStream byte_array = new MemoryStream();
+			MemoryStream stripped = new MemoryStream();
 			// our finite state machine's current state: at the start of a line
 			byte prev_byte = CR;
 			byte curr_byte = LF;
@@ -519,13 +519,13 @@ namespace Veltario.Email {
 				if(input_byte == DOT && curr_byte == LF && prev_byte == CR) {
 					// a dot at the start of a line
 					found_dot = true;
-					byte_array.Write(message, i, 1);
+					stripped.Write(message, i, 1);
 				} else if(input_byte == DOT && curr_byte == DOT && found_dot) {
 					// the second dot of a doubled dot is dropped
 					found_dot = false;
 				} else {
 					found_dot = false;
-					byte_array.Write(message, i, 1);
+					stripped.Write(message, i, 1);
 				}
 				
 				// shift states
@@ -533,8 +533,7 @@ namespace Veltario.Email {
 				curr_byte = input_byte;
 			}
 			// convert from a byte array to a byte
-			byte[] temp_array = byte_array.ToArray();
-			return temp_array;
+			return stripped.ToArray();
 		}
 
 		/// <summary>
