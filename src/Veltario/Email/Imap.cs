@@ -952,23 +952,23 @@ namespace Veltario.Email
 
 		private string getResponseLine(string start, string response)
 		{
-			int a = 0;
-			int b = 0;
-			string xresponse = null;
+			int open = 0;
+			int close = 0;
+			string result = null;
 
 			// Check that the response holds the expected line.
 			if(response.IndexOf(start) != -1)
 			{
 				// Find the enclosing parentheses.
-				a = response.IndexOf('(');
-				b = response.IndexOf(')', a+1);
+				open = response.IndexOf('(');
+				close = response.IndexOf(')', open+1);
 
 				// Hit the StatusCode
-				if (a != -1 && b > a)
-					xresponse = response.Substring(a+1, b-1-a);
+				if (open != -1 && close > open)
+					result = response.Substring(open+1, close-1-open);
 			}
 
-			return xresponse;
+			return result;
 		}
 
 		/// <summary>
@@ -1041,8 +1041,7 @@ namespace Veltario.Email
 
 			string response = IssueCommand("LIST " + mailbox + " " + filter);
 			StringTokenizer st = new StringTokenizer(response, CRLF);
-			int cc = (commandCount - 1);
-			string terminator = "A" + cc + " OK";
+			string terminator = "A" + (commandCount - 1) + " OK";
 
 			while(st.HasMoreElements()) 
 			{
@@ -1125,9 +1124,9 @@ namespace Veltario.Email
 						// Break if we're interrupted.
 						if(this.interrupted) break;
 
-						int a = this.input.ReadByte();
+						int b = this.input.ReadByte();
 
-						baos.WriteByte((byte)a);
+						baos.WriteByte((byte)b);
 						pos++;
 					}
 
@@ -1340,10 +1339,10 @@ namespace Veltario.Email
 
 			try
 			{
-				byte[] test = message.GetMessage();
+				byte[] data = message.GetMessage();
 
 				String command = tag + " APPEND " + mailbox 
-					+ " {" + test.Length + "}";
+					+ " {" + data.Length + "}";
 
 				output.Write(command + CRLF);
 				output.Flush();
@@ -1357,7 +1356,7 @@ namespace Veltario.Email
 					throw new ImapException(line);
 
 				// Send the message literal.
-				output.Write(test, 0, test.Length);
+				output.Write(data, 0, data.Length);
 				output.Write(CRLF);
 				output.Flush();
 
