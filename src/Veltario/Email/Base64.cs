@@ -75,7 +75,7 @@ namespace Veltario.Email
 		   {
 			char[] result = new char[((data.Length + 2) / 3) * 6];
 
-			int count = 0, p = 0;
+			int count = 0, lineLength = 0;
 			bool b1, b2;
 			int value;
 
@@ -109,20 +109,20 @@ namespace Veltario.Email
 				value >>= 6;
 				result[count] = ALPHABET[value & 0x3f];
 
-				p += 4;
-				if (p == MAX_LINE)
+				lineLength += 4;
+				if (lineLength == MAX_LINE)
 				{
 					result[count + 4] = '\r';
 					result[count + 5] = '\n';
 					count += 2;
-					p = 0;
+					lineLength = 0;
 				}
 				count += 4;
 			}
 
-			char[] x = new char[count];
-			System.Array.Copy(result, 0, x, 0, count);
-			return x;
+			char[] encoded = new char[count];
+			System.Array.Copy(result, 0, encoded, 0, count);
+			return encoded;
 		   }
 		}
 
@@ -141,32 +141,32 @@ namespace Veltario.Email
 		///
 		public byte[] Decode(char[] data)
 		{
-			int q = data.Length;
+			int validChars = data.Length;
 			for (int t = 0;  t < data.Length;  t++)
 			{
-				if (data[t] > 255 || TRANSLATION_TABLE[(int)data[t]] < 0)
-					q--;
+				if (data[t] > 255 || TRANSLATION_TABLE[data[t]] < 0)
+					validChars--;
 			}
 			
 			int result_length;
 			
-			switch (q % 4)
+			switch (validChars % 4)
 			{
 				case 0:
-					result_length = (q / 4) * 3;
+					result_length = (validChars / 4) * 3;
 					break;
 				
 				case 2:
-					result_length = ((q / 4) * 3) + 1;
+					result_length = ((validChars / 4) * 3) + 1;
 					break;
 				
 				case 3:
-					result_length = ((q / 4) * 3) + 2;
+					result_length = ((validChars / 4) * 3) + 2;
 					break;
 				
 				default:
 					// Empty data or bad data length
-					result_length = ((q / 4) * 3);
+					result_length = ((validChars / 4) * 3);
 					break;
 			}
 			
@@ -175,23 +175,23 @@ namespace Veltario.Email
 			
 			int offset = 0;
 			int shift = 0;
-			int y = 0;
+			int bits = 0;
 			int value;
 
 			for (int i = 0; i < data.Length; i++)
 			{
 				if (data[i] > 255) value = -1;
-				else value = TRANSLATION_TABLE[(int)data[i]];
+				else value = TRANSLATION_TABLE[data[i]];
 
 				if (value >= 0)
 				{
-					y <<= 6;
+					bits <<= 6;
 					shift += 6;
-					y |= value;
+					bits |= value;
 					if (shift >= 8)
 					{
 						shift -= 8;
-						result[offset++] = (byte)((y >> shift) & 0xff);
+						result[offset++] = (byte)((bits >> shift) & 0xff);
 					}
 				}
 			}
