@@ -63,7 +63,7 @@ namespace Veltario.Email
 			char[] hexDigits = new char[]{'0', '1', '2', '3', '4', '5', '6', '7', '8', '9', 'A', 'B', 'C', 'D', 'E', 'F'};
 			char[] lineseparator = "\r\n".ToCharArray();
 			
-			char[] temp2;
+			char[] encoded;
 
 			char[] outputBuffer = null;
 			if (contents.Length <= 1) outputBuffer = new char[4];
@@ -90,11 +90,11 @@ namespace Veltario.Email
 					// Reset number of characters in current line
 					spaceIdx = count;
 				}
-				else if (contentChar > '~' || (contentChar < ' ' && contentChar != '\t') || contentChar == '=' || specialsSet.Get((int)contentChar))
+				else if (contentChar > '~' || (contentChar < ' ' && contentChar != '\t') || contentChar == '=' || specialsSet.Get(contentChar))
 				{
 					outputBuffer[count++] = '=';
-					outputBuffer[count++] = hexDigits[((int)contentChar & 0xf0) >> 4];
-					outputBuffer[count++] = hexDigits[(int)contentChar & 0x0f];
+					outputBuffer[count++] = hexDigits[(contentChar & 0xf0) >> 4];
+					outputBuffer[count++] = hexDigits[contentChar & 0x0f];
 				}
 				else
 				{
@@ -123,11 +123,11 @@ namespace Veltario.Email
 			// whitespace at the end of the data must be quoted too
 			count = quoteWhitespace(outputBuffer, count);
 			
-			temp2 = new char[count - 1];
+			encoded = new char[count - 1];
 
-			System.Array.Copy(outputBuffer, 1, temp2, 0, count - 1);
+			System.Array.Copy(outputBuffer, 1, encoded, 0, count - 1);
 
-			return (temp2);
+			return (encoded);
 			
 		   }
 		}
@@ -146,7 +146,7 @@ namespace Veltario.Email
 			byte[] outputBuffer = new byte[(int) (contents.Length*1.1)];
 			char[] lineSep = "\r\n".ToCharArray();
 			
-			byte[] temp;
+			byte[] decoded;
 
 			int count = 0, contentsLength=contents.Length, lineEnd=0;
 			for (int i=0; i<contentsLength; )
@@ -210,10 +210,10 @@ namespace Veltario.Email
 				}
 			}
 
-			temp = new byte[count];
-			System.Array.Copy(outputBuffer, 0, temp, 0, count);
+			decoded = new byte[count];
+			System.Array.Copy(outputBuffer, 0, decoded, 0, count);
 			
-			return temp;
+			return decoded;
 		   }
 		}
 		
