@@ -408,8 +408,7 @@ namespace Veltario.Email {
 
     public ByteBuffer NextToken() {
       lock(this) {
-        ByteBuffer token = Tokenize(true);
-        return token;
+        return Tokenize(true);
       }
     }
 

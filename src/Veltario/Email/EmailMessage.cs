@@ -508,9 +508,7 @@ namespace Veltario.Email
 			if(!date.EndsWith("GMT")) date += " GMT";
 			string format = "ddd, d MMM yyyy HH:mm:ss zzz 'GMT'";
 			if(culture == null) culture = new CultureInfo("en-US");
-			DateTime ret = DateTime.ParseExact(date, format, culture);
-			
-			return ret;
+			return DateTime.ParseExact(date, format, culture);
 		}
 
 		/// <summary>

@@ -201,11 +201,10 @@ public class MimeMessage {
     }
 
     private void Parse(ByteBuffer body) {
-    	byte[] tmpcontents = new byte[2];
-		tmpcontents[0] = CR;
-		tmpcontents[1] = LF;
-		byte[] _crlf = tmpcontents;
-		ByteBufferTokenizer tokenizer = new ByteBufferTokenizer(body, _crlf, true);
+    	byte[] crlf = new byte[2];
+		crlf[0] = CR;
+		crlf[1] = LF;
+		ByteBufferTokenizer tokenizer = new ByteBufferTokenizer(body, crlf, true);
 		ByteBuffer line = tokenizer.NextToken();
 		ByteBuffer subbuffer = new ByteBuffer();
 		if (!tokenizer.HasMoreElements()) {
