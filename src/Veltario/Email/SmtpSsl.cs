@@ -78,7 +78,7 @@ namespace Veltario.Email
 						SendCommand(this.output, "EHLO " + hAddress);
 						this.ReadResponse();
 					}
-					catch (Exception oops)
+					catch (Exception)
 					{
 						SendCommand(this.output, "HELO " + hAddress);
 						this.ReadResponse();
@@ -123,7 +123,7 @@ namespace Veltario.Email
                         {
                             this.ReadResponse(); // just incase the server sends one back
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             // do nothing because some servers use
                             // a call before disconnecting so this
