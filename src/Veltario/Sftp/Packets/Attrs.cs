@@ -146,7 +146,7 @@ namespace Veltario.Sftp.Packets
 		protected void StoreSize(SshWriter writer)
 		{
 			if ((flags & SSH_FILEXFER_ATTR_SIZE) == SSH_FILEXFER_ATTR_SIZE)
-				writer.WriteUint64((decimal)size);
+				writer.WriteUint64(size);
 		}
 
 		protected void StorePermissions(SshWriter writer)

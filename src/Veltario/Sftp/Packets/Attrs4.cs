@@ -158,7 +158,7 @@ namespace Veltario.Sftp.Packets
 
 		private void StoreTime(SshWriter writer, long seconds, long nanoseconds)
 		{
-			writer.WriteUint64((decimal)seconds);
+			writer.WriteUint64(seconds);
 			if ((flags & SSH_FILEXFER_ATTR_SUBSECOND_TIMES) == SSH_FILEXFER_ATTR_SUBSECOND_TIMES)
 				writer.WriteUint32(nanoseconds);
 		}

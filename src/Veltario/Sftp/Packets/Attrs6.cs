@@ -158,7 +158,7 @@ namespace Veltario.Sftp.Packets
             // The signed field is converted to decimal, the type WriteUint64 takes, and written as
             // an unsigned 64-bit value.
             if ((flags & SSH_FILEXFER_ATTR_ALLOCATION_SIZE) == SSH_FILEXFER_ATTR_ALLOCATION_SIZE)
-                writer.WriteUint64((decimal)allocationSize);
+                writer.WriteUint64(allocationSize);
         }
 
         protected void StoreTextHint(SshWriter writer)

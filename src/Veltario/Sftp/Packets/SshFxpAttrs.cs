@@ -38,11 +38,11 @@ namespace Veltario.Sftp.Packets
 		/// </summary>
 		public Attrs Attributes
 		{
-			get { return (Attrs)attributes.Copy(); }
+			get { return attributes.Copy(); }
 			set
 			{
 				Assert.NotNull(value);
-				attributes = (Attrs)value.Copy();
+				attributes = value.Copy();
 			}
 		}
 		// -----------------------------------------------------------------

@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpData : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)103;
+		public const byte TYPE = 103;
 
 		/// <summary>Actual data that is sent in this packet</summary>
 		protected byte[] data = new byte[0];

@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpFsetstat : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)10;
+		public const byte TYPE = 10;
 
 		/// <summary>Handle to open</summary>
 		protected byte[] handle = new byte[0];
@@ -54,11 +54,11 @@ namespace Veltario.Sftp.Packets
 		/// </summary>
 		public Attrs Attributes
 		{
-			get { return (Attrs)attributes.Copy(); }
+			get { return attributes.Copy(); }
 			set
 			{
 				Assert.NotNull(value);
-				attributes = (Attrs)value.Copy();
+				attributes = value.Copy();
 			}
 		}
 		// -----------------------------------------------------------------

@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpFstat : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)8;
+		public const byte TYPE = 8;
 
 		/// <summary>Handle to open</summary>
 		protected byte[] handle = new byte[0];

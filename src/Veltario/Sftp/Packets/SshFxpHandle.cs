@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpHandle : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)102;
+		public const byte TYPE = 102;
 
 		/// <summary>Handle</summary>
 		protected byte[] handle = new byte[0];

@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpInit : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)1;
+		public const byte TYPE = 1;
 
 		/// <summary>
 		/// Version

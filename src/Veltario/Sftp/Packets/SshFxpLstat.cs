@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpLstat : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)7;
+		public const byte TYPE = 7;
 
 		/// <summary>Path to get statistics for</summary>
 		protected string path = string.Empty;

@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpMkdir : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)14;
+		public const byte TYPE = 14;
 
 		/// <summary>Path to create</summary>
 		protected string path = string.Empty;
@@ -54,11 +54,11 @@ namespace Veltario.Sftp.Packets
 		/// </summary>
 		public Attrs Attributes
 		{
-			get { return (Attrs)attributes.Copy(); }
+			get { return attributes.Copy(); }
 			set
 			{
 				Assert.NotNull(value);
-				attributes = (Attrs)value.Copy();
+				attributes = value.Copy();
 			}
 		}
 		// -----------------------------------------------------------------

@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpOpen : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)3;
+		public const byte TYPE = 3;
 
 		// flags
 		/// <summary>Flag: read</summary>
@@ -82,11 +82,11 @@ namespace Veltario.Sftp.Packets
 		/// </summary>
 		public Attrs Attributes
 		{
-			get { return (Attrs)attributes.Copy(); }
+			get { return attributes.Copy(); }
 			set
 			{
 				Assert.NotNull(value);
-				attributes = (Attrs)value.Copy();
+				attributes = value.Copy();
 			}
 		}
 		// -----------------------------------------------------------------

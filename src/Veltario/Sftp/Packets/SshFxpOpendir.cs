@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpOpendir : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)11;
+		public const byte TYPE = 11;
 
 		/// <summary>Path to open</summary>
 		protected string path = string.Empty;

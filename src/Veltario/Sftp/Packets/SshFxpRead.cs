@@ -11,7 +11,7 @@ namespace Veltario.Sftp.Packets
 	public class SshFxpRead : Packet
 	{
 		/// <summary>Packet type</summary>
-		public const byte TYPE = (byte)5;
+		public const byte TYPE = 5;
 
 		/// <summary>Handle to open</summary>
 		protected byte[] handle = new byte[0];

@@ -22,7 +22,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte) (100 - 88);
+		public const byte TYPE = 12;
 
 		/**
 		 * Constructor.

@@ -22,7 +22,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte) (118 - 99);
+		public const byte TYPE = 19;
 
 		/**
 		 * Constructor.

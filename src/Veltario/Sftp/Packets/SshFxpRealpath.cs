@@ -22,7 +22,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte) (110 - 94);
+		public const byte TYPE = 16;
 
 		/**
 		 * Constructor.

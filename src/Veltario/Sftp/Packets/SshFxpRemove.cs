@@ -20,7 +20,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte) (110 - 97);
+		public const byte TYPE = 13;
 
 		/**
 		 * Constructor.

@@ -21,7 +21,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte) (19812 - 19794);
+		public const byte TYPE = 18;
 
 		/**
 		 * Constructor.

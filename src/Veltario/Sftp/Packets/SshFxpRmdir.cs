@@ -20,7 +20,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte)101 - 86;
+		public const byte TYPE = 15;
 
 		/**
 		 * Constructor.

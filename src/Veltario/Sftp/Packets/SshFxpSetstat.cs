@@ -21,7 +21,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte)(113 - 104);
+		public const byte TYPE = 9;
 
 		/**
 		 * Constructor.

@@ -30,7 +30,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte) (126 - 25);
+		public const byte TYPE = 101;
 		public const int SSH_FX_OK = 0;
 		public const int SSH_FX_EOF = 1;
 		public const int SSH_FX_NO_SUCH_FILE = 2;
@@ -52,7 +52,7 @@ namespace Veltario.Sftp.Packets
 		//
 		// Pattern.
 		//
-		protected long code = (long)0;
+		protected long code = 0;
 
 		//
 		// Attributie accessors/modifiers.

@@ -21,7 +21,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte)(119 - 99);
+		public const byte TYPE = 20;
 
 		/**
 		 * Constructor.

@@ -24,7 +24,7 @@ namespace Veltario.Sftp.Packets
 		/**
 		 * Packet type.
 		 */
-		public const byte TYPE = (byte) (195 - 193);
+		public const byte TYPE = 2;
 
 		/**
 		 * Constructor.

@@ -13,7 +13,7 @@ namespace Veltario.Sftp.Packets
     protected byte[] data = new byte[0];
 
     public SshFxpWrite()
-      : base((byte) 6)
+      : base(TYPE)
     {
     }
 
@@ -22,7 +22,7 @@ namespace Veltario.Sftp.Packets
       get => this.handle;
       set
       {
-        Assert.NotNull((object) value);
+        Assert.NotNull(value);
         this.handle = value;
       }
     }
@@ -38,7 +38,7 @@ namespace Veltario.Sftp.Packets
       get => this.data;
       set
       {
-        Assert.NotNull((object) value);
+        Assert.NotNull(value);
         this.data = value;
       }
     }
@@ -49,18 +49,18 @@ namespace Veltario.Sftp.Packets
       sshFxpWrite.handle = this.handle;
       sshFxpWrite.offset = this.offset;
       sshFxpWrite.data = this.data;
-      return (Packet) sshFxpWrite;
+      return sshFxpWrite;
     }
 
     public override Packet ApplyTo(ClientSession session) => this.CheckStatusResponse(base.ApplyTo(session));
 
     public override void Restore(byte[] data)
     {
-      SshReader sshReader = (SshReader) new SshMemoryReader(data);
+      SshReader sshReader = new SshMemoryReader(data);
       try
       {
-        byte num = sshReader.ReadByte();
-        Assert.Equal((long) num, 6L, "wrong packet type: " + (object) num);
+        byte type = sshReader.ReadByte();
+        Assert.Equal(type, TYPE, "wrong packet type: " + type);
         this.id = sshReader.ReadUint32();
         this.handle = sshReader.ReadStringAsByteArray();
         this.offset = (long) sshReader.ReadUint64();
@@ -80,7 +80,7 @@ namespace Veltario.Sftp.Packets
         sshMemoryWriter.WriteByte(this.type);
         sshMemoryWriter.WriteUint32(this.id);
         sshMemoryWriter.WriteString(this.handle);
-        sshMemoryWriter.WriteUint64((decimal) this.offset);
+        sshMemoryWriter.WriteUint64(this.offset);
         sshMemoryWriter.WriteString(this.data);
         return sshMemoryWriter.ToArray();
       }
@@ -94,7 +94,7 @@ namespace Veltario.Sftp.Packets
     {
       StringBuilder stringBuilder = new StringBuilder();
       stringBuilder.Append("SSH_FXP_WRITE");
-      stringBuilder.Append(", handle: ").Append((object) this.handle);
+      stringBuilder.Append(", handle: ").Append(this.handle);
       stringBuilder.Append(", offset: ").Append(this.offset);
       return stringBuilder.ToString();
     }
