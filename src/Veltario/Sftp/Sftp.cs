@@ -326,7 +326,7 @@ const string PUBLIC_KEY =
     /// <param name="password">Password.</param>
     /// <param name="localDir">Local working directory.</param>
     /// <exception cref="ArgumentNullException">if localDir is null.</exception>
-    public Sftp(string hostname, string username, string password, DirectoryInfo localDir) : this(new SshParameters(hostname, 22, username, password), localDir) {}
+    public Sftp(string hostname, string username, string password, DirectoryInfo localDir) : this(new SshParameters(hostname, SshParameters.DEFAULT_SSH_PORT, username, password), localDir) {}
 
     /// <summary>
     /// Creates new <see cref="Sftp"/> object.
@@ -715,12 +715,12 @@ const string PUBLIC_KEY =
 
         try {
           /* get the final protocol version */
-          SshFxpVersion b = session.InitProtocol();
+          SshFxpVersion reply = session.InitProtocol();
 
           /* check EOL extension availiability */
           ASCIIEncoding encoding = new ASCIIEncoding();
-          this.serverEol = b.ContainsExtension(NEWLINE_EXT) ? encoding.GetString(b[NEWLINE_EXT]) : _newline;
-          return (int) b.Version;
+          this.serverEol = reply.ContainsExtension(NEWLINE_EXT) ? encoding.GetString(reply[NEWLINE_EXT]) : _newline;
+          return (int) reply.Version;
         } catch (Exception e) {
           throw new SftpException(e);
         }
@@ -974,18 +974,18 @@ const string PUBLIC_KEY =
         byte[] dir = session.Opendir(remoteDir);
 
         try {
-          SshFxpName a = session.Readdir(dir);
+          SshFxpName names = session.Readdir(dir);
 
-          while (a != null) {
-            for (int i = 0; i < a.FileCount; i++) {
-              if (pattern.Matches(a[i].Name) && a[i].Name != "..") {
-                if (a[i].Name != ".") {
-                  result.Add(a[i]);
+          while (names != null) {
+            for (int i = 0; i < names.FileCount; i++) {
+              if (pattern.Matches(names[i].Name) && names[i].Name != "..") {
+                if (names[i].Name != ".") {
+                  result.Add(names[i]);
                 }
               }
             }
 
-            a = session.Readdir(dir);
+            names = session.Readdir(dir);
           }
 
           /* fire event */
@@ -1216,21 +1216,18 @@ const string PUBLIC_KEY =
       try {
         /* set fq remote dir */
         RemoteDir = GetRemotePath(pathname);
-        /* build local directory path */
-        String lpath = pathname;
         
         /* create local dir */
-        LocalDir = MakeLocalDir(lpath);
+        LocalDir = MakeLocalDir(pathname);
 
         IEnumerator it = GetDirListing();
 
         while (it.MoveNext())
         {
           Veltario.Sftp.Packets.FileInfo info = it.Current as Veltario.Sftp.Packets.FileInfo;
-          Attrs a = info.Attributes;
 
           /* download directory/file */
-          if (a.IsDirectory)
+          if (info.Attributes.IsDirectory)
           {
             DownloadDir(CheckListedName(info.Name));
           }
@@ -1497,7 +1494,7 @@ const string PUBLIC_KEY =
       protected byte[] OpenFileForDownload(string pathname) {
         try {
           /* setup open request */
-          SshFxpOpen request = session.Protocol[3] as SshFxpOpen;
+          SshFxpOpen request = session.Protocol[SshFxpOpen.TYPE] as SshFxpOpen;
           request.Filename = pathname;
           
           /* setup download flags */
@@ -1526,7 +1523,7 @@ const string PUBLIC_KEY =
       protected byte[] OpenFileForUpload(string pathname, long pos, bool append) {
         try {
           /* setup open request */
-          SshFxpOpen request = session.Protocol[3] as SshFxpOpen;
+          SshFxpOpen request = session.Protocol[SshFxpOpen.TYPE] as SshFxpOpen;
           request.Filename = pathname;
 
           /* setup upload flags */
@@ -1587,7 +1584,7 @@ const string PUBLIC_KEY =
             transferred += packet.Length;
 
             /* fire event */
-            client.progressHandler(client, new SftpProgressEventArgs(pathname, transferred, total, 1));
+            client.progressHandler(client, new SftpProgressEventArgs(pathname, transferred, total, SftpProgressEventArgs.UPLOAD));
 
             /* get to next line */
             line = reader.ReadLine();
@@ -1629,7 +1626,7 @@ const string PUBLIC_KEY =
             transferred += line.Length;
 
             /* fire progress event */
-            client.progressHandler(client, new SftpProgressEventArgs(pathname, transferred, total, 2));
+            client.progressHandler(client, new SftpProgressEventArgs(pathname, transferred, total, SftpProgressEventArgs.DOWNLOAD));
           }
 
           /* clean up the buffer */
@@ -1648,24 +1645,22 @@ const string PUBLIC_KEY =
       protected override void SetupDownloadFlags(SshFxpOpen request) {
         if (request is SshFxpOpen5) {
           /* open existing file in text mode; read data and attributes */
-          (request as SshFxpOpen5).Flags  = 34L;
+          (request as SshFxpOpen5).Flags  = SshFxpOpen5.SSH_FXF_OPEN_EXISTING | SshFxpOpen5.SSH_FXF_ACCESS_TEXT_MODE;
           (request as SshFxpOpen5).Access = 129L;
         } else {
-          request.Flags = 65L;
+          request.Flags = SshFxpOpen.SSH_FXF_READ | SshFxpOpen.SSH_FXF_TEXT;
         }
       }
 
       protected override void SetupUploadFlags(SshFxpOpen request, long pos, bool append) {
         if (request is SshFxpOpen5) {
-          long modes = pos == 0L ? 1L : 3L;
-          long flags1 = append ? 4L : 0L;
-          long flags2 = 32L;
-          (request as SshFxpOpen5).Flags  = modes | (append ? SshFxpOpen5.SSH_FXF_ACCESS_APPEND_DATA : 0L) | flags2;
-          (request as SshFxpOpen5).Access = 258L | flags1;
+          long modes = pos == 0L ? SshFxpOpen5.SSH_FXF_CREATE_TRUNCATE : SshFxpOpen5.SSH_FXF_OPEN_OR_CREATE;
+          long appendAccess = append ? 4L : 0L;
+          (request as SshFxpOpen5).Flags  = modes | (append ? SshFxpOpen5.SSH_FXF_ACCESS_APPEND_DATA : 0L) | SshFxpOpen5.SSH_FXF_ACCESS_TEXT_MODE;
+          (request as SshFxpOpen5).Access = 258L | appendAccess;
         } else {
-          long flags = append ? 78L : pos == 0L ? 90L : 74L;
-
-          request.Flags = flags;
+          request.Flags = SshFxpOpen.SSH_FXF_WRITE | SshFxpOpen.SSH_FXF_CREAT | SshFxpOpen.SSH_FXF_TEXT |
+            (append ? SshFxpOpen.SSH_FXF_APPEND : pos == 0L ? SshFxpOpen.SSH_FXF_TRUNC : 0L);
         }
       }
     }
@@ -1703,7 +1698,7 @@ const string PUBLIC_KEY =
             transferred += n;
 
             /* fire event */
-            client.progressHandler(client, new SftpProgressEventArgs(pathname, transferred, total, 1));
+            client.progressHandler(client, new SftpProgressEventArgs(pathname, transferred, total, SftpProgressEventArgs.UPLOAD));
 
             n = stream.Read(data, 0, data.Length);
           }
@@ -1735,7 +1730,7 @@ const string PUBLIC_KEY =
             transferred += packet.Data.Length;
 
             /* fire event */
-            client.progressHandler(client, new SftpProgressEventArgs(pathname, transferred, total, 2));
+            client.progressHandler(client, new SftpProgressEventArgs(pathname, transferred, total, SftpProgressEventArgs.DOWNLOAD));
           }
 
           /* clean up the buffer */
@@ -1752,37 +1747,37 @@ const string PUBLIC_KEY =
 
       protected override void SetupDownloadFlags(SshFxpOpen request) {
         if (request is SshFxpOpen5) {
-          (request as SshFxpOpen5).Flags  = 2L;
+          (request as SshFxpOpen5).Flags  = SshFxpOpen5.SSH_FXF_OPEN_EXISTING;
           (request as SshFxpOpen5).Access = 129L;
         } else {
-          request.Flags = 1L;
+          request.Flags = SshFxpOpen.SSH_FXF_READ;
         }
       }
 
       protected override void SetupUploadFlags(SshFxpOpen request, long pos, bool append) {
         if (request is SshFxpOpen5) {
           /* open modes */
-          long flags1 = pos == 0L ? 1L : 3L;
+          long modes = pos == 0L ? SshFxpOpen5.SSH_FXF_CREATE_TRUNCATE : SshFxpOpen5.SSH_FXF_OPEN_OR_CREATE;
 
           /* append? */
           if (append) {
-            flags1 |= SshFxpOpen5.SSH_FXF_ACCESS_APPEND_DATA;
+            modes |= SshFxpOpen5.SSH_FXF_ACCESS_APPEND_DATA;
           }
           
           /* default access */
-          long flags2 = 258L;
+          long access = 258L;
 
-          (request as SshFxpOpen5).Flags  = flags1;
-          (request as SshFxpOpen5).Access = flags2 | (append ? 4L : 0L);
+          (request as SshFxpOpen5).Flags  = modes;
+          (request as SshFxpOpen5).Access = access | (append ? 4L : 0L);
           return;
         }
 
-        long flags = 10L;
+        long flags = SshFxpOpen.SSH_FXF_WRITE | SshFxpOpen.SSH_FXF_CREAT;
 
         if (append) {
-          flags |= 4L;
+          flags |= SshFxpOpen.SSH_FXF_APPEND;
         } else if (pos == 0L) {
-          flags |= 16L;
+          flags |= SshFxpOpen.SSH_FXF_TRUNC;
         }
 
         request.Flags = flags;
