@@ -10,21 +10,21 @@ namespace Veltario.Sftp {
 
         public static SftpException GetException(SshFxpStatus status, string resource) {
             switch (status.Code) {
-                case 1:
+                case SshFxpStatus.SSH_FX_EOF:
                     return new SftpException("End of file.");
-                case 2:
+                case SshFxpStatus.SSH_FX_NO_SUCH_FILE:
                     return new SftpFileNotFoundException(resource);
-                case 3:
+                case SshFxpStatus.SSH_FX_PERMISSION_DENIED:
                     return new SftpPermissionsDeniedException(resource);
-                case 4:
+                case SshFxpStatus.SSH_FX_FAILURE:
                     return new SftpException("Operation failure.  Reason unknown.");
-                case 5:
+                case SshFxpStatus.SSH_FX_BAD_MESSAGE:
                     return new SftpException("Bad message.");
-                case 6:
+                case SshFxpStatus.SSH_FX_NO_CONNECTION:
                     return new SftpException("No connection.");
-                case 7:
+                case SshFxpStatus.SSH_FX_CONNECTION_LOST:
                     return new SftpException("Connection lost.");
-                case 8:
+                case SshFxpStatus.SSH_FX_OP_UNSUPPORTED:
                     return new SftpException("Operation failure.  Operation not supported by server.");
 
                 default:

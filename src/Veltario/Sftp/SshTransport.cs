@@ -26,7 +26,7 @@ public class SshTransport : Transport {
 
     _session = _connection.OpenSession();
 
-    _session.StartSubsystem("sftp", false);
+    _session.StartSubsystem(SUBSYSTEM, false);
     started = true;
   }
 
