@@ -135,8 +135,7 @@ namespace Veltario.Util
 					SilentKiller killer = new SilentKiller(creator, result);
 					System.Threading.Thread victim = new System.Threading.Thread(new System.Threading.ThreadStart(killer.Run));
 					victim.Start();
-					SocketException tmp = new SocketException(WSAETIMEDOUT);
-					throw tmp;
+					throw new SocketException(WSAETIMEDOUT);
 				}
 
 				return created;
