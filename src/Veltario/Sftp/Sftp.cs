@@ -1603,7 +1603,7 @@ const string PUBLIC_KEY =
         byte[] handle = OpenFileForDownload(pathname);
         
         /* setup output stream */
-        StreamWriter fos = new StreamWriter(stream);
+        StreamWriter writer = new StreamWriter(stream);
 
         /* fire progress event */
         long transferred = 0L;
@@ -1612,17 +1612,17 @@ const string PUBLIC_KEY =
         DateTime t = DateTime.Now;
 
         try {
-          for(SshFxpData s = session.Read(handle, pos, client.BlockSize);
-              s != null;
-              s = session.Read(handle, pos, client.BlockSize))
+          for(SshFxpData packet = session.Read(handle, pos, client.BlockSize);
+              packet != null;
+              packet = session.Read(handle, pos, client.BlockSize))
           {
             /* convert data into text and replace the server EOL with 
              * correct local system EOL if necessary. */
-            string line = encoding.GetString(s.Data).Replace(eol, fos.NewLine);
+            string line = encoding.GetString(packet.Data).Replace(eol, writer.NewLine);
 
             /* write the line to local stream */
-            fos.Write(line);
-            pos += s.Data.Length;
+            writer.Write(line);
+            pos += packet.Data.Length;
             transferred += line.Length;
 
             /* fire progress event */
@@ -1630,7 +1630,7 @@ const string PUBLIC_KEY =
           }
 
           /* clean up the buffer */
-          fos.Flush();
+          writer.Flush();
           stream.Flush();
 
           /* notify listeners that transfer is complete */
