@@ -87,17 +87,22 @@ namespace Veltario.Tests
 			SshConfiguration kbi = new SshConfiguration();
 			kbi.ConnectionConfig.AuthenticationConfig.RemoveClient(AuthenticationMethods.PASSWORD);
 			StringWriter log = new StringWriter();
+			// The transport's reader thread may still be writing to the log after Disconnect.
+			TextWriter logWriter = TextWriter.Synchronized(log);
 			using (Ssh.Ssh ssh = NewSsh(S.Password, kbi))
 			{
-				ssh.DebugStream = log;
+				ssh.DebugStream = logWriter;
 				ssh.Debug = true;
 				ssh.Connect();
 				Assert.True(ssh.Connected);
 				ssh.Disconnect();
 			}
+			string text;
+			lock (logWriter)
+				text = log.ToString();
 			// The debug log shows the keyboard-interactive answers' message, not the password in it.
-			Assert.Contains("SSH_MSG_USERAUTH_INFO_RESPONSE", log.ToString());
-			Assert.DoesNotContain(S.Password, log.ToString());
+			Assert.Contains("SSH_MSG_USERAUTH_INFO_RESPONSE", text);
+			Assert.DoesNotContain(S.Password, text);
 			using (Ssh.Ssh ssh = NewSsh("wrong-" + S.Password, new SshConfiguration()))
 			{
 				SshAuthenticationException e = Assert.Throws<SshAuthenticationException>(() => ssh.Connect());
