@@ -1,7 +1,7 @@
 /*
  * Base for proxy login steps on a connected socket. Subclasses implement a synchronous
  * Authenticate and an asynchronous BeginAuthenticate, which must call the callback when it
- * finishes. The base keeps the socket, a buffer and an integer State for them.
+ * finishes. The base keeps the socket, a buffer and an integer BufferOffset for them.
  * NullProxyAuthenticator performs no exchange and reports completion at once.
  */
 using System;
@@ -12,7 +12,7 @@ namespace Veltario.Util.Proxy {
 		private byte[] buffer;
 		private Socket server;
 		protected ErrorHandler callback;
-		private int timeout;
+		private int bufferOffset;
 
 		/// <summary>
 		/// Authenticates the user synchronously.
@@ -53,14 +53,14 @@ namespace Veltario.Util.Proxy {
 		}
 
 		/// <summary>
-		/// State reads and writes the timeout field; the base class never uses it itself.
+		/// BufferOffset reads and writes the bufferOffset field; the base class never uses it itself.
 		/// </summary>
-		protected int State {
+		protected int BufferOffset {
 			get {
-				return timeout;
+				return bufferOffset;
 			}
 			set {
-				timeout = value;
+				bufferOffset = value;
 			}
 		}
 	}

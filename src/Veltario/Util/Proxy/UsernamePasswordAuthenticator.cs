@@ -56,7 +56,7 @@ namespace Veltario.Util.Proxy {
 			try {
 				Socket.EndSend(ar);
 				AuthBuffer = new byte[2];
-				State = 0;
+				BufferOffset = 0;
 				Socket.BeginReceive(AuthBuffer, 0, AuthBuffer.Length, SocketFlags.None, new AsyncCallback(OnReceived), null);
 			}
 			catch (Exception e) {
@@ -69,9 +69,9 @@ namespace Veltario.Util.Proxy {
 				int count = Socket.EndReceive(ar);
 				if (count <= 0)
 					throw new SocketException((int)SocketError.ConnectionReset);
-				State += count;
-				if (State < AuthBuffer.Length) {
-					Socket.BeginReceive(AuthBuffer, State, AuthBuffer.Length - State, SocketFlags.None, new AsyncCallback(OnReceived), null);
+				BufferOffset += count;
+				if (BufferOffset < AuthBuffer.Length) {
+					Socket.BeginReceive(AuthBuffer, BufferOffset, AuthBuffer.Length - BufferOffset, SocketFlags.None, new AsyncCallback(OnReceived), null);
 					return;
 				}
 				CheckStatus(AuthBuffer);
