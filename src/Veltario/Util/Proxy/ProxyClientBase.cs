@@ -3,7 +3,7 @@
  * over a socket already connected to that proxy. Derived classes supply synchronous and
  * asynchronous Negotiate methods for either a host name and port or an IP endpoint. They build
  * requests with the byte helpers here: a two-byte port, a four-byte little-endian number, and a
- * blocking read of an exact reply length. Async state lives in PendingResult, ResponseBuffer, Step
+ * blocking read of an exact reply length. Async state lives in PendingResult, ResponseBuffer, BufferOffset
  * and Callback, which a subclass fills in as the exchange proceeds.
  */
 using System;
@@ -153,7 +153,7 @@ namespace Veltario.Util.Proxy
         }
 
         /// <summary>
-        /// PendingResult, ResponseBuffer and Step are plain accessors with no checks, unlike Socket
+        /// PendingResult, ResponseBuffer and BufferOffset are plain accessors with no checks, unlike Socket
         /// and User.
         /// </summary>
         protected ProxyAsyncResult PendingResult
@@ -171,9 +171,9 @@ namespace Veltario.Util.Proxy
         }
 
         /// <summary>
-        /// Step reads and writes the bufferOffset field; nothing in this class uses it.
+        /// BufferOffset reads and writes the bufferOffset field; nothing in this class uses it.
         /// </summary>
-        protected int Step
+        protected int BufferOffset
         {
             get { return bufferOffset; }
 

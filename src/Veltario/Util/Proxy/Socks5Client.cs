@@ -150,7 +150,7 @@ namespace Veltario.Util.Proxy
             try 
             {
                 ResponseBuffer = new byte[1024];
-                Step = 0;
+                BufferOffset = 0;
                 Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnAuthMethodReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
@@ -160,15 +160,15 @@ namespace Veltario.Util.Proxy
         {
             try 
             {
-                Step += EndReceive(ar);
+                BufferOffset += EndReceive(ar);
             }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                if (Step < 2)
+                if (BufferOffset < 2)
                 {
-                    Socket.BeginReceive(ResponseBuffer, Step,
-                        ResponseBuffer.Length - Step, 0, new AsyncCallback(OnAuthMethodReceived), Socket);
+                    Socket.BeginReceive(ResponseBuffer, BufferOffset,
+                        ResponseBuffer.Length - BufferOffset, 0, new AsyncCallback(OnAuthMethodReceived), Socket);
                     return;
                 }
                 switch (ResponseBuffer[1])
@@ -195,7 +195,7 @@ namespace Veltario.Util.Proxy
             try 
             { 
                 ResponseBuffer = new byte[5];
-                Step = 0;
+                BufferOffset = 0;
                 Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnReplyReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
@@ -203,14 +203,14 @@ namespace Veltario.Util.Proxy
 
         private void OnReplyReceived(IAsyncResult ar)
         {
-            try { Step += EndReceive(ar); }
+            try { BufferOffset += EndReceive(ar); }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                if (Step == ResponseBuffer.Length && ResponseBuffer[1] != 0x00) Callback(new ProxyException(ResponseBuffer[1]));
-                else if (Step == ResponseBuffer.Length) ReadAddress(ResponseBuffer);
-                else Socket.BeginReceive(ResponseBuffer, Step,
-                    ResponseBuffer.Length - Step, 0, new AsyncCallback(OnReplyReceived), Socket);
+                if (BufferOffset == ResponseBuffer.Length && ResponseBuffer[1] != 0x00) Callback(new ProxyException(ResponseBuffer[1]));
+                else if (BufferOffset == ResponseBuffer.Length) ReadAddress(ResponseBuffer);
+                else Socket.BeginReceive(ResponseBuffer, BufferOffset,
+                    ResponseBuffer.Length - BufferOffset, 0, new AsyncCallback(OnReplyReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
@@ -224,19 +224,19 @@ namespace Veltario.Util.Proxy
                 case 0x04: ResponseBuffer = new byte[17]; break;
                 default: throw new ProtocolViolationException();
             }
-            Step = 0;
+            BufferOffset = 0;
             Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnAddressReceived), Socket);
         }
 
         private void OnAddressReceived(IAsyncResult ar)
         {
-            try { Step += EndReceive(ar); }
+            try { BufferOffset += EndReceive(ar); }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                if (Step == ResponseBuffer.Length) Callback(null);
-                else Socket.BeginReceive(ResponseBuffer, Step,
-                       ResponseBuffer.Length - Step, 0, new AsyncCallback(OnAddressReceived), Socket);
+                if (BufferOffset == ResponseBuffer.Length) Callback(null);
+                else Socket.BeginReceive(ResponseBuffer, BufferOffset,
+                       ResponseBuffer.Length - BufferOffset, 0, new AsyncCallback(OnAddressReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
