@@ -139,7 +139,7 @@ namespace Veltario.Util.Proxy
         {
             try { Socket.EndConnect(ar); }
             catch (Exception e) { Callback(e); return; }
-            try { Socket.BeginSend(new byte[] { 0x05, 0x02, 0x00, 0x02 }, 0, 4, 0, new AsyncCallback(OnAuthMethodSent), Socket); }
+            try { Socket.BeginSend(new byte[] { 0x05, 0x02, 0x00, 0x02 }, 0, 4, SocketFlags.None, new AsyncCallback(OnAuthMethodSent), Socket); }
             catch (Exception e) { Callback(e); }
         }
 
@@ -151,7 +151,7 @@ namespace Veltario.Util.Proxy
             {
                 ResponseBuffer = new byte[1024];
                 BufferOffset = 0;
-                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnAuthMethodReceived), Socket);
+                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, SocketFlags.None, new AsyncCallback(OnAuthMethodReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
@@ -168,7 +168,7 @@ namespace Veltario.Util.Proxy
                 if (BufferOffset < 2)
                 {
                     Socket.BeginReceive(ResponseBuffer, BufferOffset,
-                        ResponseBuffer.Length - BufferOffset, 0, new AsyncCallback(OnAuthMethodReceived), Socket);
+                        ResponseBuffer.Length - BufferOffset, SocketFlags.None, new AsyncCallback(OnAuthMethodReceived), Socket);
                     return;
                 }
                 switch (ResponseBuffer[1])
@@ -184,7 +184,7 @@ namespace Veltario.Util.Proxy
         private void OnAuthenticated(Exception error)
         {
             if (null != error) Callback(error);
-            else try { Socket.BeginSend(Request, 0, Request.Length, 0, new AsyncCallback(OnRequestSent), Socket); }
+            else try { Socket.BeginSend(Request, 0, Request.Length, SocketFlags.None, new AsyncCallback(OnRequestSent), Socket); }
                 catch (Exception e) { Callback(e); }
         }
 
@@ -196,7 +196,7 @@ namespace Veltario.Util.Proxy
             { 
                 ResponseBuffer = new byte[5];
                 BufferOffset = 0;
-                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnReplyReceived), Socket);
+                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, SocketFlags.None, new AsyncCallback(OnReplyReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
@@ -210,7 +210,7 @@ namespace Veltario.Util.Proxy
                 if (BufferOffset == ResponseBuffer.Length && ResponseBuffer[1] != 0x00) Callback(new ProxyException(ResponseBuffer[1]));
                 else if (BufferOffset == ResponseBuffer.Length) ReadAddress(ResponseBuffer);
                 else Socket.BeginReceive(ResponseBuffer, BufferOffset,
-                    ResponseBuffer.Length - BufferOffset, 0, new AsyncCallback(OnReplyReceived), Socket);
+                    ResponseBuffer.Length - BufferOffset, SocketFlags.None, new AsyncCallback(OnReplyReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
@@ -225,7 +225,7 @@ namespace Veltario.Util.Proxy
                 default: throw new ProtocolViolationException();
             }
             BufferOffset = 0;
-            Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnAddressReceived), Socket);
+            Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, SocketFlags.None, new AsyncCallback(OnAddressReceived), Socket);
         }
 
         private void OnAddressReceived(IAsyncResult ar)
@@ -236,7 +236,7 @@ namespace Veltario.Util.Proxy
             {
                 if (BufferOffset == ResponseBuffer.Length) Callback(null);
                 else Socket.BeginReceive(ResponseBuffer, BufferOffset,
-                       ResponseBuffer.Length - BufferOffset, 0, new AsyncCallback(OnAddressReceived), Socket);
+                       ResponseBuffer.Length - BufferOffset, SocketFlags.None, new AsyncCallback(OnAddressReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
