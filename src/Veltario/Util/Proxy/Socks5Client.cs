@@ -48,10 +48,10 @@ namespace Veltario.Util.Proxy
         private void Authenticate()
         {
             Socket.Send(new byte[] { 0x05, 0x02, 0x00, 0x02 });
-            byte[] line = ReceiveExactly(2);
-            while (line[1] == 0xFF) throw new ProxyException("No authentication method accepted.");
+            byte[] reply = ReceiveExactly(2);
+            while (reply[1] == 0xFF) throw new ProxyException("No authentication method accepted.");
             IProxyAuthenticator method;
-            switch (line[1])
+            switch (reply[1])
             {
                 case 0: { method = new NullProxyAuthenticator(Socket); } break;
                 case 2: { method = new UsernamePasswordAuthenticator(Socket, User, Password); } break;
@@ -102,17 +102,17 @@ namespace Veltario.Util.Proxy
         {
             Authenticate();
             Socket.Send(request);
-            byte[] line = ReceiveExactly(4);
-            while (line[1] != 0x00)
+            byte[] reply = ReceiveExactly(4);
+            while (reply[1] != 0x00)
             {
                 Socket.Close();
-                throw new ProxyException(line[1]);
+                throw new ProxyException(reply[1]);
             }
-            switch (line[3])
+            switch (reply[3])
             {
-                case 0x01: line = ReceiveExactly(6); break;
-                case 0x03: line = ReceiveExactly(1); line = ReceiveExactly(line[0] + 2); break;
-                case 0x04: line = ReceiveExactly(18); break;
+                case 0x01: reply = ReceiveExactly(6); break;
+                case 0x03: reply = ReceiveExactly(1); reply = ReceiveExactly(reply[0] + 2); break;
+                case 0x04: reply = ReceiveExactly(18); break;
                 default: Socket.Close(); throw new ProtocolViolationException();
             }
         }
