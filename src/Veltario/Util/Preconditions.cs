@@ -217,7 +217,7 @@ namespace Veltario.Util
 		{
 			ThrowIfNullDefault(val1);
 			ThrowIfNullDefault(val2);
-			while (!val1.Equals(val2))
+			if (!val1.Equals(val2))
 			{
 				throw new System.ArgumentException(message);
 			}

@@ -49,7 +49,7 @@ namespace Veltario.Util.Proxy
         {
             Socket.Send(new byte[] { 0x05, 0x02, 0x00, 0x02 });
             byte[] reply = ReceiveExactly(2);
-            while (reply[1] == 0xFF) throw new ProxyException("No authentication method accepted.");
+            if (reply[1] == 0xFF) throw new ProxyException("No authentication method accepted.");
             IProxyAuthenticator method;
             switch (reply[1])
             {
@@ -103,7 +103,7 @@ namespace Veltario.Util.Proxy
             Authenticate();
             Socket.Send(request);
             byte[] reply = ReceiveExactly(4);
-            while (reply[1] != 0x00)
+            if (reply[1] != 0x00)
             {
                 Socket.Close();
                 throw new ProxyException(reply[1]);
