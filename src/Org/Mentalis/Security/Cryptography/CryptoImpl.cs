@@ -13,10 +13,10 @@ namespace Org.Mentalis.Security.Cryptography
 	}
 	internal enum CryptoAlgorithm
 	{
-		First = 0x660E,
-		Third = 0x6610,
-		Second = 0x660F,
-		Fourth = 0x6801
+		Aes128 = 0x660E,
+		Aes256 = 0x6610,
+		Aes192 = 0x660F,
+		Rc4 = 0x6801
 	}
 	internal struct PUBLICKEYSTRUC 
 	{
