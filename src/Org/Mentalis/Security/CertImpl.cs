@@ -65,13 +65,13 @@ namespace Org.Mentalis.Security
         public IntPtr PublicKeyParametersData;// SubjectPublicKeyInfo.Algorithm.Parameters.pbData;
         public int PublicKeySize;// SubjectPublicKeyInfo.PublicKey.cbData;
         public IntPtr PublicKeyData;// SubjectPublicKeyInfo.PublicKey.pbData;
-        public int PublicKeyBits;// SubjectPublicKeyInfo.PublicKey.cUnusedBits;
+        public int PublicKeyUnusedBits;// SubjectPublicKeyInfo.PublicKey.cUnusedBits;
         public int IssuerUniqueIdSize;                        // IssuerUniqueId.cbData;
         public IntPtr IssuerUniqueIdData;                        // IssuerUniqueId.pbData;
-        public int IssuerUniqueIdBits;                        // IssuerUniqueId.cUnusedBits;
+        public int IssuerUniqueIdUnusedBits;                  // IssuerUniqueId.cUnusedBits;
         public int SubjectUniqueIdSize;                       // SubjectUniqueId.cbData;
         public IntPtr SubjectUniqueIdData;                      // SubjectUniqueId.pbData;
-        public int SubjectUniqueIdBits;                       // SubjectUniqueId.cUnusedBits;
+        public int SubjectUniqueIdUnusedBits;                 // SubjectUniqueId.cUnusedBits;
         public int ExtensionCount;                        // cExtension;
         public IntPtr ExtensionData;               // rgExtension;
     }
@@ -79,7 +79,7 @@ namespace Org.Mentalis.Security
 	[StructLayout(LayoutKind.Sequential)]
     internal struct CertificateNameInfo
     {
-        public int NameType;                        // cRDN;
+        public int RdnCount;                        // cRDN;
         public IntPtr NameData;                   // rgRDN;
     }
 
