@@ -17,17 +17,17 @@ namespace Veltario.Util.Proxy
 					 int proxyPort, 
 					 ProxyTypes type)
 		{
-			ProxySocket p = new ProxySocket(AddressFamily.InterNetwork, 
+			ProxySocket socket = new ProxySocket(AddressFamily.InterNetwork, 
 													SocketType.Stream, 
 													ProtocolType.Tcp, 
 													proxyUser, 
 													proxyPassword);
 
-			p.ProxyType = type;
-			p.ProxyEndPoint = new IPEndPoint(ProxySocket.Resolve(proxyHost), proxyPort);
-			p.Connect(hostname, port);
+			socket.ProxyType = type;
+			socket.ProxyEndPoint = new IPEndPoint(ProxySocket.Resolve(proxyHost), proxyPort);
+			socket.Connect(hostname, port);
 
-			this.Client = p;
+			this.Client = socket;
 		}
 	}
 }
