@@ -48,10 +48,10 @@ namespace Veltario.Util.Proxy
         private void Authenticate()
         {
             Socket.Send(new byte[] { 0x05, 0x02, 0x00, 0x02 });
-            byte[] line = ReceiveExactly(2);
-            while (line[1] == 0xFF) throw new ProxyException("No authentication method accepted.");
+            byte[] reply = ReceiveExactly(2);
+            if (reply[1] == 0xFF) throw new ProxyException("No authentication method accepted.");
             IProxyAuthenticator method;
-            switch (line[1])
+            switch (reply[1])
             {
                 case 0: { method = new NullProxyAuthenticator(Socket); } break;
                 case 2: { method = new UsernamePasswordAuthenticator(Socket, User, Password); } break;
@@ -102,17 +102,17 @@ namespace Veltario.Util.Proxy
         {
             Authenticate();
             Socket.Send(request);
-            byte[] line = ReceiveExactly(4);
-            while (line[1] != 0x00)
+            byte[] reply = ReceiveExactly(4);
+            if (reply[1] != 0x00)
             {
                 Socket.Close();
-                throw new ProxyException(line[1]);
+                throw new ProxyException(reply[1]);
             }
-            switch (line[3])
+            switch (reply[3])
             {
-                case 0x01: line = ReceiveExactly(6); break;
-                case 0x03: line = ReceiveExactly(1); line = ReceiveExactly(line[0] + 2); break;
-                case 0x04: line = ReceiveExactly(18); break;
+                case 0x01: reply = ReceiveExactly(6); break;
+                case 0x03: reply = ReceiveExactly(1); reply = ReceiveExactly(reply[0] + 2); break;
+                case 0x04: reply = ReceiveExactly(18); break;
                 default: Socket.Close(); throw new ProtocolViolationException();
             }
         }
@@ -139,7 +139,7 @@ namespace Veltario.Util.Proxy
         {
             try { Socket.EndConnect(ar); }
             catch (Exception e) { Callback(e); return; }
-            try { Socket.BeginSend(new byte[] { 0x05, 0x02, 0x00, 0x02 }, 0, 4, 0, new AsyncCallback(OnAuthMethodSent), Socket); }
+            try { Socket.BeginSend(new byte[] { 0x05, 0x02, 0x00, 0x02 }, 0, 4, SocketFlags.None, new AsyncCallback(OnAuthMethodSent), Socket); }
             catch (Exception e) { Callback(e); }
         }
 
@@ -150,8 +150,8 @@ namespace Veltario.Util.Proxy
             try 
             {
                 ResponseBuffer = new byte[1024];
-                Step = 0;
-                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnAuthMethodReceived), Socket);
+                BufferOffset = 0;
+                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, SocketFlags.None, new AsyncCallback(OnAuthMethodReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
@@ -160,15 +160,15 @@ namespace Veltario.Util.Proxy
         {
             try 
             {
-                Step += EndReceive(ar);
+                BufferOffset += EndReceive(ar);
             }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                if (Step < 2)
+                if (BufferOffset < 2)
                 {
-                    Socket.BeginReceive(ResponseBuffer, Step,
-                        ResponseBuffer.Length - Step, 0, new AsyncCallback(OnAuthMethodReceived), Socket);
+                    Socket.BeginReceive(ResponseBuffer, BufferOffset,
+                        ResponseBuffer.Length - BufferOffset, SocketFlags.None, new AsyncCallback(OnAuthMethodReceived), Socket);
                     return;
                 }
                 switch (ResponseBuffer[1])
@@ -184,7 +184,7 @@ namespace Veltario.Util.Proxy
         private void OnAuthenticated(Exception error)
         {
             if (null != error) Callback(error);
-            else try { Socket.BeginSend(Request, 0, Request.Length, 0, new AsyncCallback(OnRequestSent), Socket); }
+            else try { Socket.BeginSend(Request, 0, Request.Length, SocketFlags.None, new AsyncCallback(OnRequestSent), Socket); }
                 catch (Exception e) { Callback(e); }
         }
 
@@ -195,22 +195,22 @@ namespace Veltario.Util.Proxy
             try 
             { 
                 ResponseBuffer = new byte[5];
-                Step = 0;
-                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnReplyReceived), Socket);
+                BufferOffset = 0;
+                Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, SocketFlags.None, new AsyncCallback(OnReplyReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
 
         private void OnReplyReceived(IAsyncResult ar)
         {
-            try { Step += EndReceive(ar); }
+            try { BufferOffset += EndReceive(ar); }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                if (Step == ResponseBuffer.Length && ResponseBuffer[1] != 0x00) Callback(new ProxyException(ResponseBuffer[1]));
-                else if (Step == ResponseBuffer.Length) ReadAddress(ResponseBuffer);
-                else Socket.BeginReceive(ResponseBuffer, Step,
-                    ResponseBuffer.Length - Step, 0, new AsyncCallback(OnReplyReceived), Socket);
+                if (BufferOffset == ResponseBuffer.Length && ResponseBuffer[1] != 0x00) Callback(new ProxyException(ResponseBuffer[1]));
+                else if (BufferOffset == ResponseBuffer.Length) ReadAddress(ResponseBuffer);
+                else Socket.BeginReceive(ResponseBuffer, BufferOffset,
+                    ResponseBuffer.Length - BufferOffset, SocketFlags.None, new AsyncCallback(OnReplyReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
@@ -224,19 +224,19 @@ namespace Veltario.Util.Proxy
                 case 0x04: ResponseBuffer = new byte[17]; break;
                 default: throw new ProtocolViolationException();
             }
-            Step = 0;
-            Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, 0, new AsyncCallback(OnAddressReceived), Socket);
+            BufferOffset = 0;
+            Socket.BeginReceive(ResponseBuffer, 0, ResponseBuffer.Length, SocketFlags.None, new AsyncCallback(OnAddressReceived), Socket);
         }
 
         private void OnAddressReceived(IAsyncResult ar)
         {
-            try { Step += EndReceive(ar); }
+            try { BufferOffset += EndReceive(ar); }
             catch (Exception e) { Callback(e); return; }
             try 
             {
-                if (Step == ResponseBuffer.Length) Callback(null);
-                else Socket.BeginReceive(ResponseBuffer, Step,
-                       ResponseBuffer.Length - Step, 0, new AsyncCallback(OnAddressReceived), Socket);
+                if (BufferOffset == ResponseBuffer.Length) Callback(null);
+                else Socket.BeginReceive(ResponseBuffer, BufferOffset,
+                       ResponseBuffer.Length - BufferOffset, SocketFlags.None, new AsyncCallback(OnAddressReceived), Socket);
             }
             catch (Exception e) { Callback(e); }
         }
