@@ -1655,9 +1655,8 @@ const string PUBLIC_KEY =
       protected override void SetupUploadFlags(SshFxpOpen request, long pos, bool append) {
         if (request is SshFxpOpen5) {
           long modes = pos == 0L ? SshFxpOpen5.SSH_FXF_CREATE_TRUNCATE : SshFxpOpen5.SSH_FXF_OPEN_OR_CREATE;
-          long appendAccess = append ? 4L : 0L;
           (request as SshFxpOpen5).Flags  = modes | (append ? SshFxpOpen5.SSH_FXF_ACCESS_APPEND_DATA : 0L) | SshFxpOpen5.SSH_FXF_ACCESS_TEXT_MODE;
-          (request as SshFxpOpen5).Access = 258L | appendAccess;
+          (request as SshFxpOpen5).Access = 258L | (append ? 4L : 0L);
         } else {
           request.Flags = SshFxpOpen.SSH_FXF_WRITE | SshFxpOpen.SSH_FXF_CREAT | SshFxpOpen.SSH_FXF_TEXT |
             (append ? SshFxpOpen.SSH_FXF_APPEND : pos == 0L ? SshFxpOpen.SSH_FXF_TRUNC : 0L);
