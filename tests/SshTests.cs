@@ -186,15 +186,18 @@ namespace Veltario.Tests
 				ManualResetEvent done = new ManualResetEvent(false);
 				ssh.SshDataEvent += (o, a) =>
 				{
-					data.Append(a.Data);
-					if (data.ToString().Contains("done2"))
-						done.Set();
+					lock (data)
+					{
+						data.Append(a.Data);
+						if (data.ToString().Contains("done2"))
+							done.Set();
+					}
 				};
 				ssh.Connect();
 				byte[] command = Encoding.ASCII.GetBytes("printf 'M\\303\\244rz\\n'; echo done$((1+1))\n");
 				ssh.GetStream().Write(command, 0, command.Length);
 				Assert.True(done.WaitOne(10000));
-				Assert.Contains("M\u00e4rz", data.ToString());
+				lock (data) Assert.Contains("M\u00e4rz", data.ToString());
 				ssh.Disconnect();
 			}
 		}
